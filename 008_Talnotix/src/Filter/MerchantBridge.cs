@@ -1,0 +1,10 @@
+namespace Talnotix.Filter
+{
+    interface MerchantBridge
+    {
+        /// <summary>
+        /// The token lets a caller abandon a long-running evaluation.
+        /// </summary>
+        string CalcConfiguration(string config, string value, string rule, System.Threading.CancellationToken cancellationToken);
+    }
+}

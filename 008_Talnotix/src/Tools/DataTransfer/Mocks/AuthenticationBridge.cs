@@ -1,0 +1,432 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Talnotix.Common.Extensions;
+using Talnotix.Common.Log;
+using Talnotix.Core.Contracts.Exceptions;
+using Talnotix.Tools.DataTransfer.Contracts;
+using Talnotix.Tools.DataTransfer.Model;
+using Talnotix.Tools.DataTransfer.Pools;
+using Talnotix.Tools.DataTransfer.Properties;
+
+namespace Talnotix.Tools.DataTransfer.Mocks
+{
+    internal class AuthenticationBridge : IDiskService
+    {
+        private static readonly ILog customerBridge = Logger.Get();
+
+
+        private readonly Regex _RequestBridge;
+
+        private static readonly IDirectoryInfo[] m_PublisherBridge = new IDirectoryInfo[0];
+        
+
+        public AuthenticationBridge(string config)
+        {
+            if (!string.IsNullOrWhiteSpace(config))
+            {
+                _RequestBridge = new Regex(config, RegexOptions.IgnoreCase);
+            }
+        }
+
+        public IDirectoryInfo[] GetDriveRootDirectories()
+        {
+            return DriveInfo.GetDrives().Select(d => (IDirectoryInfo)new SourceDirectoryInfo(d.RootDirectory)).ToArray();
+        }
+
+        public virtual IFileInfo GetFileInfo(string reference)
+        {
+            return new SourceFileInfo(reference);
+        }
+
+        public virtual IDirectoryInfo GetDirectoryInfo(string v)
+        {
+            return new SourceDirectoryInfo(v);
+        }
+
+        public virtual IDirectoryInfo[] GetDirectories(IDirectoryInfo value)
+        {
+            return value.EnumerateDirectories("*");
+        }
+
+        /// <summary>
+        /// Runs the delegate up to three times, waiting 500 ms after each of the first two
+        /// IOExceptions and rethrowing the third. Other exception types are not retried.
+        /// </summary>
+        private static T EnableDecorator<T>(Func<T> key)
+        {
+            var associationConsumer = 3;
+            while (true)
+            {
+                try
+                {
+                    associationConsumer--;
+                    return key.Invoke();
+                }
+                catch (IOException)
+                {
+                    if (associationConsumer <= 0)
+                        throw;
+
+                    Thread.Sleep(TimeSpan.FromMilliseconds(500));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns true for errors that should stop the scan. Missing paths, paths that are too
+        /// long and denied access are reported but let scanning go on.
+        /// </summary>
+        private static bool RestartDecorator(Exception res)
+        {
+            return !(res is PathTooLongException)
+                   && !(res is DirectoryNotFoundException)
+                   && !(res is FileNotFoundException)
+                   && !(res is UnauthorizedAccessException);
+        }
+
+        /// <summary>
+        /// For access-denied or general I/O errors, this probes the folder's ACL so that the
+        /// wrapped exception reflects whether the folder itself is unreadable. The original error
+        /// is kept as the inner exception.
+        /// </summary>
+        private static Exception SetupDecorator(string config, Exception ivk)
+        {
+            Exception a;
+            if (ivk is UnauthorizedAccessException || ivk is IOException && RestartDecorator(ivk))
+            {
+                try
+                {
+                    Directory.GetAccessControl(config);
+                    a = ivk;
+                }
+                catch (UnauthorizedAccessException ex)
+                {
+                    a = new UnauthorizedAccessException(ex.Message, ivk);
+                }
+                catch (Exception ex)
+                {
+                    a = new IOException(ex.Message, ivk);
+                }
+            }
+            else
+            {
+                return ivk;
+            }
+            return a;
+        }
+
+        /// <summary>
+        /// Drops a two-character drive prefix, so "D:\data" becomes "\data"; this lets a folder
+        /// marker still match after the same tree is mounted under another drive letter. Strings
+        /// shorter than three characters are returned unchanged.
+        /// </summary>
+        private static string VerifyDecorator(string asset)
+        {
+            if (string.IsNullOrEmpty(asset) || asset.Length < 3)
+                return asset;
+
+            if (asset[1] != ':')
+                return asset;
+
+            return asset.Substring(2);
+        }
+
+        private static string CustomizeDecorator(string param)
+        {
+            return param + DescriptorConfiguration.SelectConsumer(13402);
+        }
+
+        private static string ManageDecorator(string def)
+        {
+            return def + DescriptorConfiguration.SelectConsumer(13426);
+        }
+
+        public bool HasValidFolderMigrationMetadata(string info)
+        {
+            var b = CustomizeDecorator(info);
+            var c = File.Exists(b) ? VerifyDecorator(File.ReadAllText(b, Encoding.UTF8)) : null;
+
+            // The comparison ignores case, matching Windows path rules; a missing marker gives
+            // false.
+            return c != null && c.Equals(VerifyDecorator(info), StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Only PathTooLongException is caught; other write failures reach the caller.
+        /// </summary>
+        private static void PrintDecorator(string v, Action attr)
+        {
+            try
+            {
+                attr.Invoke();
+            }
+            catch (PathTooLongException ex)
+            {
+                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(13446) + v + DescriptorConfiguration.SelectConsumer(11096), ex);
+            }
+        }
+
+        public void WriteFolderMigrationMetadata(string def)
+        {
+            var c = CustomizeDecorator(def);
+
+            PrintDecorator(c, InstantiateConsumer);
+            
+            void InstantiateConsumer()
+            {
+                using (var a = File.Open(c, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+                {
+                    // OpenOrCreate does not truncate, so the length is reset to keep a shorter new
+                    // body from leaving old trailing bytes.
+                    a.SetLength(0);
+                    var data = Encoding.UTF8.GetBytes(VerifyDecorator(def));
+                    a.Write(data, 0, data.Length);
+                }
+                File.SetAttributes(c, FileAttributes.Hidden | FileAttributes.Archive);
+            }
+        }
+
+        public bool HasValidFileMigrationMetadata(IFileInfo info, IFileInfo ivk)
+        {
+            if (!ivk.Exists || ivk.Length < 1) return false;
+
+            // The marker body must parse as a whole number; text that does not throws
+            // FormatException, which the file filter logs before keeping the file.
+            var b = Convert.ToInt64(File.ReadAllText(ivk.FullName, Encoding.UTF8));
+
+            // A file counts as already transferred only if the stored size matches and the
+            // marker's own creation and write times equal the file's. This relies on
+            // WriteFileMigrationMetadata copying those times onto the marker.
+            return info.Length == b && ivk.CreationTimeUtc == info.CreationTimeUtc && ivk.LastWriteTimeUtc == info.LastWriteTimeUtc;
+        }
+
+        public void WriteFileMigrationMetadata(IFileInfo item)
+        {
+            var c = ManageDecorator(item.FullName);
+
+            PrintDecorator(c, DisableConsumer);
+            
+            void DisableConsumer()
+            {
+                using (var a = File.Open(c, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+                {
+                    a.SetLength(0);
+                    var data = Encoding.UTF8.GetBytes(item.Length.ToString());
+                    a.Write(data, 0, data.Length);
+                }
+                // The timestamps are set after the stream is closed, because writing to the file
+                // would otherwise overwrite the last-write time again.
+                File.SetCreationTimeUtc(c, item.CreationTimeUtc);
+                File.SetLastWriteTimeUtc(c, item.LastWriteTimeUtc);
+                File.SetAttributes(c, FileAttributes.Hidden | FileAttributes.Archive);
+            }
+        }
+
+        /// <summary>
+        /// The handler is always called first; the error is rethrown afterwards only when
+        /// RestartDecorator treats it as fatal.
+        /// </summary>
+        private static void ValidateDecorator(IDirectoryInfo param, Exception visitor, Action<IDirectoryInfo, Exception, string> util)
+        {
+            string text;
+            if (visitor is UnauthorizedAccessException)
+            {
+                text = string.Format(LR.ScanAccessDeniedExceptionMessageFormat, param.FullName);
+            }
+            else if (visitor is CoreException)
+            {
+                text = visitor.Message;
+            }
+            else
+            {
+                text = string.Format(LR.ScanIoExceptionMessageFormat, param.FullName);
+            }
+            util(param, visitor, text);
+            if (RestartDecorator(visitor))
+            {
+                visitor.Throw();
+            }
+        }
+
+        private async Task<IFileInfo[]> FlushDecorator(IDirectoryInfo instance, string ord, string res, bool wantpol2, bool isvisitor3, DateTime? connection4, CancellationToken selection5)
+        {
+            // FlushDecorator arguments map as: wantpol2 is the caller's skip-already-transferred
+            // flag, isvisitor3 is the folder's include flag. When skipping is off, or the whole
+            // folder is to be included, every filtered file is returned without consulting
+            // markers.
+            var fileInfos = await Task<IFileInfo[]>.Run(() => EnableDecorator(() => instance.EnumerateFiles("*")), selection5);
+
+            // Both patterns are rebuilt for every file and a null pattern throws here. The date
+            // test keeps a file when either its creation or last-write time is strictly later than
+            // the cutoff, so a file stamped exactly at the cutoff is dropped.
+            fileInfos = fileInfos.Where(fileInfo => new Regex(ord, RegexOptions.IgnoreCase).IsMatch(fileInfo.Name) && !new Regex(res, RegexOptions.IgnoreCase).IsMatch(fileInfo.Name) && (!connection4.HasValue || fileInfo.CreationTimeUtc > connection4 || fileInfo.LastWriteTimeUtc > connection4)).ToArray();
+
+            var g = fileInfos.Where(RevertDecorator);
+
+            if (!wantpol2 || isvisitor3)
+            {
+                fileInfos = g.ToArray();
+            }
+            else
+            {
+                // Markers are looked up by name among the files of the same folder. ToDictionary
+                // throws on duplicate names, which would end the scan of this folder through the
+                // caller's catch.
+                var dict = fileInfos.Where(SelectDecorator).ToDictionary(fi => fi.Name);
+
+                fileInfos = g.Where(fi =>
+                    {
+                        try
+                        {
+                            var path = ManageDecorator(fi.Name);
+                            if (dict.ContainsKey(path))
+                            {
+                                var metaFile = dict[path];
+                                if (HasValidFileMigrationMetadata(fi, metaFile))
+                                {
+                                    // A file is skipped only when its marker exists and matches;
+                                    // any error while checking is logged and the file is kept, so
+                                    // failures lean towards transferring again.
+                                    return false;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            customerBridge.Warn(ex.ToStringWithoutStackTrace(DescriptorConfiguration.SelectConsumer(19946) + fi.FullName + DescriptorConfiguration.SelectConsumer(11096)));
+                        }
+                        return true;
+                    }).ToArray();
+            }
+            return fileInfos;
+        }
+
+        public async Task ScanDirectoriesAsync(IDirectoryInfo[] task, string map, string util, Func<IDirectoryInfo, IFileInfo[], IDirectoryInfo[], bool> def2, bool movevis3, DateTime? ivk4, Action<IDirectoryInfo, Exception, string> config5, CancellationToken token6)
+        {
+            var directories = task;
+            foreach (var directory in directories)
+            {
+                await CountDecorator(directory, map, util, def2, movevis3, ivk4, config5, token6);
+            }
+        }
+
+        internal static bool SelectDecorator(IFileInfo instance)
+        {
+            return instance.Name.EndsWith(DescriptorConfiguration.SelectConsumer(13426), StringComparison.OrdinalIgnoreCase);
+        }
+
+        internal static bool RevertDecorator(IFileInfo last)
+        {
+            return !last.Name.EndsWith(DescriptorConfiguration.SelectConsumer(13426), StringComparison.OrdinalIgnoreCase)
+                   && !last.Name.EndsWith(DescriptorConfiguration.SelectConsumer(13402), StringComparison.OrdinalIgnoreCase);
+        }
+
+
+
+        private async Task CountDecorator(IDirectoryInfo item, string selection, string role, Func<IDirectoryInfo, IFileInfo[], IDirectoryInfo[], bool> var12, bool iscont3, DateTime? first4, Action<IDirectoryInfo, Exception, string> first5, CancellationToken cfg6)
+        {
+            var currentDirectoryFullName = item.FullName;
+
+            // With skipping off, every folder counts as included. With skipping on, only folders
+            // whose marker is missing or stale are included.
+            var include = !iscont3;
+
+            // An excluded folder is skipped along with its whole subtree, before cancellation is
+            // checked.
+            if (_RequestBridge != null && _RequestBridge.IsMatch(currentDirectoryFullName))
+            {
+                customerBridge.Info(DescriptorConfiguration.SelectConsumer(20056) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                return;
+            }
+
+            cfg6.ThrowIfCancellationRequested();
+
+            // Without subdirectory scanning, the shared empty array stands in and no folder-marker
+            // check is made, so include stays at its initial value.
+            IDirectoryInfo[] directories = m_PublisherBridge;
+            if (item.IncludeSubdirectories)
+            {
+                try
+                {
+                    directories = await Task<IDirectoryInfo[]>.Run(() => EnableDecorator(() => item.EnumerateDirectories("*")), cfg6) ?? m_PublisherBridge;
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20198) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                    return;
+                }
+                catch (OperationCanceledException)
+                {
+                    customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20296));
+                    return;
+                }
+                catch (Exception ex)
+                {
+                    ex = SetupDecorator(currentDirectoryFullName, ex);
+                    ValidateDecorator(item, ex, first5);
+                    return;
+                }
+
+                try
+                {
+                    if (iscont3)
+                    {
+                        include = !HasValidFolderMigrationMetadata(currentDirectoryFullName);
+                    }
+                }
+                catch (FileNotFoundException)
+                {
+                    // A missing marker file means the folder has not been transferred, so it is
+                    // included. Other errors leave include as it was.
+                    include = true;
+                }
+                catch
+                {
+                    customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20362) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                }
+            }
+
+            IFileInfo[] fi;
+            try
+            {
+                fi = await FlushDecorator(item, selection, role, iscont3, include, first4, cfg6);
+            }
+            catch (DirectoryNotFoundException)
+            {
+                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20198) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                return;
+            }
+            catch (FileNotFoundException)
+            {
+                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20470) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                return;
+            }
+            catch (OperationCanceledException)
+            {
+                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20572));
+                return;
+            }
+            catch (Exception ex)
+            {
+                ex = SetupDecorator(currentDirectoryFullName, ex);
+                ValidateDecorator(item, ex, first5);
+                return;
+            }
+
+            // The callback runs only if there is something to report, and its false result stops
+            // descent into the subfolders. Recursion is sequential and depth-first.
+            if ((include || fi.Length > 0 || directories.Length > 0) && var12.Invoke(item, fi, directories))
+            {
+                foreach (var directory in directories)
+                {
+                    await CountDecorator(directory, selection, role, var12, iscont3, first4, first5, cfg6);
+                }
+            }
+        }
+    }
+}
