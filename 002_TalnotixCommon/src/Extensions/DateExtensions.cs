@@ -93,9 +93,8 @@ namespace Talnotix.Common.Extensions
         {
             // Values of unspecified kind are treated as local time by ToUniversalTime.
             var dateTime = date.ToUniversalTime();
-            // Formatting uses the current culture, unlike parsing, which uses the invariant
-            // culture.
-            return dateTime.ToString(includeMilliseconds ? Rfc8601DateLongFormat : Rfc8601DateShortFormat);
+            // Formatting uses the invariant culture, as parsing does.
+            return dateTime.ToString(includeMilliseconds ? Rfc8601DateLongFormat : Rfc8601DateShortFormat, CultureInfo.InvariantCulture);
         }
 
         public static DateTime ToWindowsDateTime(this DateTime value)

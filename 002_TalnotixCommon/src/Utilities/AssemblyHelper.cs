@@ -15,7 +15,6 @@ public static class AssemblyHelper
 
     public static int GetRevision()
     {
-        // Despite the method name, this returns the build part of the file version.
-        return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileBuildPart;
+        return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FilePrivatePart;
     }
 }

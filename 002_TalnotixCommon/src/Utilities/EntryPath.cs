@@ -49,10 +49,10 @@ public class EntryPath
     private static readonly char[] m_MaskSpecialChars = { '*', '?', '|' };
 
     /// <summary>
-    /// Недопустимые в именах объектов символы (кроме "*" и "?"), разделяющие маски.
+    /// Недопустимые в именах объектов символы Windows (кроме "*" и "?"), разделяющие маски на любой платформе.
     /// </summary>
     private static readonly char[] m_MaskSeparators =
-        Path.GetInvalidFileNameChars().Except(['*', '?']).ToArray();
+        Enumerable.Range(0, 32).Select(static c => (char)c).Concat(['"', '<', '>', '|', ':', '\\', '/']).ToArray();
 
     /// <summary>
     /// Инициализирует новый экземпляр класса <see cref="EntryPath"/>.

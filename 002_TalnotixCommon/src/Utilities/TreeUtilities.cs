@@ -14,7 +14,7 @@ namespace Talnotix.Common.Utilities
         /// <param name="root">Tree root</param>
         /// <param name="next">Delegate returning all children by parent</param>
         /// <returns>All tree nodes</returns>
-        public static IEnumerable<T> FlattenBfs<T>(T root, Func<T, IEnumerable<T>> next)
+        public static IEnumerable<T> FlattenBfs<T>(this T root, Func<T, IEnumerable<T>> next)
         {
             // A null root is enqueued as a node and passed to next.
             return FlattenBfs(new[] { root }, next);
@@ -27,7 +27,7 @@ namespace Talnotix.Common.Utilities
         /// <param name="roots">Tree roots</param>
         /// <param name="next">Delegate returning all children by parent</param>
         /// <returns>All tree nodes</returns>
-        public static IEnumerable<T> FlattenBfs<T>(IEnumerable<T> roots, Func<T, IEnumerable<T>> next)
+        public static IEnumerable<T> FlattenBfs<T>(this IEnumerable<T> roots, Func<T, IEnumerable<T>> next)
         {
             if (roots == null)
             {

@@ -229,8 +229,9 @@ namespace Talnotix.Common.Utilities
                         // Older strings may omit the .NET and culture fields, so these are null
                         // when absent.
                         dotNetVersion = systemInfos.Length > i ? systemInfos[i++] : null;
-                        // When the .NET part carries its "NDP" half, this picks that field rather
-                        // than the culture.
+                        // The .NET part built on Windows carries a second "NDP" field.
+                        if (systemInfos.Length > i && systemInfos[i].StartsWith("NDP ", StringComparison.Ordinal))
+                            dotNetVersion += ";" + systemInfos[i++];
                         cultureName = systemInfos.Length > i ? systemInfos[i] : null;
                         componentName = match.Groups[4].Value.Trim();
                         if (string.IsNullOrEmpty(componentName))
@@ -240,10 +241,12 @@ namespace Talnotix.Common.Utilities
                         }
                         else
                         {
-                            var index = componentName.IndexOf('/');
+                            // The component is "name/version", or "name=version" as GenerateDriveUserAgent writes it.
+                            var index = componentName.IndexOfAny(new[] { '/', '=' });
                             if (index > 0)
                             {
                                 var componentVersionString = componentName.Substring(index + 1);
+                                componentName = componentName.Substring(0, index);
                                 var lastDotIndex = componentVersionString.LastIndexOf('.');
                                 componentVersion = componentVersionString.Length - lastDotIndex > 6
                                     ? componentVersionString.Substring(0, lastDotIndex)

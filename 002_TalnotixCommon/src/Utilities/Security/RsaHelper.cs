@@ -45,11 +45,12 @@ namespace Talnotix.Common.Utilities.Security
                         | X509KeyStorageFlags.Exportable
                         | X509KeyStorageFlags.PersistKeySet);
 
-            // The cast needs an RSA key held by a CryptoAPI provider. The hash name must match the
-            // one VerifyRsaSignature uses, or valid signatures fail to verify.
-            return ((RSACryptoServiceProvider)cer.PrivateKey).SignData(
+            // The hash name must match the one VerifyRsaSignature uses, or valid signatures fail
+            // to verify.
+            return cer.GetRSAPrivateKey().SignData(
                     messageToSign,
-                    CryptoConfig.MapNameToOID(MapperSchemaWatcher.EnableService(6924))
+                    new HashAlgorithmName(MapperSchemaWatcher.EnableService(6924)),
+                    RSASignaturePadding.Pkcs1
             );
         }
 
@@ -83,10 +84,11 @@ namespace Talnotix.Common.Utilities.Security
 
             // Only the public key is needed here; a signature that does not match returns false
             // instead of throwing.
-            return ((RSACryptoServiceProvider)cer.PublicKey.Key).VerifyData(
+            return cer.GetRSAPublicKey().VerifyData(
                 signedMessage, 
-                CryptoConfig.MapNameToOID(MapperSchemaWatcher.EnableService(6924))
-                , signatureToVerify);
+                signatureToVerify,
+                new HashAlgorithmName(MapperSchemaWatcher.EnableService(6924))
+                , RSASignaturePadding.Pkcs1);
         }
     }
 }
