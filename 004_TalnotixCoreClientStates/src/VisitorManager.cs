@@ -12,7 +12,6 @@ using Talnotix.Common.WebApi.Client;
 using Talnotix.Core.Client.Polices;
 using Talnotix.Core.Contracts;
 using Talnotix.Core.Contracts.Model.Account;
-using Talnotix.Core.Contracts.Model.Ad;
 using Talnotix.Core.Contracts.Model.Drive;
 using Talnotix.Core.Contracts.Model.Io;
 using Talnotix.Core.Contracts.Model.Login;
@@ -594,6 +593,7 @@ namespace Talnotix.Core.Client.States
 
 		public Task<ShareLinkUrlInfo> CreateShareLinkUrlAsync(CreateShareLinkUrlRequest v)
 		{
+			v.Validate();
 			return InvokeApiAsync<ShareLinkUrlInfo>(GetApiUrl(SetterManager.StopVisitor(3638)), HttpMethod.Post, okStatusCodes, v);
 		}
 

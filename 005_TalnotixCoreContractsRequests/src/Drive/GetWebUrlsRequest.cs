@@ -1,0 +1,6 @@
+namespace Talnotix.Core.Contracts.Requests.Drive
+{
+    public class GetWebUrlsRequest
+    {
+    }
+}

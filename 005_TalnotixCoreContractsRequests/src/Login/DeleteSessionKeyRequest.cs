@@ -1,0 +1,15 @@
+using System;
+
+namespace Talnotix.Core.Contracts.Requests.Login
+{
+    public class DeleteSessionKeyRequest
+    {
+        public string AccessKeyId { get; set; }
+
+        public void Validate()
+        {
+            if (string.IsNullOrEmpty(AccessKeyId))
+                throw new ArgumentException("The access key id is empty.", nameof(AccessKeyId));
+        }
+    }
+}
