@@ -429,14 +429,14 @@ namespace Talnotix.Common.Windows
             var count = 0;
             if (!ForgotFacade(IntPtr.Zero, 0, 1, ref ptr, ref count))
             {
-                // A failed enumeration returns null, while a successful call with an empty or null
-                // result throws; callers must handle both.
-                return null;
+                // A failed enumeration throws, while a successful call with an empty or null
+                // result returns null; callers must handle both.
+                throw ListProducerPolicy.ComputeFacade("WTSEnumerateProcesses failed.");
             }
 
             if (count == 0 || ptr == IntPtr.Zero)
             {
-                throw ListProducerPolicy.ComputeFacade("WTSEnumerateProcesses failed.");
+                return null;
             }
 
             var procs = new List<ProcessDescription>(count);

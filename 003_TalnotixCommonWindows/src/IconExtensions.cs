@@ -1,0 +1,19 @@
+using System.Drawing;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+namespace Talnotix.Common.Windows
+{
+    public static class IconExtensions
+    {
+        /// <summary>
+        /// The icon as a WPF image.
+        /// </summary>
+        public static ImageSource ToImageSource(this Icon icon)
+        {
+            return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
+    }
+}
