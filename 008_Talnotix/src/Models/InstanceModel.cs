@@ -188,9 +188,9 @@ namespace Talnotix.Models {
             };
             // Handlers are attached before the host gets its child and before anything can
             // navigate, so no event is missed.
-            _RegistryBridge.SetupBridge(rule);
+            _RegistryBridge.UserAgent = rule;
             _RegistryBridge.DocumentCompleted += IncludeBridge;
-            _RegistryBridge.SelectBridge(PostBridge);
+            _RegistryBridge.NavigateError += PostBridge;
             _RegistryBridge.Navigating += ViewBridge;
             modelBridge.Child = _RegistryBridge;
 
@@ -427,7 +427,7 @@ namespace Talnotix.Models {
             try
             {
                 _RegistryBridge.DocumentCompleted -= IncludeBridge;
-                _RegistryBridge.RevertBridge(PostBridge);
+                _RegistryBridge.NavigateError -= PostBridge;
                 _RegistryBridge.Navigating -= ViewBridge;
                 //Освобождаем управляемые ресурсы
                 _RegistryBridge.Dispose();

@@ -92,11 +92,11 @@ namespace Talnotix.Tools.DataTransfer
 
         public static void RegisterServices(Dispatcher uiDispatcher)
         {
-            Container.RegisterInstance<IDialogService>(new DialogService(uiDispatcher));
+            Container.RegisterInstance<IDialogService>(new ValueVisitorMap(uiDispatcher));
             Container.RegisterInstance<IProjectService>(new ProjectService());
             // 1024 * 1024 * 64 is 67,108,864 bytes.
-            Container.RegisterInstance<ITalnotixService>(new TalnotixService(1024 * 1024 * 64));
-            Container.RegisterInstance<IDiskService>(new DiskService(ConfigurationHelper.ReadString(DescriptorConfiguration.SelectConsumer(1252))));
+            Container.RegisterInstance<ITalnotixService>(new StubBridge(1024 * 1024 * 64));
+            Container.RegisterInstance<IDiskService>(new AuthenticationBridge(ConfigurationHelper.ReadString(DescriptorConfiguration.SelectConsumer(1252))));
             if (!_Verified)
             {
                 _Verified = true;

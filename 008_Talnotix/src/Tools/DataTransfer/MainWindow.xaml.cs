@@ -4,7 +4,7 @@ using Talnotix.Common.Windows;
 
 namespace Talnotix.Tools.DataTransfer
 {
-	public class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+	public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
 	{
 		/// <summary>
 		/// Services are resolved before InitializeComponent because the handlers wired while the
@@ -74,30 +74,6 @@ namespace Talnotix.Tools.DataTransfer
 		private readonly ViewModel.MainViewModel _viewModel;
 
 		private readonly string _projectFilePath;
-		internal System.Windows.Controls.PasswordBox proxyPasswordTextBox;
-
-		internal System.Windows.Controls.TextBox loginIdTextBox;
-
-		internal System.Windows.Controls.PasswordBox passwordTextBox;
-
-		internal System.Windows.Controls.TreeView sourceTreeView;
-
-		internal System.Windows.Controls.TreeView destinationTreeView;
-
-		internal System.Windows.Controls.ComboBox maximumBandwidthComboBox;
-
-		internal System.Windows.Controls.TabControl dataTransferTabControl;
-
-		internal System.Windows.Controls.DataGrid pendingDataGrid;
-
-		internal System.Windows.Controls.DataGrid transferredDataGrid;
-
-		internal System.Windows.Controls.DataGrid ignoredDataGrid;
-
-		internal System.Windows.Controls.DataGrid failedDataGrid;
-
-		private bool _contentLoaded;
-
 		private void DestinationTreeView_SelectedItemChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<object> e)
 		{
 			// Selecting any item that is not a folder entry, or clearing the selection, sets the
@@ -155,88 +131,6 @@ namespace Talnotix.Tools.DataTransfer
 			}
 		}
 
-		[System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-
-			_contentLoaded = true;
-			var resourceLocator = new System.Uri(Pools.DescriptorConfiguration.SelectConsumer(1620), System.UriKind.Relative);
-			System.Windows.Application.LoadComponent(this, resourceLocator);
-		}
-
-		[System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			// Each connection ID matches an element in the window markup, so the IDs must stay in
-			// step with the XAML.
-			switch (connectionId)
-			{
-			case 1:
-				((MainWindow)target).Closing += Window_Closing;
-				((MainWindow)target).Loaded += Window_Loaded;
-				return;
-			case 2:
-				((System.Windows.Controls.Button)target).Click += LogoutButton_Click;
-				return;
-			case 3:
-				proxyPasswordTextBox = (System.Windows.Controls.PasswordBox)target;
-				proxyPasswordTextBox.PasswordChanged += ProxyPasswordTextBox_PasswordChanged;
-				return;
-			case 4:
-				loginIdTextBox = (System.Windows.Controls.TextBox)target;
-				loginIdTextBox.TextChanged += LoginIdTextBox_TextChanged;
-				return;
-			case 5:
-				passwordTextBox = (System.Windows.Controls.PasswordBox)target;
-				passwordTextBox.PasswordChanged += PasswordTextBox_PasswordChanged;
-				return;
-			case 6:
-				sourceTreeView = (System.Windows.Controls.TreeView)target;
-				return;
-			case 7:
-				((System.Windows.Controls.MenuItem)target).Click += ReloadSourceMenuItem_Click;
-				return;
-			case 8:
-				destinationTreeView = (System.Windows.Controls.TreeView)target;
-				destinationTreeView.SelectedItemChanged += DestinationTreeView_SelectedItemChanged;
-				return;
-			case 9:
-				((System.Windows.Controls.MenuItem)target).Click += ReloadDestinationMenuItem_Click;
-				return;
-			case 10:
-				((System.Windows.Controls.Label)target).MouseDown += ProblemLabel_MouseDown;
-				return;
-			case 11:
-				((System.Windows.Controls.Label)target).MouseDown += ProblemLabel_MouseDown;
-				return;
-			case 12:
-				maximumBandwidthComboBox = (System.Windows.Controls.ComboBox)target;
-				return;
-			case 13:
-				dataTransferTabControl = (System.Windows.Controls.TabControl)target;
-				return;
-			case 14:
-				pendingDataGrid = (System.Windows.Controls.DataGrid)target;
-				return;
-			case 15:
-				transferredDataGrid = (System.Windows.Controls.DataGrid)target;
-				return;
-			case 16:
-				ignoredDataGrid = (System.Windows.Controls.DataGrid)target;
-				return;
-			case 17:
-				failedDataGrid = (System.Windows.Controls.DataGrid)target;
-				return;
-			default:
-				_contentLoaded = true;
-				return;
-			}
-		}
-
 		static MainWindow() => Log = Common.Log.Logger.Get();
 
 		/// <summary>
@@ -263,9 +157,7 @@ namespace Talnotix.Tools.DataTransfer
 			if (_viewModel.Scan.IsScanning)
 			{
 				Log.Info(Pools.DescriptorConfiguration.SelectConsumer(1842));
-				// A running scan is stopped by stepping back rather than through a dedicated stop
-				// command.
-				_viewModel.Scan.GoPreviousCommand.Execute(null);
+				_viewModel.Scan.StopScanCommand.Execute(null);
 			}
 		}
 	}

@@ -88,9 +88,9 @@ namespace Talnotix.Tools.DataTransfer
                 // were not caught, it would surface in the async void handler and could end the
                 // process.
                 logger.Error(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(448), generalEx);
-                // This call happens off the UI thread, so it depends on the dialog service
-                // switching to the window's dispatcher itself.
-                App.Container.GetInstance<IDialogService>().ShowMessageForException(this, generalEx);
+                // This runs off the UI thread, and a message box owned by this window must be shown
+                // on the window's thread.
+                Dispatcher.Invoke(() => App.Container.GetInstance<IDialogService>().ShowMessageForException(this, generalEx));
             }
         }
     }

@@ -157,13 +157,13 @@ namespace Talnotix.Tools.DataTransfer
         /// </summary>
         /// <param name="sender">The parameter is not used</param>
         /// <param name="result">The login result</param>
-        private void OnLoginCompleted(object sender, Talnotix.Collections.RuleErrorCollection result)
+        private void OnLoginCompleted(object sender, Talnotix.Tools.DataTransfer.Watchers.BaseBridge result)
         {
-            if (result.InstantiateSingleton() == Talnotix.Collections.ConnectionModes.Failed || result.InstantiateSingleton() == Talnotix.Collections.ConnectionModes.Error)
+            if (result.PublishBridge() == Talnotix.Collections.ConnectionModes.Failed || result.PublishBridge() == Talnotix.Collections.ConnectionModes.Error)
             {
                 // A null text from the result falls back to the generic connection-failed message,
                 // so the dialog never shows an empty message.
-                var message = result.QuerySingleton() ?? Talnotix.Tools.DataTransfer.Properties.LR.SsoConnectionFailed;
+                var message = result.InterruptBridge() ?? Talnotix.Tools.DataTransfer.Properties.LR.SsoConnectionFailed;
                 // The error dialog is modal and owned by this window, so Close below waits until
                 // the user dismisses it.
                 App.Container.GetInstance<IDialogService>().ShowMessage(this, message, Talnotix.Tools.DataTransfer.Properties.LR.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);

@@ -10,7 +10,7 @@ namespace Talnotix.Tools.DataTransfer.Annotations
     /// Path helpers that treat the separator read from configuration and the backslash as equal
     /// when searching, but convert between them in explicit directions.
     /// </summary>
-    class ValueBridge
+    static class ValueBridge
     {
         private static readonly char _Separator = Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(2386)[0];
         private static readonly char[] m_SplitSeparators = new[] { _Separator };
@@ -134,7 +134,7 @@ namespace Talnotix.Tools.DataTransfer.Annotations
             return path;
         }
 
-        public static string[] RunDecorator(string path)
+        public static string[] RunDecorator(this string path)
         {
             // Empty entries are dropped, so doubled or trailing separators add no extra levels.
             var arr = path.Split(m_SplitSeparators, StringSplitOptions.RemoveEmptyEntries);
@@ -150,7 +150,7 @@ namespace Talnotix.Tools.DataTransfer.Annotations
             })).ToArray();
         }
 
-        public static string WriteDecorator(string asset, string map, string res)
+        public static string WriteDecorator(this string asset, string map, string res)
         {
             if (string.IsNullOrEmpty(map))
             {
@@ -185,7 +185,7 @@ namespace Talnotix.Tools.DataTransfer.Annotations
             return map + ns;
         }
 
-        public static string DefineDecorator(string res)
+        public static string DefineDecorator(this string res)
         {
             return System.IO.Path.GetFileName(res);
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 namespace Talnotix.Tools.DataTransfer.Controls
@@ -85,6 +86,18 @@ namespace Talnotix.Tools.DataTransfer.Controls
 
             // Descendants are set before the item itself.
             item.IsChecked = isChecked;
+        }
+
+        /// <summary>
+        /// True when the item and all its loaded descendants give the same value, which must also equal the given state
+        /// unless that is null.
+        /// </summary>
+        public static bool CheckTreeViewItemsHaveSameState<T, TState>(this ExtendedTreeViewItem<T> item, TState state, Func<ExtendedTreeViewItem<T>, TState> selector)
+        {
+            var first = selector(item);
+            if (state != null && !Equals(first, state))
+                return false;
+            return item.Items.OfType<ExtendedTreeViewItem<T>>().All(i => i.CheckTreeViewItemsHaveSameState(first, selector));
         }
     }
 }

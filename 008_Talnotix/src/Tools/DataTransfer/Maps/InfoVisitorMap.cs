@@ -116,7 +116,7 @@ namespace Talnotix.Tools.DataTransfer.Maps
                         // A name conflict means another writer created the same folder between the
                         // lookup and this call; that case is ignored and the ID is read again
                         // below.
-                        directoryId = _DescriptorDecorator.CreateFolderAsync(request, map3).Result.Id;
+                        directoryId = _DescriptorDecorator.CreateFolderAsync(request, map3).GetAwaiter().GetResult().Id;
                     }
                     catch (NameConflictCoreException) { /* No-op */ }
                 }

@@ -101,7 +101,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
             {
                 try
                 {
-                    Directory.GetAccessControl(config);
+                    new DirectoryInfo(config).GetAccessControl();
                     a = ivk;
                 }
                 catch (UnauthorizedAccessException ex)

@@ -231,7 +231,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
 
                         updateFileStatusAction(
                             item,
-                            DataTransferFileStatus.Completed,
+                            DataTransferFileStatus.Transferred,
                             null
                         );
                     }
@@ -245,7 +245,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
 
                         updateFileStatusAction(
                             item,
-                            DataTransferFileStatus.Warning,
+                            DataTransferFileStatus.Ignored,
                             LR.FileStatusMessageDuplicate
                         );
                     }
@@ -373,7 +373,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
 
                                 updateFileStatusAction(
                                     item,
-                                    DataTransferFileStatus.Warning,
+                                    DataTransferFileStatus.Ignored,
                                     LR.FileStatusMessageDuplicate
                                 );
                             }
@@ -485,13 +485,13 @@ namespace Talnotix.Tools.DataTransfer.Mocks
                     }
                 }
 
-                // Completed is set only while the item still reads Transferring, so a Warning
+                // Transferred is set only while the item still reads Transferring, so Ignored
                 // recorded for a duplicate keeps that status.
                 if (item.Status == DataTransferFileStatus.Transferring)
                 {
                     updateFileStatusAction(
                         item,
-                        DataTransferFileStatus.Completed,
+                        DataTransferFileStatus.Transferred,
                         null
                     );
                 }
@@ -506,7 +506,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
 
                 updateFileStatusAction(
                     item,
-                    DataTransferFileStatus.Warning,
+                    DataTransferFileStatus.Ignored,
                     LR.FileStatusMessageDuplicate
                 );
             }

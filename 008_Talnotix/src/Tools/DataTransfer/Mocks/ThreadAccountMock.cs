@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
@@ -55,6 +56,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
 
         #endregion
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string UserAgent
         {
             get
@@ -82,7 +84,9 @@ namespace Talnotix.Tools.DataTransfer.Mocks
             }
         }
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string ProxyUserName { get => proxyUserName; set => proxyUserName = value; }
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string ProxyPassword { get => proxyPassword; set => proxyPassword = value; }
 
         /// <summary>

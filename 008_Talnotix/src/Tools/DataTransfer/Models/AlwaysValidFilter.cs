@@ -3,6 +3,7 @@ using System.Linq;
 using Talnotix.Common.Extensions;
 using Talnotix.Common.Log;
 using Talnotix.Core.Contracts.Utilities;
+using Talnotix.Tools.DataTransfer.Annotations;
 using Talnotix.Tools.DataTransfer.Contracts;
 using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Properties;
@@ -79,7 +80,7 @@ namespace Talnotix.Tools.DataTransfer.Models
 
         public bool IsPathTooDeep(string fileOrFolderPath, string sourceDirPath)
         {
-            string relativePath = PathExtensions.GetRelativePath(fileOrFolderPath, sourceDirPath, DestinationPath);
+            string relativePath = ValueBridge.ReadDecorator(fileOrFolderPath, sourceDirPath, DestinationPath);
             // A null or empty relative path stops the scan with an exception instead of reporting
             // a problem.
             if (string.IsNullOrEmpty(relativePath))
@@ -97,7 +98,7 @@ namespace Talnotix.Tools.DataTransfer.Models
 
         public bool CalculateTreeDepth(IDirectoryInfo directory)
         {
-            string relativePath = PathExtensions.GetRelativePath(directory.FullName, directory.BaseDirectoryPath, DestinationPath);
+            string relativePath = ValueBridge.ReadDecorator(directory.FullName, directory.BaseDirectoryPath, DestinationPath);
             if (string.IsNullOrEmpty(relativePath))
             {
                 throw new InvalidOperationException(LR.ScanSourceProblemPathsNotRelativeMessage + directory.FullName + LR.PathsSeparator + directory.BaseDirectoryPath + LR.PathsSeparator + DestinationPath + LR.PathCannotBeEmpty);

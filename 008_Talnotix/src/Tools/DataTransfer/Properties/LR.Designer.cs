@@ -826,5 +826,47 @@ namespace Talnotix.Tools.DataTransfer.Properties {
                 return ResourceManager.GetString("Warning", resourceCulture);
             }
         }
+        
+        public static string ProfileFileIsMisformattedOrMissingData {
+            get {
+                return ResourceManager.GetString("ProfileFileIsMisformattedOrMissingData", resourceCulture);
+            }
+        }
+        
+        public static string ScanSourceProblemPathsNotRelativeMessage {
+            get {
+                return ResourceManager.GetString("ScanSourceProblemPathsNotRelativeMessage", resourceCulture);
+            }
+        }
+        
+        public static string PathsSeparator {
+            get {
+                return ResourceManager.GetString("PathsSeparator", resourceCulture);
+            }
+        }
+        
+        public static string PathCannotBeEmpty {
+            get {
+                return ResourceManager.GetString("PathCannotBeEmpty", resourceCulture);
+            }
+        }
+        
+        public static string ScanSourceProblemInvalidFileNameMessagePrefix {
+            get {
+                return ResourceManager.GetString("ScanSourceProblemInvalidFileNameMessagePrefix", resourceCulture);
+            }
+        }
+        
+        public static string ScanSourceProblemInvalidFileNameMessageSuffix {
+            get {
+                return ResourceManager.GetString("ScanSourceProblemInvalidFileNameMessageSuffix", resourceCulture);
+            }
+        }
+        
+        public static string LogoutButtonTitle {
+            get {
+                return ResourceManager.GetString("LogoutButtonTitle", resourceCulture);
+            }
+        }
     }
 }

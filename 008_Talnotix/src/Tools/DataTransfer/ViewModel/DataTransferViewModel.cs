@@ -305,7 +305,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             FailedFiles = new FastObservableCollection<DataTransferItemViewModel>();
             // The counts, progress, estimate and title are all derived from the four lists, so any
             // change to any list raises all of them.
-            NotifyCollectionChangedEventHandler onCollectionChange = (o, n) => { OnPropertyChanged("TotalFiles"); OnPropertyChanged("EstimatedTime"); OnPropertyChanged("WindowTitle"); };
+            NotifyCollectionChangedEventHandler onCollectionChange = (o, n) => { OnPropertyChanged("TotalFiles"); OnPropertyChanged("TotalProgress"); OnPropertyChanged("EstimatedTime"); OnPropertyChanged("WindowTitle"); };
             PendingFiles.CollectionChanged += onCollectionChange;
             TransferredFiles.CollectionChanged += onCollectionChange;
             IgnoredFiles.CollectionChanged += onCollectionChange;
@@ -327,7 +327,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             _diskService = diskService;
             _talnotixService = talnotixService;
 
-            GoPreviousCommand = new RelayCommand(a => _stepController.GoPrevious());
+            GoPreviousCommand = new RelayCommand(a => _stepController.GoPrevious(), a => !IsTransferring);
         }
 
         public void Reset()
@@ -494,7 +494,9 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                     // Sizes below zero are not added to the total. A zero-byte file adds nothing.
                     if (result.Status == DataTransferFileStatus.Transferred && result.FileSize >= 0) // Empty files add no weight.
                     {
-                        TransferredDataSize += result.FileSize;
+                        // Transfers run in parallel, so the sum is added atomically.
+                        Interlocked.Add(ref _transferredDataSize, result.FileSize);
+                        OnPropertyChanged("ReadableTransferredDataSize");
                     }
 
                     DisplayFiles(result);

@@ -2,7 +2,6 @@ using Talnotix.Common.ApiProfile.Model;
 using Talnotix.Common.Extensions;
 using Talnotix.Common.Log;
 using Talnotix.Common.Utilities;
-using Talnotix.Common.Windows.Extensions;
 using Talnotix.Core.Contracts.Exceptions;
 using Talnotix.Core.Contracts.Model.Drive;
 using Talnotix.Drive.UI.Contracts.Model;
@@ -191,7 +190,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         private void LoadProfile()
         {
-            string filename = m_DialogService.BrowserForFile(m_Window, LR.BrowseForDriveProfile, Contract.FileDialogFilterProfiles, Contract.FileDialogFileTypeProfiles);
+            string filename = m_DialogService.BrowserForFile(m_Window, LR.BrowseForDriveProfile, Contract.FileDialogFileTypeProfiles, Contract.FileDialogFilterProfiles);
             if (string.IsNullOrEmpty(filename))
             {
                 return;

@@ -3,7 +3,7 @@ using Talnotix.Common.Log;
 using Talnotix.Common.Utilities;
 using Talnotix.Core.Contracts.Exceptions;
 using Talnotix.Drive.UI.Contracts;
-using Talnotix.Models;
+using Talnotix.Tools.DataTransfer.Models;
 using Talnotix.Tools.DataTransfer.Annotations;
 using Talnotix.Tools.DataTransfer.Contracts;
 using Talnotix.Tools.DataTransfer.Model;
@@ -30,7 +30,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         private readonly IDiskService mService;
         private readonly FastObservableCollection<DataTransferItemViewModel> outputFiles;
         private readonly int mSupportedFileCount;
-        private readonly TaskBridge mFellowManager;
+        private readonly AlwaysValidFilter mFellowManager;
 
         private bool _ScanWarningAlreadyShown = false;
         public bool ScanWarningAlreadyShown
@@ -67,7 +67,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             set
             {
                 _MaximumFileSize = value;
-                // Passed on to the TaskBridge, which serves as the validator for scans and
+                // Passed on to the AlwaysValidFilter, which serves as the validator for scans and
                 // restored problems.
                 mFellowManager.MaximumFileSize = value;
             }
@@ -269,7 +269,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         public ScanViewModel()
         {
-            mFellowManager = new TaskBridge();
+            mFellowManager = new AlwaysValidFilter();
             StartScanCommand = new RelayCommand(StartScan, CanStartScan);
             StopScanCommand = new RelayCommand(StopScan, CanStopScan);
             ResetIncludeFileMask = new RelayCommand(ResetIncludeFileMaskToDefault, CanResetIncludeFileMask);

@@ -537,10 +537,10 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 // failure, is logged and gives null.
                 using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(59)))
                 {
-                    EnumerationResponse a = await m_FactoryDecorator.EnumerateFileSystemEntriesAsync(new EnumerateFileSystemEntriesRequest() {FolderId = item.Entity.Id, Type = FileSystemEnumerationType.Files}, cts.Token);
+                    EnumerationResponse a = await m_FactoryDecorator.EnumerateFileSystemEntriesAsync(new EnumerateFileSystemEntriesRequest() {FolderId = item.Entity.Id, Type = FileSystemEnumerationType.FolderOnly}, cts.Token);
 
-                    // Cast throws if an entry is not a FolderEntry, and that is caught below. The
-                    // ordinal sort keeps the order stable and independent of culture.
+                    // Only folders are listed, so every entry is a FolderEntry. The ordinal sort
+                    // keeps the order stable and independent of culture.
                     return a.Entries.Cast<FolderEntry>().OrderBy(i => i.Name, StringComparer.Ordinal).ToArray();
                 }
             }
@@ -701,6 +701,8 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             {
                 Path = path;
             }
+
+            public override string ToString() => Path;
         }
 
         public class ViewModelEntity

@@ -1,0 +1,54 @@
+using System.IO;
+using Talnotix.Common.Extensions;
+using Talnotix.Tools.DataTransfer.Contracts;
+using Talnotix.Tools.DataTransfer.ViewModel;
+
+namespace Talnotix.Tools.DataTransfer
+{
+    /// <summary>
+    /// Keeps the state of the four wizard steps in the project file. Load and Save run on a pool thread under the
+    /// processing window, so the view models are called on the UI thread.
+    /// </summary>
+    internal class ProjectService : IProjectService
+    {
+        /// <summary>
+        /// The project file: each step's own serialized state.
+        /// </summary>
+        private class ProjectFile
+        {
+            public string Login { get; set; }
+
+            public string SourceDestination { get; set; }
+
+            public string Scan { get; set; }
+
+            public string DataTransfer { get; set; }
+        }
+
+        /// <summary>
+        /// A missing project file loads nothing. Login goes first: setting its login id reloads the destination tree,
+        /// which the source and destination step then restores.
+        /// </summary>
+        public void Load(string projectPath, MainViewModel mainViewModel)
+        {
+            if (!File.Exists(projectPath))
+                return;
+
+            var project = File.ReadAllText(projectPath).FromJson<ProjectFile>();
+            App.RunInUIThread(() => mainViewModel.Login.Deserialize(project?.Login));
+            App.RunInUIThread(() => mainViewModel.SourceDestination.Deserialize(project?.SourceDestination));
+            App.RunInUIThread(() => mainViewModel.Scan.Deserialize(project?.Scan));
+            App.RunInUIThread(() => mainViewModel.DataTransfer.Deserialize(project?.DataTransfer));
+        }
+
+        public void Save(string projectPath, MainViewModel mainViewModel)
+        {
+            var project = new ProjectFile();
+            App.RunInUIThread(() => project.Login = mainViewModel.Login.Serialize());
+            App.RunInUIThread(() => project.SourceDestination = mainViewModel.SourceDestination.Serialize());
+            App.RunInUIThread(() => project.Scan = mainViewModel.Scan.Serialize());
+            App.RunInUIThread(() => project.DataTransfer = mainViewModel.DataTransfer.Serialize());
+            File.WriteAllText(projectPath, project.ToJson());
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Windows.Controls;
+using System.Web;
+using Talnotix.Collections;
+using Talnotix.Containers;
+using Talnotix.Filter;
+using Talnotix.Models;
+using Talnotix.Tools.DataTransfer.Annotations;
+using Talnotix.Tools.DataTransfer.Watchers;
+
+namespace Talnotix.Tools.DataTransfer.Serialization
+{
+    /// <summary>
+    /// The single sign-on controller over the embedded browser. The identity provider ends the login by sending the
+    /// browser to a page whose query holds <c>loginId</c>, <c>accessKeyId</c> and <c>secretAccessKey</c> (success)
+    /// or <c>error</c> (failure). Success raises the success handlers; a failure, and every navigation error the
+    /// browser reports, raises the completion handlers.
+    /// </summary>
+    internal class ItemAttributeSerializer : InstanceModel
+    {
+        public delegate void ComposerConsumer(object sender, BaseBridge e);
+
+        public delegate void TestsConsumer(object sender, CallbackObjectFilter e);
+
+        private readonly string m_LoginFailedMessage;
+        private ComposerConsumer m_Completed;
+        private TestsConsumer m_Succeeded;
+
+        /// <param name="forceWebBasedSso">Log in through the web page only. This tool has no local sign-on, so the
+        /// login always goes through the page.</param>
+        public ItemAttributeSerializer(UIElementCollection host, MockBridge messages, string loginFailedMessage, string userAgent,
+            bool forceWebBasedSso, bool allowScheme)
+            : base(host, messages, userAgent, true, true, "SSO login", allowScheme)
+        {
+            m_LoginFailedMessage = loginFailedMessage;
+            RunBridge(OnPageLoaded);
+            StartBridge((sender, e) => m_Completed?.Invoke(this, e));
+        }
+
+        /// <summary>
+        /// Adds a handler of the login's end without success.
+        /// </summary>
+        public void ViewSingleton(ComposerConsumer handler)
+        {
+            m_Completed += handler;
+        }
+
+        /// <summary>
+        /// Adds a handler of the successful login.
+        /// </summary>
+        public void LoginSingleton(TestsConsumer handler)
+        {
+            m_Succeeded += handler;
+        }
+
+        private void OnPageLoaded(object sender, EventSingletonContainer e)
+        {
+            var query = HttpUtility.ParseQueryString(e.DestroyBridge().Query);
+            if (query["accessKeyId"] != null && query["secretAccessKey"] != null)
+            {
+                m_Succeeded?.Invoke(this, new CallbackObjectFilter(query["loginId"], query["accessKeyId"], query["secretAccessKey"]));
+            }
+            else if (query["error"] != null)
+            {
+                m_Completed?.Invoke(this, new BaseBridge(ConnectionModes.Failed, m_LoginFailedMessage));
+            }
+        }
+    }
+}

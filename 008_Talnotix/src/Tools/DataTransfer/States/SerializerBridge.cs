@@ -1,0 +1,27 @@
+namespace Talnotix.Tools.DataTransfer.States
+{
+    /// <summary>
+    /// The monitoring payload of an upload: the offset in the file of the part being sent, which the progress adds
+    /// to the bytes read of the part.
+    /// </summary>
+    public class SerializerBridge
+    {
+        private long m_Offset;
+
+        /// <summary>
+        /// Sets the offset of the part being sent.
+        /// </summary>
+        public void ForgotBridge(long offset)
+        {
+            m_Offset = offset;
+        }
+
+        /// <summary>
+        /// The offset of the part being sent.
+        /// </summary>
+        public long LoginBridge()
+        {
+            return m_Offset;
+        }
+    }
+}
