@@ -176,9 +176,7 @@ namespace Talnotix.Stubs.CoreApiServer
 
         private FileEntry Upload(HttpRequest request, string parentId, string fileId, string parentVersionId, byte[] body)
         {
-            var md5 = request.Headers["Content-MD5"].ToString();
-            if (md5.Length > 0 && md5 != Convert.ToBase64String(CoreApiServer.Store.Md5(body)))
-                throw new Failure(HttpStatusCode.BadRequest, "BadRequest", "The content does not match its MD5.");
+            CheckMd5(request, body);
             DateTime? Time(int id) => DateTime.TryParse(request.Headers[StopVisitor(id)].ToString(), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var t) ? t : (DateTime?)null;
             return Save(fileId, parentVersionId, parentId, Encoding.UTF8.GetString(Convert.FromBase64String(request.Headers[StopVisitor(2708)].ToString())),
                 body, Time(2766), Time(2804), Time(2850));
@@ -224,9 +222,7 @@ namespace Talnotix.Stubs.CoreApiServer
         {
             if (!m_Store.UploadSessions.TryGetValue(versionId ?? string.Empty, out var session))
                 throw new Failure(HttpStatusCode.NotFound, "NotFound", "No such upload.");
-            var md5 = request.Headers["Content-MD5"].ToString();
-            if (md5.Length > 0 && md5 != Convert.ToBase64String(CoreApiServer.Store.Md5(body)))
-                throw new Failure(HttpStatusCode.BadRequest, "BadRequest", "The part does not match its MD5.");
+            CheckMd5(request, body);
             session.Parts[partNumber] = body;
             return new UploadFilePartResult { PartNumber = partNumber, ETag = Convert.ToBase64String(CoreApiServer.Store.Md5(body)) };
         }
@@ -240,6 +236,13 @@ namespace Talnotix.Stubs.CoreApiServer
                 throw new Failure(HttpStatusCode.BadRequest, "BadRequest", "The parts do not add up to the file size.");
             m_Store.UploadSessions.Remove(versionId);
             return Save(session.FileId, session.ParentVersionId, session.ParentId, session.Name, content, session.CreationTime, session.LastModifiedTime, session.LastAccessTime);
+        }
+
+        private static void CheckMd5(HttpRequest request, byte[] body)
+        {
+            var md5 = request.Headers["Content-MD5"].ToString();
+            if (md5.Length > 0 && md5 != Convert.ToBase64String(CoreApiServer.Store.Md5(body)))
+                throw new Failure(HttpStatusCode.BadRequest, "BadRequest", "The content does not match its MD5.");
         }
 
         private CoreApiServer.Store.Folder GetFolder(string folderId)

@@ -35,19 +35,25 @@ namespace Talnotix.Tools.DataTransfer
                 return;
 
             var project = File.ReadAllText(projectPath).FromJson<ProjectFile>();
-            App.RunInUIThread(() => mainViewModel.Login.Deserialize(project?.Login));
-            App.RunInUIThread(() => mainViewModel.SourceDestination.Deserialize(project?.SourceDestination));
-            App.RunInUIThread(() => mainViewModel.Scan.Deserialize(project?.Scan));
-            App.RunInUIThread(() => mainViewModel.DataTransfer.Deserialize(project?.DataTransfer));
+            App.RunInUIThread(() =>
+            {
+                mainViewModel.Login.Deserialize(project?.Login);
+                mainViewModel.SourceDestination.Deserialize(project?.SourceDestination);
+                mainViewModel.Scan.Deserialize(project?.Scan);
+                mainViewModel.DataTransfer.Deserialize(project?.DataTransfer);
+            });
         }
 
         public void Save(string projectPath, MainViewModel mainViewModel)
         {
-            var project = new ProjectFile();
-            App.RunInUIThread(() => project.Login = mainViewModel.Login.Serialize());
-            App.RunInUIThread(() => project.SourceDestination = mainViewModel.SourceDestination.Serialize());
-            App.RunInUIThread(() => project.Scan = mainViewModel.Scan.Serialize());
-            App.RunInUIThread(() => project.DataTransfer = mainViewModel.DataTransfer.Serialize());
+            ProjectFile project = null;
+            App.RunInUIThread(() => project = new ProjectFile
+            {
+                Login = mainViewModel.Login.Serialize(),
+                SourceDestination = mainViewModel.SourceDestination.Serialize(),
+                Scan = mainViewModel.Scan.Serialize(),
+                DataTransfer = mainViewModel.DataTransfer.Serialize()
+            });
             File.WriteAllText(projectPath, project.ToJson());
         }
     }

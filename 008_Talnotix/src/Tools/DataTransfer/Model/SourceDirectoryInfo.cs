@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 
@@ -8,7 +7,7 @@ namespace Talnotix.Tools.DataTransfer.Model
     /// A local source folder. Its subfolders carry its <see cref="IncludeSubdirectories"/> and
     /// <see cref="BaseDirectoryPath"/>, which the scan descends and builds relative paths with.
     /// </summary>
-    public class SourceDirectoryInfo : IDirectoryInfo
+    public class SourceDirectoryInfo : SourceFileSystemInfo, IDirectoryInfo
     {
         private readonly DirectoryInfo m_Info;
 
@@ -18,6 +17,7 @@ namespace Talnotix.Tools.DataTransfer.Model
         }
 
         public SourceDirectoryInfo(DirectoryInfo info)
+            : base(info)
         {
             m_Info = info;
             IncludeSubdirectories = true;
@@ -26,36 +26,6 @@ namespace Talnotix.Tools.DataTransfer.Model
         public bool IncludeSubdirectories { get; set; }
 
         public string BaseDirectoryPath { get; set; }
-
-        public string Name => m_Info.Name;
-
-        public string FullName => m_Info.FullName;
-
-        public DateTime CreationTimeUtc
-        {
-            get => m_Info.CreationTimeUtc;
-            set => m_Info.CreationTimeUtc = value;
-        }
-
-        public DateTime LastAccessTimeUtc
-        {
-            get => m_Info.LastAccessTimeUtc;
-            set => m_Info.LastAccessTimeUtc = value;
-        }
-
-        public DateTime LastWriteTimeUtc
-        {
-            get => m_Info.LastWriteTimeUtc;
-            set => m_Info.LastWriteTimeUtc = value;
-        }
-
-        public bool Exists => m_Info.Exists;
-
-        public FileAttributes Attributes
-        {
-            get => m_Info.Attributes;
-            set => m_Info.Attributes = value;
-        }
 
         public IDirectoryInfo[] EnumerateDirectories(string searchPattern = "*")
         {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 
 namespace Talnotix.Tools.DataTransfer.Model
@@ -6,45 +5,21 @@ namespace Talnotix.Tools.DataTransfer.Model
     /// <summary>
     /// A local source file.
     /// </summary>
-    public class SourceFileInfo : IFileInfo
+    public class SourceFileInfo : SourceFileSystemInfo, IFileInfo
     {
         private readonly FileInfo m_Info;
 
         public SourceFileInfo(string path)
+            : this(new FileInfo(path))
         {
-            m_Info = new FileInfo(path);
+        }
+
+        private SourceFileInfo(FileInfo info)
+            : base(info)
+        {
+            m_Info = info;
         }
 
         public long Length => m_Info.Length;
-
-        public string Name => m_Info.Name;
-
-        public string FullName => m_Info.FullName;
-
-        public DateTime CreationTimeUtc
-        {
-            get => m_Info.CreationTimeUtc;
-            set => m_Info.CreationTimeUtc = value;
-        }
-
-        public DateTime LastAccessTimeUtc
-        {
-            get => m_Info.LastAccessTimeUtc;
-            set => m_Info.LastAccessTimeUtc = value;
-        }
-
-        public DateTime LastWriteTimeUtc
-        {
-            get => m_Info.LastWriteTimeUtc;
-            set => m_Info.LastWriteTimeUtc = value;
-        }
-
-        public bool Exists => m_Info.Exists;
-
-        public FileAttributes Attributes
-        {
-            get => m_Info.Attributes;
-            set => m_Info.Attributes = value;
-        }
     }
 }
