@@ -45,7 +45,7 @@ namespace Talnotix.Common.IO
         {
             var read = BaseStream.Read(buffer, offset, count);
             Position += read;
-            if (read == 0 && count > 0)
+            if (read == 0)
             {
                 if (m_Completed)
                     return 0;
