@@ -118,7 +118,7 @@ namespace Talnotix.Tests
         [Fact]
         public void SecondLauncherRefusesWhileOneRuns()
         {
-            using (var first = Start(0, 3, "s416", m_Package))
+            using (var first = Start(0, 5, "s416", m_Package))
             {
                 while (InstallerArguments == null && !first.HasExited)
                     Thread.Sleep(50);

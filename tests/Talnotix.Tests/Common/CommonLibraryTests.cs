@@ -74,8 +74,9 @@ namespace Talnotix.Tests.Common
             Assert.Equal("user", encrypted.Name);
             Assert.NotEqual("pass", encrypted.Password);
             Assert.Equal("pass", encrypted.DecryptProperties(key).Password);
-            // A value that does not decrypt becomes null.
-            Assert.Null(encrypted.DecryptProperties(Enumerable.Repeat((byte)1, 32).ToArray()).Password);
+            // A value that does not decrypt (an IV and a broken block) becomes null.
+            encrypted.Password = new byte[20].ToBase64();
+            Assert.Null(encrypted.DecryptProperties(key).Password);
         }
 
         [Fact]
