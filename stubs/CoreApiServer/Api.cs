@@ -100,7 +100,8 @@ namespace Talnotix.Stubs.CoreApiServer
                     ApiClient.ComputeSignature(secret, context.Request.Method, target, context.Request.Headers["Date"].ToString()) != authorization.Substring(separator + 1))
                     throw new Failure(HttpStatusCode.Unauthorized, "Unauthorized", "The access key or its signature is not valid.");
 
-                var second = DateTime.UtcNow.AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
+                var now = DateTime.UtcNow;
+                var second = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
                 m_Requests.TryGetValue(keyId, out var counter);
                 counter = counter.Second == second ? (second, counter.Count + 1) : (second, 1);
                 m_Requests[keyId] = counter;
@@ -171,21 +172,19 @@ namespace Talnotix.Stubs.CoreApiServer
         {
             var parent = GetWritableFolder(parentId);
             CheckName(parent.Id, request?.Name);
-            return m_Store.ToEntry(m_Store.AddFolder(parent.Id, request.Name, request.CreationTime));
+            return m_Store.ToEntry(m_Store.AddFolder(parent.Id, request.Name));
         }
 
         private FileEntry Upload(HttpRequest request, string parentId, string fileId, string parentVersionId, byte[] body)
         {
             CheckMd5(request, body);
-            DateTime? Time(int id) => DateTime.TryParse(request.Headers[StopVisitor(id)].ToString(), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var t) ? t : (DateTime?)null;
-            return Save(fileId, parentVersionId, parentId, Encoding.UTF8.GetString(Convert.FromBase64String(request.Headers[StopVisitor(2708)].ToString())),
-                body, Time(2766), Time(2804), Time(2850));
+            return Save(fileId, parentVersionId, parentId, Encoding.UTF8.GetString(Convert.FromBase64String(request.Headers[StopVisitor(2708)].ToString())), body);
         }
 
         /// <summary>
         /// A new file in the parent, or a new version of the file when its current version is the parent version.
         /// </summary>
-        private FileEntry Save(string fileId, string parentVersionId, string parentId, string name, byte[] content, DateTime? created, DateTime? modified, DateTime? accessed)
+        private FileEntry Save(string fileId, string parentVersionId, string parentId, string name, byte[] content)
         {
             if (content.Length > m_Store.MaximumFileSize)
                 throw new Failure(HttpStatusCode.BadRequest, "FileTooLarge", "The file is too large.");
@@ -193,13 +192,13 @@ namespace Talnotix.Stubs.CoreApiServer
             {
                 var parent = GetWritableFolder(parentId);
                 CheckName(parent.Id, name);
-                return m_Store.ToEntry(m_Store.AddFile(parent.Id, name, content, created, modified, accessed));
+                return m_Store.ToEntry(m_Store.AddFile(parent.Id, name, content));
             }
             var file = GetFile(fileId);
             GetWritableFolder(file.ParentId);
             if (parentVersionId != null && file.Versions.Last().VersionId != parentVersionId)
                 throw new Failure(HttpStatusCode.Conflict, "VersionConflict", "The file has a newer version.");
-            m_Store.AddVersion(file, content, created, modified, accessed);
+            m_Store.AddVersion(file, content);
             return m_Store.ToEntry(file);
         }
 
@@ -212,8 +211,7 @@ namespace Talnotix.Stubs.CoreApiServer
             var versionId = CoreApiServer.Store.NewId();
             m_Store.UploadSessions[versionId] = new CoreApiServer.Store.UploadSession
             {
-                ParentId = parentId, FileId = fileId, ParentVersionId = request.ParentVersionId, Name = request.Name, FileSize = request.FileSize,
-                CreationTime = request.CreationTime, LastModifiedTime = request.LastModifiedTime, LastAccessTime = request.LastAccessTime
+                ParentId = parentId, FileId = fileId, ParentVersionId = request.ParentVersionId, Name = request.Name, FileSize = request.FileSize
             };
             return new MultipartFileUploadSession { VersionId = versionId };
         }
@@ -235,7 +233,7 @@ namespace Talnotix.Stubs.CoreApiServer
             if (content.Length != session.FileSize)
                 throw new Failure(HttpStatusCode.BadRequest, "BadRequest", "The parts do not add up to the file size.");
             m_Store.UploadSessions.Remove(versionId);
-            return Save(session.FileId, session.ParentVersionId, session.ParentId, session.Name, content, session.CreationTime, session.LastModifiedTime, session.LastAccessTime);
+            return Save(session.FileId, session.ParentVersionId, session.ParentId, session.Name, content);
         }
 
         private static void CheckMd5(HttpRequest request, byte[] body)

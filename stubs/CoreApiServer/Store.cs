@@ -14,14 +14,12 @@ namespace Talnotix.Stubs.CoreApiServer
         public sealed class Folder
         {
             public string Id, ParentId, Name;
-            public DateTime? CreationTime, LastModifiedTime, LastAccessTime;
         }
 
         public sealed class Version
         {
             public string VersionId;
             public byte[] Content;
-            public DateTime? CreationTime, LastModifiedTime, LastAccessTime;
         }
 
         public sealed class File
@@ -37,7 +35,6 @@ namespace Talnotix.Stubs.CoreApiServer
         {
             public string ParentId, FileId, ParentVersionId, Name;
             public long FileSize;
-            public DateTime? CreationTime, LastModifiedTime, LastAccessTime;
             public readonly SortedDictionary<int, byte[]> Parts = new SortedDictionary<int, byte[]>();
         }
 
@@ -69,9 +66,9 @@ namespace Talnotix.Stubs.CoreApiServer
         public void Import(string directory, string parentId = Constants.RootFolderId)
         {
             foreach (var sub in Directory.GetDirectories(directory))
-                Import(sub, AddFolder(parentId, Path.GetFileName(sub), null).Id);
+                Import(sub, AddFolder(parentId, Path.GetFileName(sub)).Id);
             foreach (var file in Directory.GetFiles(directory))
-                AddFile(parentId, Path.GetFileName(file), System.IO.File.ReadAllBytes(file), null, null, null);
+                AddFile(parentId, Path.GetFileName(file), System.IO.File.ReadAllBytes(file));
         }
 
         public bool NameTaken(string parentId, string name)
@@ -80,24 +77,24 @@ namespace Talnotix.Stubs.CoreApiServer
                 || Files.Values.Any(f => f.ParentId == parentId && string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
-        public Folder AddFolder(string parentId, string name, DateTime? time)
+        public Folder AddFolder(string parentId, string name)
         {
-            var folder = new Folder { Id = NewId(), ParentId = parentId, Name = name, CreationTime = time, LastModifiedTime = time, LastAccessTime = time };
+            var folder = new Folder { Id = NewId(), ParentId = parentId, Name = name };
             Folders[folder.Id] = folder;
             return folder;
         }
 
-        public File AddFile(string parentId, string name, byte[] content, DateTime? created, DateTime? modified, DateTime? accessed)
+        public File AddFile(string parentId, string name, byte[] content)
         {
             var file = new File { Id = NewId(), ParentId = parentId, Name = name };
-            AddVersion(file, content, created, modified, accessed);
+            AddVersion(file, content);
             Files[file.Id] = file;
             return file;
         }
 
-        public void AddVersion(File file, byte[] content, DateTime? created, DateTime? modified, DateTime? accessed)
+        public void AddVersion(File file, byte[] content)
         {
-            file.Versions.Add(new Version { VersionId = NewId(), Content = content, CreationTime = created, LastModifiedTime = modified, LastAccessTime = accessed });
+            file.Versions.Add(new Version { VersionId = NewId(), Content = content });
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Talnotix.Common.IO
 {
@@ -68,14 +67,6 @@ namespace Talnotix.Common.IO
         {
             Thread.Sleep(Delay());
             var read = BaseStream.Read(buffer, offset, count);
-            m_Read += read;
-            return read;
-        }
-
-        public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
-        {
-            await Task.Delay(Delay(), cancellationToken).ConfigureAwait(false);
-            var read = await BaseStream.ReadAsync(buffer, offset, count, cancellationToken).ConfigureAwait(false);
             m_Read += read;
             return read;
         }

@@ -102,10 +102,6 @@ public class EntryPath
         // A relative path is made absolute: "a/b" becomes "/a/b".
         if (path[0] != GoodSeparatorChar)
             path = GoodRootPath + path;
-        // A lone "/" is returned as is so the trailing-slash trim below cannot leave an empty
-        // string.
-        if (path.Length == 1)
-            return path;
         // The regex runs only when a doubled slash is actually present, so most paths avoid it;
         // "//a///b" becomes "/a/b".
         for (var i = path.Length - 2; i >= 0; i--)
@@ -115,6 +111,10 @@ public class EntryPath
                 break;
             }
 
+        // A lone "/" is returned as is so the trailing-slash trim below cannot leave an empty
+        // string.
+        if (path.Length == 1)
+            return path;
         // Only one trailing slash is removed, which is enough because runs were collapsed above:
         // "/a/b/" becomes "/a/b".
         if (path[path.Length - 1] == GoodSeparatorChar)

@@ -25,8 +25,17 @@ namespace Talnotix.Common.Windows.Annotations
             var process = Process.Start(info);
             if (process == null)
                 return null;
-            if (startInfo.StartWithBelowNormalPriority && !process.HasExited)
-                process.PriorityClass = ProcessPriorityClass.BelowNormal;
+            // A child that exits before its priority is set keeps it unchanged.
+            if (startInfo.StartWithBelowNormalPriority)
+            {
+                try
+                {
+                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
+                }
+                catch (InvalidOperationException) when (process.HasExited)
+                {
+                }
+            }
             return new ClientProcess(process, startInfo.CreateJob);
         }
     }

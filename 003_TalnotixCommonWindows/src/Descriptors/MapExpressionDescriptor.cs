@@ -13,7 +13,7 @@ namespace Talnotix.Descriptors
         /// <summary>
         /// The value OpenProcess answers on failure.
         /// </summary>
-        public static IntPtr utilsCode = IntPtr.Zero;
+        public static readonly IntPtr utilsCode = IntPtr.Zero;
 
         /// <summary>
         /// Used as the access mask of OpenProcess: 0x1000 is PROCESS_QUERY_LIMITED_INFORMATION.

@@ -106,6 +106,8 @@ namespace Talnotix.Tests.Common
         public void CloudPathsNormaliseNavigateAndMatch()
         {
             Assert.Equal("/a/b", EntryPath.NormalizePath("a\\b/"));
+            Assert.Equal("/", (string)new EntryPath("//").GetParent());
+            Assert.Equal("/", EntryPath.NormalizePath("\\\\"));
             Assert.Equal("/a", (string)new EntryPath("/a/b").GetParent());
             Assert.True(new EntryPath("/").IsRoot());
             Assert.Equal(new[] { "/", "/a" }, EntryPath.GetAllParents("/a/b").OrderBy(p => p.Length));

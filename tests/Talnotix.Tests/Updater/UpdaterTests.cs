@@ -54,6 +54,7 @@ namespace Talnotix.Tests.Updater
                 Assert.Equal(error, LocalizedStrings.Error);
                 Assert.EndsWith(codeLine, string.Format(LocalizedStrings.MsiErrorCode_1500_1618_Message, 1618));
                 Assert.EndsWith(codeLine.Replace("1618", "42"), string.Format(LocalizedStrings.UpdateFailedMessage, 42));
+                Assert.EndsWith(codeLine.Replace("1618", "1631"), string.Format(LocalizedStrings.MsiErrorCode_1631_Message, 1631));
             }
             finally
             {

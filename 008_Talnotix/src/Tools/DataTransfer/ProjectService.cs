@@ -26,11 +26,13 @@ namespace Talnotix.Tools.DataTransfer
         }
 
         /// <summary>
-        /// A missing project file loads nothing. Login goes first: setting its login id reloads the destination tree,
+        /// A missing project file loads nothing; a folder loads the project file inside it. Login goes first: setting its login id reloads the destination tree,
         /// which the source and destination step then restores.
         /// </summary>
         public void Load(string projectPath, MainViewModel mainViewModel)
         {
+            if (Directory.Exists(projectPath))
+                projectPath = Path.Combine(projectPath, Pools.DescriptorConfiguration.SelectConsumer(1434));
             if (!File.Exists(projectPath))
                 return;
 

@@ -323,6 +323,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 // This is raised once, after the whole cascade, and also when called with null
                 // from CollectionChanged.
                 OnPropertyChanged(nameof(SelectedSourceDirectories));
+                OnPropertyChanged(nameof(SelectedSourcePath));
             }
         }
 
@@ -389,6 +390,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
             SelectedDestinationPath = entity.SelectedDestinationPath;
             OnPropertyChanged(nameof(SelectedSourceDirectories));
+            OnPropertyChanged(nameof(SelectedSourcePath));
             OnPropertyChanged(nameof(SelectedDestinationPath));
         }
 
