@@ -26,8 +26,8 @@ namespace Talnotix.Tools.DataTransfer
         }
 
         /// <summary>
-        /// A missing project file loads nothing; a folder loads the project file inside it. Login goes first: setting its login id reloads the destination tree,
-        /// which the source and destination step then restores.
+        /// A missing project file loads nothing; a folder loads the project file inside it. Login goes first: setting
+        /// its login id reloads the destination tree, which the source and destination step then restores.
         /// </summary>
         public void Load(string projectPath, MainViewModel mainViewModel)
         {
