@@ -317,7 +317,9 @@ namespace Talnotix.Common.Windows
                                         throw new InvalidOperationException("rgAffectedApps shoud not be null.");
                                     }
 
-                                    foreach (var rgAffectedApp in rpi)
+                                    // Only the entries the call filled are read; a holder that
+                                    // exited since the size query leaves the rest empty.
+                                    foreach (var rgAffectedApp in rpi.Take((int)pnProcInfoNeeded))
                                     {
                                         Process process = null;
                                         try

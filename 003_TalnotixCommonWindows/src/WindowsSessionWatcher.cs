@@ -22,6 +22,7 @@ namespace Talnotix.Common.Windows {
         private ErrorDelegate _ErrorEvent;
         private Timer _Checker;
         private WindowsSession[] _LastSessions;
+        private readonly object _CheckLock = new object();
 
         /// <summary>
         /// Occurs when there are changed in the session.
@@ -89,10 +90,11 @@ namespace Talnotix.Common.Windows {
         }
 
         /// <summary>
-        /// Timer callback; ticks can overlap if a check takes longer than the period, and
-        /// _LastSessions is not guarded against that.
+        /// Timer callback; ticks can overlap if a check takes longer than the period, so one check
+        /// runs at a time and a later tick waits for it.
         /// </summary>
         private void CheckSessions(object i) {
+            lock (_CheckLock)
             try {
                 var currentSessions = GetCurrentSessions();
 
@@ -254,17 +256,13 @@ namespace Talnotix.Common.Windows {
         }
 
         private void FireError(Exception ex) {
-            // The event is read twice; a handler removed between the test and the call can cause a
-            // NullReferenceException.
-            if (_ErrorEvent != null) {
-                _ErrorEvent(this, ex);
-            }
+            // The event is read once, so a handler removed on another thread cannot make it null
+            // between the test and the call.
+            _ErrorEvent?.Invoke(this, ex);
         }
 
         private void FireSessionChanged(WindowsSession? activatedSession) {
-            if (_Event != null) {
-                _Event(this, new SessionChangedEventArgs(activatedSession));
-            }
+            _Event?.Invoke(this, new SessionChangedEventArgs(activatedSession));
         }
 
         private void FreeTimer() {

@@ -1,8 +1,9 @@
 /*
- * Stand-in for the two kernel32.dll functions the Launcher calls (CreateMutexA, GetLastError), for
+ * Stand-in for the two kernel32.dll functions the Launcher declares (CreateMutexA, GetLastError), for
  * machines without Windows. A named mutex is a lock file held with flock in $TMPDIR (or /tmp): the
  * handle is never closed, so the lock stays held until the process exits, as the Launcher expects.
- * A second holder of the same name gets ERROR_ALREADY_EXISTS (183) from GetLastError.
+ * A second holder of the same name gets ERROR_ALREADY_EXISTS (183) from GetLastError, and in errno,
+ * which .NET keeps as the last error of a SetLastError call.
  * Built by 001_ExitCodeTracking/Launcher.csproj as libkernel32.dll.so beside the Launcher.
  */
 #include <errno.h>
@@ -46,8 +47,9 @@ int CreateMutexA(int attributes, int initial_owner, const char *name)
     if (flock(fd, LOCK_EX | LOCK_NB) != 0)
     {
         last_error = errno == EWOULDBLOCK ? ERROR_ALREADY_EXISTS : errno;
+        errno = last_error;
         return fd;
     }
-    last_error = 0;
+    last_error = errno = 0;
     return fd;
 }

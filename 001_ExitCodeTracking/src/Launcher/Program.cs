@@ -17,7 +17,7 @@ namespace Launcher
         private static ExitCodeStore exitCodeStore;
         private static String installerPath;
 
-        [DllImport("kernel32.dll", EntryPoint = "CreateMutexA", CharSet = CharSet.Ansi, BestFitMapping = false)]
+        [DllImport("kernel32.dll", EntryPoint = "CreateMutexA", CharSet = CharSet.Ansi, BestFitMapping = false, SetLastError = true)]
         static extern Int32 CreateMutex(Int32 attributes, Int32 initialOwner, String name);
 
         [DllImport("kernel32.dll", EntryPoint = "GetLastError")]
@@ -149,9 +149,10 @@ namespace Launcher
         private static Boolean TryAcquireSingleInstance(String name)
         {
             CreateMutex(0, -1, StringTable.ir(1288) + name);
-            // GetLastError reads 0 only when this call created the mutex. The handle is never
-            // closed, so the mutex stays held until this process exits.
-            return GetLastError() == 0;
+            // The last error, kept by the runtime right after the call, is 0 only when this call
+            // created the mutex. The handle is never closed, so the mutex stays held until this
+            // process exits.
+            return Marshal.GetLastWin32Error() == 0;
         }
     }
 }

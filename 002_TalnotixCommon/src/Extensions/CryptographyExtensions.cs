@@ -66,7 +66,7 @@ namespace Talnotix.Common.Extensions
                 throw new ArgumentOutOfRangeException("iterations", "Value should be greater than 0.");
             }
 
-            var pdb = new Rfc2898DeriveBytes(password, salt)
+            using var pdb = new Rfc2898DeriveBytes(password, salt)
                       {
                           IterationCount = iterations
                       };
@@ -517,10 +517,10 @@ namespace Talnotix.Common.Extensions
                 var iv = new byte[ivLength];
 
                 // Consumes the leading 16-byte IV, leaving the stream at the start of the
-                // ciphertext, which the crypto stream then reads.
-                encryptedStream.Read(iv,
-                                     0,
-                                     iv.Length);
+                // ciphertext, which the crypto stream then reads; a short read is repeated.
+                encryptedStream.ReadAtLeast(iv,
+                                            iv.Length,
+                                            false);
 
                 aes.IV = iv;
 

@@ -42,7 +42,7 @@ namespace Talnotix.Common.IO
         /// <returns>The number of bytes actually filled.</returns>
         public override int Read(byte[] buffer, int offset, int count)
         {
-            if (!hasStreamsLeft)
+            if (!hasStreamsLeft || count == 0)
                 return 0;
 
             do
@@ -53,8 +53,7 @@ namespace Talnotix.Common.IO
                 Position += result;
 
                 // A zero result marks this stream as finished: it is closed unless leaveOpen, and
-                // the next one is tried. A count of 0 therefore ends the whole chain and closes
-                // every remaining stream.
+                // the next one is tried. A count of 0 returns 0 above and leaves the chain as it is.
                 if (result != 0)
                     return result;
 

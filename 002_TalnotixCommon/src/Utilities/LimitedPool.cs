@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using Talnotix.Shared;
 
@@ -122,10 +123,10 @@ StrategyProduct.VerifyMerchant();
                     m_ValueDisposeAction(res.Value);
                 }
             }
-            else if (!m_Disposed)
+            else if (!m_Disposed && !m_IdleItems.Contains(res))
             {
                 // Live items go back on top of the stack, so Get reuses the most recently returned
-                // item first.
+                // item first. An item disposed twice is pushed only once.
                 m_IdleItems.Push(res);
             }
         }

@@ -248,7 +248,7 @@ namespace Talnotix.Common.Utilities
                                 var componentVersionString = componentName.Substring(index + 1);
                                 componentName = componentName.Substring(0, index);
                                 var lastDotIndex = componentVersionString.LastIndexOf('.');
-                                componentVersion = componentVersionString.Length - lastDotIndex > 6
+                                componentVersion = lastDotIndex >= 0 && componentVersionString.Length - lastDotIndex > 6
                                     ? componentVersionString.Substring(0, lastDotIndex)
                                     : componentVersionString;
                             }

@@ -71,10 +71,10 @@ namespace Talnotix.Collections
 				// Restarting before signing in means a failed sign-in still waits out the full
 				// interval before the next attempt.
 				_reloginStopwatch.Restart();
-				// Clearing the stored token means that, for a caller passing a real token, the
-				// next GetCore sees a different token and builds a new core from the refreshed
-				// credentials.
+				// Clearing the stored token and core means that the next GetCore builds a new core
+				// from the refreshed credentials, whatever token its caller passes.
 				_coreCancellationToken = default(CancellationToken);
+				_core = null;
 				_log.Info(DescriptorConfiguration.SelectConsumer(13304));
 				// This blocks while holding the lock, so other callers wait for the sign-in to
 				// finish.

@@ -16,7 +16,7 @@ namespace Talnotix.Exceptions
                 throw new ArgumentException("Exception message is empty or null.", nameof(exceptionMessage));
             }
 
-            var regex = new Regex(@".*?(\d*) (.*?) ", RegexOptions.IgnoreCase);
+            var regex = new Regex(@".*?(?<time>\d+) (?<unit>.*?) ", RegexOptions.IgnoreCase);
             var match = regex.Match(exceptionMessage);
 
             if (!match.Success)

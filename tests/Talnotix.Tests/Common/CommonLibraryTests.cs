@@ -149,6 +149,12 @@ namespace Talnotix.Tests.Common
 
                 Assert.Equal(2, pool.Get().Value);
                 Assert.Equal(new[] { 1 }, disposed);
+
+                // An item disposed twice goes back once, so no two callers get one value.
+                var twice = pool.Get();
+                twice.Dispose();
+                twice.Dispose();
+                Assert.Equal(1, pool.IdleCount);
             }
         }
 

@@ -62,8 +62,7 @@ namespace Talnotix.Common.Utilities.Security
         {
             int index = 0;
             dataSize = data != null ? data.Length : dataSize;
-            // The body runs before the test, so data must hold at least one byte.
-            do
+            while (index < dataSize)
             {
                 ++i;
                 var t = s[i];
@@ -79,7 +78,7 @@ namespace Talnotix.Common.Utilities.Security
                 }
 
                 ++index;
-            } while (index < dataSize);
+            }
         }
 
         public void Process(byte[] data)

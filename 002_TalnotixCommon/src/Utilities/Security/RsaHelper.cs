@@ -35,19 +35,19 @@ namespace Talnotix.Common.Utilities.Security
             // A null password becomes empty, so the certificate constructor never receives null.
             password = password ?? string.Empty;
 
-            // MachineKeySet puts the private key in the machine key store, PersistKeySet leaves it
-            // there after this object is gone, and Exportable allows it to be exported.
-            X509Certificate2 cer
+            // MachineKeySet puts the private key in the machine key store, only until the
+            // certificate and its key are disposed here, and Exportable allows it to be exported.
+            using X509Certificate2 cer
                 = new X509Certificate2(
                     rawPfxBytes,
                     password,
                     X509KeyStorageFlags.MachineKeySet
-                        | X509KeyStorageFlags.Exportable
-                        | X509KeyStorageFlags.PersistKeySet);
+                        | X509KeyStorageFlags.Exportable);
+            using RSA privateKey = cer.GetRSAPrivateKey();
 
             // The hash name must match the one VerifyRsaSignature uses, or valid signatures fail
             // to verify.
-            return cer.GetRSAPrivateKey().SignData(
+            return privateKey.SignData(
                     messageToSign,
                     new HashAlgorithmName(MapperSchemaWatcher.EnableService(6924)),
                     RSASignaturePadding.Pkcs1

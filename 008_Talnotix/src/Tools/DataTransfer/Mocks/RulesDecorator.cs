@@ -267,8 +267,9 @@ namespace Talnotix.Tools.DataTransfer.Mocks
                         {
                             // Progress is the fraction of the file length covered by the bytes
                             // read plus the value taken from the payload. For example, 4 MB read
-                            // plus 6 MB from the payload on a 20 MB file gives 0.5.
-                            Double progress = (Double)(
+                            // plus 6 MB from the payload on a 20 MB file gives 0.5. An empty file
+                            // counts as whole.
+                            Double progress = fileInfo.Length == 0 ? 1 : (Double)(
                                     status.ReadBytes
                                         + ((SerializerBridge)(Object)status.Payload)
                                             .LoginBridge()

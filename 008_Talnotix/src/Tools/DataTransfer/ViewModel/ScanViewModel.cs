@@ -537,6 +537,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             {
                 Logger.Error("Error", ex);
                 this.StatusMessage = LR.ScanCancelledMessage;
+                this._DialogService.ShowMessageForException(mOwner, ex);
             }
             finally
             {
@@ -655,7 +656,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             }
             // The limit is checked after this directory's files are already added, so ScannedFiles
             // can end up above mSupportedFileCount; the exception propagates out of the scan and
-            // RunScan reports it as cancelled, leaving ScanCompleted false.
+            // RunScan shows its message, leaving ScanCompleted false.
             if (ScannedFiles > mSupportedFileCount)
             {
                 throw new ConflictCoreException(string.Format(LR.ScanFileCountLimitExceededMessageFormat, mSupportedFileCount));

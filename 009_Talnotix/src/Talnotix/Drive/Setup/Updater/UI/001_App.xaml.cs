@@ -9,10 +9,10 @@ namespace Talnotix.Drive.Setup.Updater.UI
     public partial class App : Application
     {
         /// <summary>
-        /// Only the return value of GetLastError is used, not the mutex handle. The handle is never
-        /// closed, so the mutex lives until the process exits.
+        /// Only the last error the runtime keeps after the call is used, not the mutex handle. The
+        /// handle is never closed, so the mutex lives until the process exits.
         /// </summary>
-        [DllImport("kernel32.dll", EntryPoint = "CreateMutexA", CharSet = CharSet.Ansi, BestFitMapping = false)]
+        [DllImport("kernel32.dll", EntryPoint = "CreateMutexA", CharSet = CharSet.Ansi, BestFitMapping = false, SetLastError = true)]
         private static extern int CreateMutex(int p0, int p1, string p2);
 
         [DllImport("kernel32.dll", EntryPoint = "GetLastError")]
@@ -59,7 +59,7 @@ namespace Talnotix.Drive.Setup.Updater.UI
         {
             // Here -1 is passed as the initial-owner flag.
             CreateMutex(0, -1, "Global\\" + name);
-            return GetLastError() == 0;
+            return Marshal.GetLastWin32Error() == 0;
         }
     }
 }
