@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using XU;
 
@@ -9,12 +8,12 @@ namespace ExitCodeTracking
     class ExitCodeStore
     {
         private readonly String exitCodeFilePath;
-        [MethodImpl(MethodImplOptions.NoInlining)]
+
         public ExitCodeStore(String directory)
         {
             this.exitCodeFilePath = Path.Combine(directory, StringTable.ir(0));
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
+
         public Boolean IsAcceptableExitCode(Int32 exitCode)
         {
             // 0, 1641 and 3010 are the Windows Installer codes for success, success with a restart
@@ -29,14 +28,14 @@ namespace ExitCodeTracking
 
             return false;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
+
         public void ReportExitCode(Int32 exitCode)
         {
             // Up to six attempts one second apart, so a briefly locked file does not lose the
             // code.
             Retry(() => File.WriteAllText(this.exitCodeFilePath, exitCode.ToString()), TimeSpan.FromSeconds(1), 5);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
+
         public Int32? ReadExitCode()
         {
             try
@@ -44,7 +43,7 @@ namespace ExitCodeTracking
                 var content = File.ReadAllText(this.exitCodeFilePath);
 
                 // A missing, blank or non-numeric file all read as null.
-                return String.IsNullOrWhiteSpace(content) ? (Int32?)null : Convert.ToInt32(content.Trim());
+                return String.IsNullOrWhiteSpace(content) ? null : Convert.ToInt32(content.Trim());
             }
             catch
             {
@@ -52,7 +51,6 @@ namespace ExitCodeTracking
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Retry(Action action, TimeSpan delay, Int32 retries)
         {
             Int32 attempt = 0;

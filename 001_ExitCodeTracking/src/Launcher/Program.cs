@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using ExitCodeTracking;
 using XU;
@@ -23,7 +22,6 @@ namespace Launcher
         [DllImport("kernel32.dll", EntryPoint = "GetLastError")]
         static extern Int32 GetLastError();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Main(String[] args)
         {
             using (var process = Process.GetCurrentProcess())
@@ -85,7 +83,6 @@ namespace Launcher
             Environment.Exit(1);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RunInstaller(String arguments)
         {
             Log(StringTable.ir(198), StringTable.ir(500) + arguments + StringTable.ir(594));
@@ -118,14 +115,12 @@ namespace Launcher
             Log(StringTable.ir(198), StringTable.ir(962) + String.Format(StringTable.ir(890), stopwatch.Elapsed, exitCode));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void LogUsage(String[] args)
         {
             var message = StringTable.ir(1056) + String.Join(StringTable.ir(1100), args) + StringTable.ir(594) + Environment.NewLine + StringTable.ir(1106);
             Log(StringTable.ir(66), message);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Log(String level, String message, Exception exception = null)
         {
             // Logging failures are swallowed so an unwritable log never stops the install.
@@ -145,7 +140,6 @@ namespace Launcher
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Boolean TryAcquireSingleInstance(String name)
         {
             CreateMutex(0, -1, StringTable.ir(1288) + name);
