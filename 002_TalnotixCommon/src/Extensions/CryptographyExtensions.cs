@@ -13,7 +13,6 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using Talnotix.Common.Attributes;
-using Talnotix.Common.Pools;
 using Talnotix.Common.Utilities.Security;
 
 namespace Talnotix.Common.Extensions
@@ -24,8 +23,8 @@ namespace Talnotix.Common.Extensions
     public static class CryptographyExtensions
     {
         #region "Variables"
-        private static readonly char[] m_ParamRule;
-        private static readonly ConcurrentDictionary<Type, PropertyInfo[]> m_SpecificationRule;
+        private static readonly char[] m_HexChars;
+        private static readonly ConcurrentDictionary<Type, PropertyInfo[]> m_EncryptedProperties;
         #endregion
 
         #region "Constructor"
@@ -37,10 +36,10 @@ namespace Talnotix.Common.Extensions
         {
             // Lookup table of 512 chars, two lowercase hex digits per byte value, so byte b maps
             // to entries 2b and 2b+1; for example 0x1F maps to entries 62 and 63, '1' and 'f'.
-            m_ParamRule         = Enumerable.Range(0, 256).SelectMany(i => i.ToString("x2")).ToArray();
+            m_HexChars          = Enumerable.Range(0, 256).SelectMany(i => i.ToString("x2")).ToArray();
             // Cache of marked properties per runtime type, filled lazily and shared across threads
             // by the property encryption methods.
-            m_SpecificationRule = new ConcurrentDictionary<Type, PropertyInfo[]>();
+            m_EncryptedProperties = new ConcurrentDictionary<Type, PropertyInfo[]>();
         }
         #endregion
 
@@ -93,7 +92,7 @@ namespace Talnotix.Common.Extensions
         {
             using (Crc32 hash = new Crc32())
             {
-                return ReadRule(hash, value, encoding);
+                return ComputeHashString(hash, value, encoding);
             }
         }
 
@@ -123,7 +122,7 @@ namespace Talnotix.Common.Extensions
         {
             using (MD5CryptoServiceProvider hash = new MD5CryptoServiceProvider())
             {
-                return ReadRule(hash, value, encoding);
+                return ComputeHashString(hash, value, encoding);
             }
         }
 
@@ -153,7 +152,7 @@ namespace Talnotix.Common.Extensions
         {
             using (SHA1Managed hash = new SHA1Managed())
             {
-                return ReadRule(hash, value, encoding);
+                return ComputeHashString(hash, value, encoding);
             }
         }
 
@@ -183,7 +182,7 @@ namespace Talnotix.Common.Extensions
         {
             using (SHA256Managed hash = new SHA256Managed())
             {
-                return ReadRule(hash, value, encoding);
+                return ComputeHashString(hash, value, encoding);
             }
         }
 
@@ -213,7 +212,7 @@ namespace Talnotix.Common.Extensions
         {
             using (SHA512Managed sha512 = new SHA512Managed())
             {
-                return ReadRule(sha512, value, encoding);
+                return ComputeHashString(sha512, value, encoding);
             }
         }
 
@@ -232,14 +231,14 @@ namespace Talnotix.Common.Extensions
         /// Hashes the string bytes in the given encoding and returns the digest as lowercase hex,
         /// two characters per byte.
         /// </summary>
-        private static string ReadRule(HashAlgorithm ident,
-                                       string        second,
-                                       Encoding      rule)
+        private static string ComputeHashString(HashAlgorithm hash,
+                                                string        value,
+                                                Encoding      encoding)
         {
-            var vars = ident.ComputeHash(rule.GetBytes(second));
+            var hashBytes = hash.ComputeHash(encoding.GetBytes(value));
 
-            return string.Concat(vars.Select(b => string.Format(@"{0:x2}",
-                                                                b)));
+            return string.Concat(hashBytes.Select(b => string.Format(@"{0:x2}",
+                                                                     b)));
         }
 
         /// <summary>
@@ -264,10 +263,10 @@ namespace Talnotix.Common.Extensions
                 // the second sits just after it.
                 var temp = bytes[i] << 1;
 
-                chars[j]     = m_ParamRule[temp];
+                chars[j]     = m_HexChars[temp];
                 // j is advanced here and again at the end of the loop, so each byte fills two
                 // characters of output.
-                chars[++j] = m_ParamRule[temp + 1];
+                chars[++j] = m_HexChars[temp + 1];
                 i++;
                 j++;
             }
@@ -387,13 +386,13 @@ namespace Talnotix.Common.Extensions
         /// <summary>
         /// Picks the buffer size: 320 KB for seekable streams longer than 320 KB, otherwise 4 KB.
         /// </summary>
-        private static Int32 FillRule(Stream info)
+        private static Int32 GetBufferSize(Stream stream)
         {
             const Int32 normal = 4 * 1024;
-            const Int32 first = 80 * normal;
+            const Int32 large = 80 * normal;
 
             // Streams that cannot seek have no Length, so they always get the small buffer.
-            return info.CanSeek && info.Length > first ? first : normal;
+            return stream.CanSeek && stream.Length > large ? large : normal;
         }
 
         /// <summary>
@@ -425,11 +424,11 @@ namespace Talnotix.Common.Extensions
                     // reads it back; it must come before any ciphertext.
                     outputStream.Write(aes.IV, 0, ivLength);
 
-                    using (var cs = new PrinterProducerPool(outputStream,
-                                                          encryptor,
-                                                          CryptoStreamMode.Write))
+                    using (var cs = new CryptoStream(outputStream,
+                                                     encryptor,
+                                                     CryptoStreamMode.Write))
                     {
-                        var bytes = new Byte[FillRule(plainStream)];
+                        var bytes = new Byte[GetBufferSize(plainStream)];
                         Int32 read;
 
                         while((read = plainStream.Read(bytes, 0, bytes.Length)) != 0)
@@ -526,13 +525,13 @@ namespace Talnotix.Common.Extensions
 
                 using (var decryptor = aes.CreateDecryptor())
                 {
-                    using (var cs = new PrinterProducerPool(encryptedStream,
-                                                          decryptor,
-                                                          CryptoStreamMode.Read))
+                    using (var cs = new CryptoStream(encryptedStream,
+                                                     decryptor,
+                                                     CryptoStreamMode.Read))
                     {
                         // The buffer is sized from the encrypted stream, whose length includes the
                         // IV and padding.
-                        var bytes = new Byte[FillRule(encryptedStream)];
+                        var bytes = new Byte[GetBufferSize(encryptedStream)];
                         Int32 read;
 
                         while((read = cs.Read(bytes, 0, bytes.Length)) != 0)
@@ -635,7 +634,7 @@ namespace Talnotix.Common.Extensions
             return input == null ?
                        null :
                        encryptionKey != null ?
-                           CountRule(input, encryptionKey, false) :
+                           ConvertProperties(input, encryptionKey, false) :
                            input;
         }
 
@@ -654,7 +653,7 @@ namespace Talnotix.Common.Extensions
             return input == null ?
                        null :
                        encryptionKey != null ?
-                           CountRule(input, encryptionKey, true) :
+                           ConvertProperties(input, encryptionKey, true) :
                            input;
         }
 
@@ -662,29 +661,29 @@ namespace Talnotix.Common.Extensions
         /// Encrypts to Base64 text, or decrypts from it when the flag is set. Null and empty values
         /// pass through unchanged.
         /// </summary>
-        private static String QueryRule(String last,
-                                        Byte[] vis,
-                                        Boolean wantcomp)
+        private static String ConvertString(String value,
+                                            Byte[] encryptionKey,
+                                            Boolean decrypt)
         {
-            if(String.IsNullOrEmpty(last))
+            if(String.IsNullOrEmpty(value))
             {
-                return last;
+                return value;
             }
 
             try
             {
                 // Encryption runs UTF-8, AES, then Base64; decryption runs Base64, AES, then
                 // UTF-8.
-                last = !wantcomp ? last.ToUtf8().EncryptWithAes(vis).ToBase64() : last.FromBase64().DecryptWithAes(vis).ToUtf8String();
+                value = !decrypt ? value.ToUtf8().EncryptWithAes(encryptionKey).ToBase64() : value.FromBase64().DecryptWithAes(encryptionKey).ToUtf8String();
             }
             catch(CryptographicException)
             {
                 // A value that fails to decrypt becomes null instead of throwing, so one bad
                 // property does not stop the rest.
-                last = null;
+                value = null;
             }
 
-            return last;
+            return value;
         }
 
         /// <summary>
@@ -692,38 +691,38 @@ namespace Talnotix.Common.Extensions
         /// time, cloneable elements are processed recursively, and other elements are copied over
         /// as they are.
         /// </summary>
-        private static Object FlushRule(Object   first,
-                                        Type     ivk,
-                                        Byte[]   proc,
-                                        Byte[]   first2,
-                                        Boolean  issecond3)
+        private static Object ConvertArray(Object   value,
+                                           Type     type,
+                                           Byte[]   itemEncryptionKey,
+                                           Byte[]   stringEncryptionKey,
+                                           Boolean  decrypt)
         {
-            if(first == null)
+            if(value == null)
             {
                 return null;
             }
 
-            var res = first as String[];
+            var strings = value as String[];
 
-            if(res != null)
+            if(strings != null)
             {
-                var bs = new String[res.Length];
+                var converted = new String[strings.Length];
 
-                for(var i = 0; i < res.Length; i++)
+                for(var i = 0; i < strings.Length; i++)
                 {
                     // Null entries stay null in the new array.
-                    if(res[i] != null)
+                    if(strings[i] != null)
                     {
-                        bs[i] = QueryRule(res[i],
-                                          first2,
-                                          issecond3);
+                        converted[i] = ConvertString(strings[i],
+                                                     stringEncryptionKey,
+                                                     decrypt);
                     }
                 }
 
-                return bs;
+                return converted;
             }
 
-            var arr = first as Array;
+            var arr = value as Array;
 
             // Values that are not arrays give null, which clears the property on the clone.
             if(arr == null)
@@ -732,7 +731,7 @@ namespace Talnotix.Common.Extensions
             }
 
             // For arrays the element type is used; for List<T> it is the generic argument.
-            var ret = Array.CreateInstance(ivk.GetElementType() ?? ivk.GetGenericArguments().First(),
+            var ret = Array.CreateInstance(type.GetElementType() ?? type.GetGenericArguments().First(),
                                            arr.Length);
 
             var j = 0;
@@ -740,7 +739,7 @@ namespace Talnotix.Common.Extensions
             foreach(var arrayItem in arr)
             {
                 ret.SetValue(arrayItem is ICloneable item ?
-                                 CountRule(item, proc, issecond3) :
+                                 ConvertProperties(item, itemEncryptionKey, decrypt) :
                                  arrayItem,
                              j++);
             }
@@ -748,35 +747,34 @@ namespace Talnotix.Common.Extensions
             return ret;
         }
 
-        private static T CountRule<T>(T       config,
-                                      Byte[]  pol,
-                                      Boolean skiptemp) where T : class, ICloneable
+        private static T ConvertProperties<T>(T       input,
+                                              Byte[]  encryptionKey,
+                                              Boolean decrypt) where T : class, ICloneable
         {
-            if(pol == null)
+            if(encryptionKey == null)
             {
                 throw new ArgumentNullException("encryptionKey");
             }
 
-            if(pol.Length != 32)
+            if(encryptionKey.Length != 32)
             {
                 throw new ArgumentException("Encryption key must be 32 bytes", "encryptionKey");
             }
 
-            // The input is cloned once here, and only the clone is written to. Values are read
-            // from the input, so later changes do not feed back into the read.
-            var scheme       = (ICloneable)config;
             // Only properties carrying EncryptedPropertyAttribute are handled. The list is
             // computed once per type and reused.
-            var specification = m_SpecificationRule.GetOrAdd(config.GetType(),
+            var properties = m_EncryptedProperties.GetOrAdd(input.GetType(),
                                                             t => t.GetRuntimeProperties()
                                                                   .Where(p => p.CustomAttributes.Any(ca => ca.AttributeType == typeof(EncryptedPropertyAttribute)))
                                                                   .ToArray());
 
-            var specs = scheme.Clone();
+            // The input is cloned once here, and only the clone is written to. Values are read
+            // from the input, so later changes do not feed back into the read.
+            var clone = input.Clone();
 
-            foreach(var prop in specification)
+            foreach(var prop in properties)
             {
-                var val = prop.GetValue(config);
+                var val = prop.GetValue(input);
 
                 if(val == null)
                 {
@@ -787,17 +785,14 @@ namespace Talnotix.Common.Extensions
 
                 if(pt == typeof(String))
                 {
-                    var storc = val as String;
-                    storc = QueryRule(storc, pol, skiptemp);
-
-                    prop.SetValue(specs, storc);
+                    prop.SetValue(clone, ConvertString(val as String, encryptionKey, decrypt));
                     continue;
                 }
 
                 if(pt.IsArray)
                 {
-                    var ret = FlushRule(val, pt, pol, pol, skiptemp);
-                    prop.SetValue(specs, ret);
+                    var ret = ConvertArray(val, pt, encryptionKey, encryptionKey, decrypt);
+                    prop.SetValue(clone, ret);
                     continue;
                 }
 
@@ -818,28 +813,28 @@ namespace Talnotix.Common.Extensions
                         throw new ArgumentNullException(nameof(mi));
                     }
 
-                    var ret = FlushRule(mi.Invoke(val, null),
-                                        pt,
-                                        pol,
-                                        pol,
-                                        skiptemp);
+                    var ret = ConvertArray(mi.Invoke(val, null),
+                                           pt,
+                                           encryptionKey,
+                                           encryptionKey,
+                                           decrypt);
 
                     var lst = Activator.CreateInstance(pt, ret);
 
-                    prop.SetValue(specs, lst);
+                    prop.SetValue(clone, lst);
                 }
                 else
                 {
                     // Other reference types are processed recursively only when cloneable;
                     // otherwise the clone keeps the value it got from Clone.
-                    if(val is ICloneable ti)
+                    if(val is ICloneable cloneable)
                     {
-                        prop.SetValue(specs, CountRule(ti, pol, skiptemp));
+                        prop.SetValue(clone, ConvertProperties(cloneable, encryptionKey, decrypt));
                     }
                 }
             }
 
-            return (T)specs;
+            return (T)clone;
         }
         #endregion
     }

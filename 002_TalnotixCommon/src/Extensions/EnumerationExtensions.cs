@@ -11,7 +11,7 @@ namespace Talnotix.Common.Extensions
 {
     public static class EnumerationExtensions
     {
-        public static IEnumerable<T> PromiseEnum<T>(this IEnumerable<T> enumerable)
+        public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> enumerable)
         {
            // Turns a null sequence into an empty one so callers can enumerate without checking.
            return enumerable ?? Enumerable.Empty<T>();
@@ -21,7 +21,7 @@ namespace Talnotix.Common.Extensions
                                                        System.Func<T, TKey> keySelector)
         {
             // Keeps the first item of each key group, in the order keys first appear.
-            return enumerable.GroupBy(keySelector).Select(grps => grps).Select(e => e.First());
+            return enumerable.GroupBy(keySelector).Select(e => e.First());
         }
 
         public static IEnumerable<T> Concat<T>(params IEnumerable<T>[] enumerables)

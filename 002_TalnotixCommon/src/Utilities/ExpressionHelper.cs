@@ -145,19 +145,19 @@ public static class ExpressionHelper
     public static Dictionary<string, object> PropertyPathsToPropertyValues<T>(T source,
         IEnumerable<string> propertyPaths, Func<PropertyInfo, string, string> propertyNameModifierFunc = null)
     {
-        var currentType = typeof(T);
+        var sourceType = typeof(T);
         var result = new Dictionary<string, object>();
         var builder = new StringBuilder();
         foreach (var propertyPath in propertyPaths)
         {
             object currentSource = source;
-            var currentType2 = currentType;
+            var currentType = sourceType;
             builder.Clear();
             foreach (var propertyName in propertyPath.Split('.'))
             {
                 // Each step uses the runtime type of the current value, so properties declared
                 // only on a derived type resolve.
-                var runtimeProperty = currentType2.GetRuntimeProperty(propertyName);
+                var runtimeProperty = currentType.GetRuntimeProperty(propertyName);
                 builder.Append(propertyNameModifierFunc != null
                     ? propertyNameModifierFunc(runtimeProperty, propertyName)
                     : propertyName);
@@ -167,7 +167,7 @@ public static class ExpressionHelper
                 // A null along the way ends this path, and it is left out of the result.
                 if (currentSource == null)
                     break;
-                currentType2 = currentSource.GetType();
+                currentType = currentSource.GetType();
             }
 
             if (currentSource != null)

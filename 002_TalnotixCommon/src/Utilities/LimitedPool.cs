@@ -112,22 +112,22 @@ StrategyProduct.VerifyMerchant();
             }}
         }
 
-        private void ReturnItem(LimitedPoolItem<T> res)
+        private void ReturnItem(LimitedPoolItem<T> item)
         {
             // The CompareExchange makes the dispose action run at most once per item even if
             // Dispose is called repeatedly.
-            if (m_Disposed || res.IsExpired)
+            if (m_Disposed || item.IsExpired)
             {
-                if (Interlocked.CompareExchange(ref res.disposedFlag, 1, 0) == 0)
+                if (Interlocked.CompareExchange(ref item.disposedFlag, 1, 0) == 0)
                 {
-                    m_ValueDisposeAction(res.Value);
+                    m_ValueDisposeAction(item.Value);
                 }
             }
-            else if (!m_Disposed && !m_IdleItems.Contains(res))
+            else if (!m_Disposed && !m_IdleItems.Contains(item))
             {
                 // Live items go back on top of the stack, so Get reuses the most recently returned
                 // item first. An item disposed twice is pushed only once.
-                m_IdleItems.Push(res);
+                m_IdleItems.Push(item);
             }
         }
     }

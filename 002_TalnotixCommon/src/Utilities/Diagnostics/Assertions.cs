@@ -133,18 +133,18 @@ namespace Talnotix.Common.Utilities.Diagnostics
         /// <summary>
         /// Formats a given message with optional argument parameters
         /// </summary>
-        /// <param name="setup">The message format.</param>
+        /// <param name="format">The message format.</param>
         /// <param name="args">The optional format arguments.</param>
-        private static string InstantiateInfo(string setup, params object[] args)
+        private static string FormatMessage(string format, params object[] args)
         {
             // With no arguments the text is not formatted, so literal braces need no escaping;
             // with arguments, a bad placeholder throws FormatException.
             if (args == null || args.Length == 0)
             {
-                return setup;
+                return format;
             }
 
-            return string.Format(setup, args);
+            return string.Format(format, args);
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Talnotix.Common.Utilities.Diagnostics
                 {
                     BreakIfAttached();
 
-                    throw new InvalidOperationException((InstantiateInfo(formatMessage, args)));
+                    throw new InvalidOperationException((FormatMessage(formatMessage, args)));
                 }
             }
 
@@ -237,7 +237,7 @@ namespace Talnotix.Common.Utilities.Diagnostics
                 if (!condition)
                 {
                     BreakIfAttached();
-                    throw new InvalidOperationException(InstantiateInfo(formatMessage, args));
+                    throw new InvalidOperationException(FormatMessage(formatMessage, args));
                 }
             }
         }
@@ -262,7 +262,7 @@ namespace Talnotix.Common.Utilities.Diagnostics
                 {
                     BreakIfAttached();
 
-                    throw new InvalidOperationException(InstantiateInfo(formatMessage, args));
+                    throw new InvalidOperationException(FormatMessage(formatMessage, args));
                 }
             }
 
