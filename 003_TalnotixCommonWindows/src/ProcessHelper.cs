@@ -1,6 +1,6 @@
 namespace Talnotix.Common.Windows
 {
-    using Talnotix.Common.Windows.Polices;
+    using Talnotix.Common.Extensions;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -10,11 +10,11 @@ namespace Talnotix.Common.Windows
     using System.Security.Principal;
     using System.Text;
     using System.Threading;
-    using static Talnotix.Descriptors.MapExpressionDescriptor;
+    using static Talnotix.Common.Windows.NativeMethods;
 
     /// <summary>
     /// Static helpers over native process, token, Restart Manager and terminal-services calls;
-    /// failures surface as exceptions built by ListProducerPolicy, except where a method says
+    /// failures surface as exceptions built by ExceptionExtensions, except where a method says
     /// otherwise.
     /// </summary>
     public static class ProcessHelper
@@ -29,9 +29,9 @@ namespace Talnotix.Common.Windows
         public static uint GetSessionIdByProcessId(int processId)
         {
             uint sessionId;
-            if (!RateFacade((uint)processId, out sessionId))
+            if (!ProcessIdToSessionId((uint)processId, out sessionId))
             {
-                throw ListProducerPolicy.ComputeFacade(string.Format("GetProcessSessionIdByPid failed. pid={0}", processId));
+                throw ExceptionExtensions.GetExceptionForLastWin32Error(string.Format("GetProcessSessionIdByPid failed. pid={0}", processId));
             }
 
             return sessionId;
@@ -39,12 +39,12 @@ namespace Talnotix.Common.Windows
 
         private static void QueryTokenInformation<T>(
             IntPtr tokenHandle,
-            RegistrySecurityInformation informationClass,
+            TokenInformationClass informationClass,
             Action<T>
                 callback)
                 where T : struct
         {
-            var policyBuffer = new TokenInformationRequest<T>
+            var request = new TokenInformationRequest<T>
             {
                 informationClass = informationClass,
             };
@@ -53,48 +53,48 @@ namespace Talnotix.Common.Windows
             // First call passes a null buffer and zero length only to learn the required size in
             // returnLength; its return value is ignored because it fails by design when the buffer
             // is too small.
-            SetFacade(tokenHandle, policyBuffer.informationClass, IntPtr.Zero, 0, out returnLength);
+            GetTokenInformation(tokenHandle, request.informationClass, IntPtr.Zero, 0, out returnLength);
 
             // A zero size after the probe means the token could not be queried at all, so this is
             // treated as failure rather than an empty result.
             if (returnLength > 0)
             {
-                var methodBuffer = Marshal.AllocHGlobal((int)returnLength);
+                var buffer = Marshal.AllocHGlobal((int)returnLength);
 
                 try
                 {
-                    if (!SetFacade(tokenHandle, policyBuffer.informationClass, methodBuffer, returnLength, out returnLength))
+                    if (!GetTokenInformation(tokenHandle, request.informationClass, buffer, returnLength, out returnLength))
                     {
-                        throw CreateTokenInformationException(ref policyBuffer);
+                        throw CreateTokenInformationException(ref request);
                     }
 
                     // The structure is copied out and handed to the callback while the buffer is
                     // still allocated; any pointers inside it point into this buffer, so the
                     // callback must finish using them before it returns.
-                    callback((T)Marshal.PtrToStructure(methodBuffer, typeof(T)));
+                    callback((T)Marshal.PtrToStructure(buffer, typeof(T)));
                 }
                 finally
                 {
-                    Marshal.FreeHGlobal(methodBuffer);
+                    Marshal.FreeHGlobal(buffer);
                 }
             }
             else
             {
-                throw CreateTokenInformationException(ref policyBuffer);
+                throw CreateTokenInformationException(ref request);
             }
         }
 
         private static IntPtr OpenProcessHandle(int processId)
         {
-            var securityTokenHandle = VisitFacade(AllocationType.Commit, false, processId);
-            // The open call's failure value is compared against utilsCode rather than IntPtr.Zero,
+            var processHandle = OpenProcess(ProcessAccessRights.QueryLimitedInformation, false, processId);
+            // The open call's failure value is compared against NullHandle rather than IntPtr.Zero,
             // so the same sentinel is checked again in UseProcessToken before closing.
-            if (securityTokenHandle == utilsCode)
+            if (processHandle == NullHandle)
             {
-                throw ListProducerPolicy.ComputeFacade(string.Format("Can't open process. pid={0}", processId));
+                throw ExceptionExtensions.GetExceptionForLastWin32Error(string.Format("Can't open process. pid={0}", processId));
             }
 
-            return securityTokenHandle;
+            return processHandle;
         }
 
         /// <summary>
@@ -103,12 +103,12 @@ namespace Talnotix.Common.Windows
         /// </summary>
         private static void UseProcessToken(int processId, Action<IntPtr> action)
         {
-            var securityTokenHandle = OpenProcessHandle(processId);
+            var processHandle = OpenProcessHandle(processId);
 
             var tokenHandle = IntPtr.Zero;
             try
             {
-                if (CalcFacade(securityTokenHandle, TokenRead, out tokenHandle))
+                if (OpenProcessToken(processHandle, TokenRead, out tokenHandle))
                 {
                     action(tokenHandle);
 
@@ -122,40 +122,40 @@ namespace Talnotix.Common.Windows
             {
                 if (tokenHandle != IntPtr.Zero)
                 {
-                    RemoveFacade(tokenHandle);
+                    CloseHandle(tokenHandle);
                 }
 
                 // Guards against closing the failure sentinel; in practice OpenProcessHandle
                 // already throws on that value.
-                if (securityTokenHandle != IntPtr.Zero && securityTokenHandle != utilsCode)
+                if (processHandle != IntPtr.Zero && processHandle != NullHandle)
                 {
-                    RemoveFacade(securityTokenHandle);
+                    CloseHandle(processHandle);
                 }
             }
 
-            throw ListProducerPolicy.ComputeFacade(string.Format("OpenProcessToken failed. pid={0}", processId));
+            throw ExceptionExtensions.GetExceptionForLastWin32Error(string.Format("OpenProcessToken failed. pid={0}", processId));
         }
 
         private static string ConvertSidToString(IntPtr sidPointer)
         {
-            IntPtr assetObserverSidPtr;
+            IntPtr stringSidPtr;
             string result;
-            if (AddFacade(sidPointer, out assetObserverSidPtr))
+            if (ConvertSidToStringSid(sidPointer, out stringSidPtr))
             {
                 try
                 {
-                    result = Marshal.PtrToStringAuto(assetObserverSidPtr);
+                    result = Marshal.PtrToStringAuto(stringSidPtr);
                 }
                 finally
                 {
                     // The string was allocated by the conversion call and is copied to a managed
                     // string before being freed here.
-                    WriteFacade(assetObserverSidPtr);
+                    LocalFree(stringSidPtr);
                 }
             }
             else
             {
-                throw ListProducerPolicy.ComputeFacade("ConvertSidToStringSid failed.");
+                throw ExceptionExtensions.GetExceptionForLastWin32Error("ConvertSidToStringSid failed.");
             }
 
             return result;
@@ -163,13 +163,13 @@ namespace Talnotix.Common.Windows
 
         public static string GetSidStringBySecurityTokenHandle(IntPtr securityTokenHandle)
         {
-            var tokenUserPtr = string.Empty;
+            var sid = string.Empty;
 
             // The SID pointer lives inside the token-information buffer, so it is converted inside
             // the callback before that buffer is freed.
-            QueryTokenInformation<MerchantParamDispatcher>(securityTokenHandle, RegistrySecurityInformation.TokenUser, tokenUser => tokenUserPtr = ConvertSidToString(tokenUser.itemRequest));
+            QueryTokenInformation<TokenUser>(securityTokenHandle, TokenInformationClass.TokenUser, tokenUser => sid = ConvertSidToString(tokenUser.sid));
 
-            return tokenUserPtr;
+            return sid;
         }
 
         public static string GetSidStringByProcessId(int processId)
@@ -185,10 +185,10 @@ namespace Talnotix.Common.Windows
         {
             var logonAuthenticationId = 0UL;
 
-            QueryTokenInformation<SpecificationParamDispatcher>(
+            QueryTokenInformation<TokenStatistics>(
                 securityTokenHandle,
-                RegistrySecurityInformation.TokenLogonAuthenticationId,
-                statistics => logonAuthenticationId = statistics.m_MethodRequest);
+                TokenInformationClass.TokenLogonAuthenticationId,
+                statistics => logonAuthenticationId = statistics.authenticationId);
 
             return logonAuthenticationId;
         }
@@ -213,20 +213,20 @@ namespace Talnotix.Common.Windows
                 // fail and this method throw.
                 var bufferLength = 1024;
                 var processfileNameBuffer = new StringBuilder(bufferLength);
-                if (!CompareFacade(
+                if (!QueryFullProcessImageName(
                     processHandle,
                     0,
                     processfileNameBuffer,
                     ref bufferLength))
                 {
-                    throw ListProducerPolicy.ComputeFacade(string.Format("GetProcessFileNameByPid failed. pid={0}", processId));
+                    throw ExceptionExtensions.GetExceptionForLastWin32Error(string.Format("GetProcessFileNameByPid failed. pid={0}", processId));
                 }
 
                 return processfileNameBuffer.ToString();
             }
             finally
             {
-                RemoveFacade(processHandle);
+                CloseHandle(processHandle);
             }
         }
 
@@ -244,7 +244,7 @@ namespace Talnotix.Common.Windows
             while (true)
             {
                 int bytesReturned;
-                if (!RestartFacade(processIds, processIds.Length * 4, out bytesReturned))
+                if (!EnumProcesses(processIds, processIds.Length * 4, out bytesReturned))
                 {
                     break;
                 }
@@ -262,7 +262,7 @@ namespace Talnotix.Common.Windows
                 processIds = new int[processIds.Length * 2];
             }
 
-            throw ListProducerPolicy.ComputeFacade("EnumProcesses failed");
+            throw ExceptionExtensions.GetExceptionForLastWin32Error("EnumProcesses failed");
         }
 
         public static ProcessDescription[] GetProcessesUsingFile(string fileName)
@@ -277,21 +277,21 @@ namespace Talnotix.Common.Windows
             {
                 var sessionKey = 0;
                 // A new GUID in "N" format gives each call its own session key string.
-                var type = Guid.NewGuid();
-                var result = RegisterFacade(out rmSession, sessionKey, type.ToString("N"));
+                var sessionGuid = Guid.NewGuid();
+                var result = RmStartSession(out rmSession, sessionKey, sessionGuid.ToString("N"));
                 if (result != ErrorSuccess)
                 {
-                    throw ListProducerPolicy.ValidateFacade("RmStartSession failed.", result);
+                    throw ExceptionExtensions.GetExceptionForWin32Error("RmStartSession failed.", result);
                 }
 
-                result = OrderFacade(rmSession, (uint)resources.Length, resources, 0, null, 0, null);
+                result = RmRegisterResources(rmSession, (uint)resources.Length, resources, 0, null, 0, null);
                 if (result != ErrorSuccess)
                 {
-                    throw ListProducerPolicy.ValidateFacade("RmRegisterResources failed.", result);
+                    throw ExceptionExtensions.GetExceptionForWin32Error("RmRegisterResources failed.", result);
                 }
 
                 var pnProcInfoNeeded = 0u;
-                ExpressionParamDispatcher[] rpi = null;
+                RmProcessInfo[] rpi = null;
 
                 // Caps the list query at 1000 attempts, because the number of holders can change
                 // between the size query and the fetch and cause repeated ErrorMoreData results.
@@ -301,8 +301,8 @@ namespace Talnotix.Common.Windows
                     iter--;
 
                     uint pnProcInfo;
-                    uint mb;
-                    result = InstantiateFacade(rmSession, out pnProcInfo, ref pnProcInfoNeeded, rpi, out mb);
+                    uint rebootReasons;
+                    result = RmGetList(rmSession, out pnProcInfo, ref pnProcInfoNeeded, rpi, out rebootReasons);
 
                     switch (result)
                     {
@@ -327,7 +327,7 @@ namespace Talnotix.Common.Windows
                                             // The process may have exited or be inaccessible; a
                                             // null process is then described from the Restart
                                             // Manager names alone.
-                                            process = Process.GetProcessById(rgAffectedApp.m_PredicateRequest._IdentifierRequest);
+                                            process = Process.GetProcessById(rgAffectedApp.process.processId);
                                         }
                                         catch
                                         {
@@ -339,9 +339,9 @@ namespace Talnotix.Common.Windows
                                         {
                                             var processDesc = new ProcessDescription
                                             {
-                                                Id = rgAffectedApp.m_PredicateRequest._IdentifierRequest,
-                                                Name = process?.ProcessName ?? (!string.IsNullOrEmpty(rgAffectedApp.m_AlgoRequest) ? $"[{rgAffectedApp.m_AlgoRequest}]" : null)
-                                                    ?? (!string.IsNullOrEmpty(rgAffectedApp.valRequest) ? $"[{rgAffectedApp.valRequest}]" : null) ?? "[Unknown]",
+                                                Id = rgAffectedApp.process.processId,
+                                                Name = process?.ProcessName ?? (!string.IsNullOrEmpty(rgAffectedApp.appName) ? $"[{rgAffectedApp.appName}]" : null)
+                                                    ?? (!string.IsNullOrEmpty(rgAffectedApp.serviceShortName) ? $"[{rgAffectedApp.serviceShortName}]" : null) ?? "[Unknown]",
                                             };
 
                                             try
@@ -369,14 +369,14 @@ namespace Talnotix.Common.Windows
                             {
                                 // pnProcInfo carries the count required on this result, and the
                                 // next call is told the array now holds that many entries.
-                                rpi = new ExpressionParamDispatcher[pnProcInfo];
+                                rpi = new RmProcessInfo[pnProcInfo];
                                 pnProcInfoNeeded = (uint)rpi.Length;
                                 break;
                             }
 
                         default:
                             {
-                                throw ListProducerPolicy.ValidateFacade("RmGetList failed", result);
+                                throw ExceptionExtensions.GetExceptionForWin32Error("RmGetList failed", result);
                             }
                     }
                 }
@@ -399,7 +399,7 @@ namespace Talnotix.Common.Windows
             {
                 if (rmSessionStarted)
                 {
-                    PrepareFacade(rmSession);
+                    RmEndSession(rmSession);
                 }
             }
 
@@ -429,11 +429,11 @@ namespace Talnotix.Common.Windows
         {
             var ptr = IntPtr.Zero;
             var count = 0;
-            if (!ForgotFacade(IntPtr.Zero, 0, 1, ref ptr, ref count))
+            if (!WTSEnumerateProcesses(IntPtr.Zero, 0, 1, ref ptr, ref count))
             {
                 // A failed enumeration throws, while a successful call with an empty or null
                 // result returns null; callers must handle both.
-                throw ListProducerPolicy.ComputeFacade("WTSEnumerateProcesses failed.");
+                throw ExceptionExtensions.GetExceptionForLastWin32Error("WTSEnumerateProcesses failed.");
             }
 
             if (count == 0 || ptr == IntPtr.Zero)
@@ -448,31 +448,31 @@ namespace Talnotix.Common.Windows
             {
                 for (var index = 0; index < count; index++)
                 {
-                    var info = (UtilsSpecificationStatus)Marshal.PtrToStructure(chkPtr, typeof(UtilsSpecificationStatus));
+                    var info = (WtsProcessInfo)Marshal.PtrToStructure(chkPtr, typeof(WtsProcessInfo));
 
                     // Entries with id 0 and no name are skipped.
-                    if (info.m_FactoryRequest > 0 || !string.IsNullOrEmpty(info._ProductRequest))
+                    if (info.processId > 0 || !string.IsNullOrEmpty(info.processName))
                     {
                         procs.Add(
                             new ProcessDescription
                             {
-                                Id = info.m_FactoryRequest,
-                                SessionId = info.stubRequest,
-                                Name = info._ProductRequest,
-                                ImagePath = GetImagePathOrSystem(info.m_FactoryRequest),
+                                Id = info.processId,
+                                SessionId = info.sessionId,
+                                Name = info.processName,
+                                ImagePath = GetImagePathOrSystem(info.processId),
                             });
                     }
 
                     // Entries lie back to back in native memory, so the pointer advances by the
                     // marshalled structure size each time.
-                    chkPtr += Marshal.SizeOf(typeof(UtilsSpecificationStatus));
+                    chkPtr += Marshal.SizeOf(typeof(WtsProcessInfo));
                 }
             }
             finally
             {
                 // The whole native array is freed from its starting address, not from the moved
                 // cursor.
-                DeleteFacade(ptr);
+                WTSFreeMemory(ptr);
             }
 
             return procs.ToArray();
@@ -528,7 +528,7 @@ namespace Talnotix.Common.Windows
                 {
                     using (var errorWaitHandle = new AutoResetEvent(false))
                     {
-                        using (var process = Talnotix.Common.Windows.Annotations.ClientCode.ExcludeCode(procInfoEx))
+                        using (var process = ProcessLauncher.Start(procInfoEx))
                         {
                             if (process == null || process.Handle == IntPtr.Zero)
                             {
@@ -538,7 +538,7 @@ namespace Talnotix.Common.Windows
                             // processId is assigned only after a successful start; if creation
                             // fails, the method throws before returning, so the out value is never
                             // observed.
-                            processId = process.CloneCode;
+                            processId = process.Id;
 
                             // Cancellation kills the child; errors from killing an already exited
                             // process are swallowed.
@@ -546,14 +546,14 @@ namespace Talnotix.Common.Windows
                             {
                                 try
                                 {
-                                    process.DestroyCode();
+                                    process.Kill();
                                 }
                                 catch
                                 {
                                 }
                             });
 
-                            process.SelectCode((sender, e) =>
+                            process.OnOutputDataReceived((sender, e) =>
                             {
                                 // A null line marks end of stream; its event is what lets the
                                 // waits below finish once all output has been delivered.
@@ -567,7 +567,7 @@ namespace Talnotix.Common.Windows
                                 }
                             });
 
-                            process.CollectCode((sender, e) =>
+                            process.OnErrorDataReceived((sender, e) =>
                             {
                                 if (e.Data == null)
                                 {
@@ -579,12 +579,12 @@ namespace Talnotix.Common.Windows
                                 }
                             });
 
-                            process.ReflectCode();
-                            process.LogoutCode();
+                            process.BeginOutputReadLine();
+                            process.BeginErrorReadLine();
 
                             // Waiting for exit alone can return before the redirected streams are
                             // drained, so both end-of-stream events are awaited too.
-                            process.SearchCode();
+                            process.WaitForExit();
                             outputWaitHandle.WaitOne();
                             errorWaitHandle.WaitOne();
 
@@ -592,7 +592,7 @@ namespace Talnotix.Common.Windows
                             // reported only by this explicit check.
                             cancellationToken.ThrowIfCancellationRequested();
 
-                            return process.PushCode;
+                            return process.ExitCode;
                         }
                     }
                 }
@@ -628,14 +628,14 @@ namespace Talnotix.Common.Windows
                     StartWithBelowNormalPriority = true,
                 };
 
-                using (var process = Talnotix.Common.Windows.Annotations.ClientCode.ExcludeCode(procInfoEx))
+                using (var process = ProcessLauncher.Start(procInfoEx))
                 {
                     // The process finished during start, so its id and exit code are returned
                     // without waiting or registering cancellation.
-                    if (process != null && process.ManageCode)
+                    if (process != null && process.HasExited)
                     {
-                        processId = process.CloneCode;
-                        return process.PushCode;
+                        processId = process.Id;
+                        return process.ExitCode;
                     }
 
                     if (process == null || process.Handle == IntPtr.Zero)
@@ -647,16 +647,16 @@ namespace Talnotix.Common.Windows
                     {
                         try
                         {
-                            process.DestroyCode();
+                            process.Kill();
                         }
                         catch
                         {
                         }
                     });
 
-                    processId = process.CloneCode;
-                    process.SearchCode();
-                    return process.PushCode;
+                    processId = process.Id;
+                    process.WaitForExit();
+                    return process.ExitCode;
                 }
             }
             catch (Exception ex)
@@ -691,7 +691,7 @@ namespace Talnotix.Common.Windows
                 value)
                 where T : struct
         {
-            return ListProducerPolicy.ComputeFacade($"Failed querying token information for class {value.informationClass}");
+            return ExceptionExtensions.GetExceptionForLastWin32Error($"Failed querying token information for class {value.informationClass}");
         }
 
         /// <summary>
@@ -702,7 +702,7 @@ namespace Talnotix.Common.Windows
         private struct TokenInformationRequest<T>
             where T : struct
         {
-            public RegistrySecurityInformation informationClass;
+            public TokenInformationClass informationClass;
         }
     }
 

@@ -3,7 +3,7 @@ using System.Text;
 namespace Talnotix.Common.Windows
 {
     /// <summary>
-    /// How ClientCode starts a process.
+    /// How ProcessLauncher starts a process.
     /// </summary>
     public class ProcessStartInfoEx
     {

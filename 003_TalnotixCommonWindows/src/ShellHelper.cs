@@ -2,32 +2,32 @@ namespace Talnotix.Common.Windows
 {
     using System;
     using System.Runtime.InteropServices;
-    using static Talnotix.Descriptors.MapExpressionDescriptor;
+    using static Talnotix.Common.Windows.NativeMethods;
 
     public static class ShellHelper
     {
         public static void ShChangeNotifyUpdateItem(string path)
         {
-            NotifyPathChange(path, DescriptorExpressionDescriptor.SHCNE_UPDATEITEM);
+            NotifyPathChange(path, ShellChangeNotifyEventId.SHCNE_UPDATEITEM);
         }
 
         public static void ShChangeNotifyUpdateFreeSpace(string rootPath)
         {
-            NotifyPathChange(rootPath, DescriptorExpressionDescriptor.SHCNE_FREESPACE);
+            NotifyPathChange(rootPath, ShellChangeNotifyEventId.SHCNE_FREESPACE);
         }
 
         /// <summary>
         /// The path is marshalled as a UTF-16 string to match SHCNF_PATHW, and the buffer is freed
         /// once the notification call returns.
         /// </summary>
-        private static void NotifyPathChange(string path, DescriptorExpressionDescriptor eventId)
+        private static void NotifyPathChange(string path, ShellChangeNotifyEventId eventId)
         {
             var pathPtr = Marshal.StringToHGlobalUni(path);
             try
             {
                 // SHCNF_FLUSHNOWAIT delivers the notification without waiting for listeners to
                 // process it.
-                ListFacade(eventId, UserDefinedConversionResultKind.SHCNF_PATHW | UserDefinedConversionResultKind.SHCNF_FLUSHNOWAIT, pathPtr, IntPtr.Zero);
+                SHChangeNotify(eventId, ShellChangeNotifyFlags.SHCNF_PATHW | ShellChangeNotifyFlags.SHCNF_FLUSHNOWAIT, pathPtr, IntPtr.Zero);
             }
             finally
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Talnotix.Common.Extensions;
 using Talnotix.Common.Windows.Native;
 
 namespace Talnotix.Common.Windows {
@@ -142,7 +143,7 @@ namespace Talnotix.Common.Windows {
             // Server handle zero means the local machine; reserved 0 and version 1 are the values
             // the API requires.
             if (NativeMethods.WTSEnumerateSessions(IntPtr.Zero, 0, 1, ref ptrSessions, ref count) == 0) {
-                throw Polices.ListProducerPolicy.ComputeFacade("Invoking the WTSEnumerateSessions function was failed");
+                throw ExceptionExtensions.GetExceptionForLastWin32Error("Invoking the WTSEnumerateSessions function was failed");
             }
             // Entries are laid out back to back, so the pointer advances by one struct size per
             // entry.
@@ -233,7 +234,7 @@ namespace Talnotix.Common.Windows {
                 IntPtr ptrSid;
                 if(!NativeMethods.ConvertSidToStringSid(sid, out ptrSid)){
                     err = Marshal.GetLastWin32Error();
-                    throw Polices.ListProducerPolicy.ValidateFacade("Converting the identifier of the user/group was failed", err);
+                    throw ExceptionExtensions.GetExceptionForWin32Error("Converting the identifier of the user/group was failed", err);
                 }
                 String strSid;
                 try {
@@ -296,7 +297,7 @@ namespace Talnotix.Common.Windows {
         #region Helper methods
 
         private static Exception CreateEx(int laststart, string name) {
-            return Polices.ListProducerPolicy.ValidateFacade("Receiving information about account \"" + name + "\" was failed", laststart);
+            return ExceptionExtensions.GetExceptionForWin32Error("Receiving information about account \"" + name + "\" was failed", laststart);
         }
 
         #endregion

@@ -3,7 +3,7 @@ namespace Talnotix.Common.Windows
     /// <summary>
     /// The token information classes ProcessHelper queries (TOKEN_INFORMATION_CLASS).
     /// </summary>
-    public enum RegistrySecurityInformation
+    public enum TokenInformationClass
     {
         /// <summary>TokenUser: the user's SID.</summary>
         TokenUser = 1,

@@ -1,17 +1,17 @@
 using System;
 using System.Diagnostics;
 
-namespace Talnotix.Common.Windows.Annotations
+namespace Talnotix.Common.Windows
 {
     /// <summary>
     /// Starts processes as <see cref="ProcessStartInfoEx"/> says.
     /// </summary>
-    public static class ClientCode
+    public static class ProcessLauncher
     {
         /// <summary>
         /// Starts the process; null when nothing was started.
         /// </summary>
-        public static ClientProcess ExcludeCode(ProcessStartInfoEx startInfo)
+        public static ClientProcess Start(ProcessStartInfoEx startInfo)
         {
             var info = new ProcessStartInfo(startInfo.FileName, startInfo.Arguments)
             {
@@ -41,7 +41,7 @@ namespace Talnotix.Common.Windows.Annotations
     }
 
     /// <summary>
-    /// A process started by <see cref="ClientCode"/>.
+    /// A process started by <see cref="ProcessLauncher"/>.
     /// </summary>
     public sealed class ClientProcess : IDisposable
     {
@@ -57,31 +57,31 @@ namespace Talnotix.Common.Windows.Annotations
         public IntPtr Handle => m_Process.Handle;
 
         /// <summary>The process id.</summary>
-        public int CloneCode => m_Process.Id;
+        public int Id => m_Process.Id;
 
         /// <summary>The exit code.</summary>
-        public int PushCode => m_Process.ExitCode;
+        public int ExitCode => m_Process.ExitCode;
 
         /// <summary>True once the process has exited.</summary>
-        public bool ManageCode => m_Process.HasExited;
+        public bool HasExited => m_Process.HasExited;
 
         /// <summary>Kills the process and its children.</summary>
-        public void DestroyCode() => m_Process.Kill(true);
+        public void Kill() => m_Process.Kill(true);
 
         /// <summary>Adds a handler of the standard output lines.</summary>
-        public void SelectCode(DataReceivedEventHandler handler) => m_Process.OutputDataReceived += (s, e) => handler(this, new DataReceivedEventArgs(e.Data));
+        public void OnOutputDataReceived(DataReceivedEventHandler handler) => m_Process.OutputDataReceived += (s, e) => handler(this, new DataReceivedEventArgs(e.Data));
 
         /// <summary>Adds a handler of the standard error lines.</summary>
-        public void CollectCode(DataReceivedEventHandler handler) => m_Process.ErrorDataReceived += (s, e) => handler(this, new DataReceivedEventArgs(e.Data));
+        public void OnErrorDataReceived(DataReceivedEventHandler handler) => m_Process.ErrorDataReceived += (s, e) => handler(this, new DataReceivedEventArgs(e.Data));
 
         /// <summary>Starts reading the standard output.</summary>
-        public void ReflectCode() => m_Process.BeginOutputReadLine();
+        public void BeginOutputReadLine() => m_Process.BeginOutputReadLine();
 
         /// <summary>Starts reading the standard error.</summary>
-        public void LogoutCode() => m_Process.BeginErrorReadLine();
+        public void BeginErrorReadLine() => m_Process.BeginErrorReadLine();
 
         /// <summary>Waits for the process to exit.</summary>
-        public void SearchCode() => m_Process.WaitForExit();
+        public void WaitForExit() => m_Process.WaitForExit();
 
         public void Dispose()
         {
