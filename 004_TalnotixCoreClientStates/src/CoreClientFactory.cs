@@ -12,7 +12,7 @@ namespace Talnotix.Core.Client
         /// </summary>
         public static ICore Create(ApiCredentials credentials, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return new VisitorManager { Credentials = credentials, CancellationToken = cancellationToken };
+            return new CoreClient { Credentials = credentials, CancellationToken = cancellationToken };
         }
     }
 }

@@ -28,7 +28,7 @@ using Newtonsoft.Json;
 
 namespace Talnotix.Core.Client.States
 {
-	internal class VisitorManager : ApiClient, ICore, ICoreTests
+	internal class CoreClient : ApiClient, ICore, ICoreTests
 	{
 		private static readonly ILog log;
 
@@ -40,7 +40,7 @@ namespace Talnotix.Core.Client.States
 
 		private static readonly HttpStatusCode[] okOrPartialContentStatusCodes;
 
-		static VisitorManager()
+		static CoreClient()
 		{
 			DecoratorExceptionStatus.PrintBroadcaster();
 			log = Logger.Get();
@@ -62,28 +62,28 @@ namespace Talnotix.Core.Client.States
 			return InvokeApiAsync<AccountInfo>(GetApiUrl(SetterManager.StopVisitor(970)), HttpMethod.Get, okStatusCodes);
 		}
 
-		public async Task<SessionKey> CreateSessionKeyAsync(CreateSessionKeyRequest config)
+		public async Task<SessionKey> CreateSessionKeyAsync(CreateSessionKeyRequest request)
 		{
 			// Validation runs before the try so a bad request is never sent to the redirect target
 			// either.
-			config.Validate();
+			request.Validate();
 			try
 			{
-				return await InvokeApiAsync<SessionKey>(GetApiUrl(SetterManager.StopVisitor(3670)), HttpMethod.Post, createdStatusCodes, config);
+				return await InvokeApiAsync<SessionKey>(GetApiUrl(SetterManager.StopVisitor(3670)), HttpMethod.Post, createdStatusCodes, request);
 			}
 			catch (ApiRedirectException redirect)
 			{
-				return await InvokeApiAsync<SessionKey>(redirect.Location, HttpMethod.Post, createdStatusCodes, config);
+				return await InvokeApiAsync<SessionKey>(redirect.Location, HttpMethod.Post, createdStatusCodes, request);
 			}
 		}
 
-		public Task<SessionKey> VerifyOneTimePasswordAsync(VerifyOneTimePasswordRequest task)
+		public Task<SessionKey> VerifyOneTimePasswordAsync(VerifyOneTimePasswordRequest request)
 		{
-			task.Validate();
+			request.Validate();
 			return InvokeApiAsync<SessionKey>(GetApiUrl(SetterManager.StopVisitor(998), new
 			{
-				AccessKeyId = task.AccessKeyId
-			}), HttpMethod.Put, okStatusCodes, task);
+				AccessKeyId = request.AccessKeyId
+			}), HttpMethod.Put, okStatusCodes, request);
 		}
 
 		public Task KeepSessionKeyAliveAsync()
@@ -91,28 +91,28 @@ namespace Talnotix.Core.Client.States
 			return InvokeApiAsync(GetApiUrl(SetterManager.StopVisitor(1066)), HttpMethod.Put, okStatusCodes);
 		}
 
-		public Task DeleteSessionKeyAsync(DeleteSessionKeyRequest param)
+		public Task DeleteSessionKeyAsync(DeleteSessionKeyRequest request)
 		{
-			param.Validate();
+			request.Validate();
 			return InvokeApiAsync(GetApiUrl(SetterManager.StopVisitor(1110), new
 			{
-				AccessKeyId = param.AccessKeyId
+				AccessKeyId = request.AccessKeyId
 			}), HttpMethod.Delete, okStatusCodes);
 		}
 
-		public async Task<EnumerationResponse> EnumerateFileSystemEntriesAsync(EnumerateFileSystemEntriesRequest info)
+		public async Task<EnumerationResponse> EnumerateFileSystemEntriesAsync(EnumerateFileSystemEntriesRequest request)
 		{
-			info.Validate();
+			request.Validate();
 			string apiUrl = GetApiUrl(SetterManager.StopVisitor(3780), new
 			{
-				FolderId = info.FolderId
+				FolderId = request.FolderId
 			});
-			if (info.Type != 0)
+			if (request.Type != 0)
 			{
-				apiUrl = apiUrl + SetterManager.StopVisitor(3820) + info.Type.ToString().ToLowerInvariant();
+				apiUrl = apiUrl + SetterManager.StopVisitor(3820) + request.Type.ToString().ToLowerInvariant();
 			}
-			string[] processNames = info.DriveProcessNames;
-			string eTag = info.ETag;
+			string[] processNames = request.DriveProcessNames;
+			string eTag = request.ETag;
 			string rootETag = null;
 			string eTagGeneration = null;
 			// The ETag is sent as If-None-Match so the server may answer 304 Not Modified; that
@@ -156,13 +156,13 @@ namespace Talnotix.Core.Client.States
 			}
 		}
 
-		public Task<FolderEntry> CreateFolderAsync(CreateFolderRequest reference)
+		public Task<FolderEntry> CreateFolderAsync(CreateFolderRequest request)
 		{
-			reference.Validate();
+			request.Validate();
 			return InvokeApiAsync<FolderEntry>(GetApiUrl(SetterManager.StopVisitor(1170), new
 			{
-				ParentId = reference.ParentId
-			}), HttpMethod.Post, createdStatusCodes, reference);
+				ParentId = request.ParentId
+			}), HttpMethod.Post, createdStatusCodes, request);
 		}
 
 		public Task<FolderEntry> GetFolderInfoAsync(GetFolderInfoRequest request)
@@ -174,45 +174,44 @@ namespace Talnotix.Core.Client.States
 			}), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<FolderEntry> MoveFolderAsync(MoveFolderRequest value)
+		public Task<FolderEntry> MoveFolderAsync(MoveFolderRequest request)
 		{
-			value.Validate();
+			request.Validate();
 			return InvokeApiAsync<FolderEntry>(GetApiUrl(SetterManager.StopVisitor(1262), new
 			{
-				FolderId = value.FolderId
-			}), HttpMethod.Put, okStatusCodes, value);
+				FolderId = request.FolderId
+			}), HttpMethod.Put, okStatusCodes, request);
 		}
 
-		public Task DeleteFolderAsync(DeleteFolderRequest config)
+		public Task DeleteFolderAsync(DeleteFolderRequest request)
 		{
-			config.Validate();
+			request.Validate();
 			return InvokeApiAsync(GetApiUrl(SetterManager.StopVisitor(1222), new
 			{
-				FolderId = config.FolderId
+				FolderId = request.FolderId
 			}), HttpMethod.Delete, okStatusCodes);
 		}
 
-		public Task<FileEntry> GetFileInfoAsync(GetFileInfoRequest ident)
+		public Task<FileEntry> GetFileInfoAsync(GetFileInfoRequest request)
 		{
-			ident.Validate();
+			request.Validate();
 			return InvokeApiAsync<FileEntry>(GetApiUrl(SetterManager.StopVisitor(1316), new
 			{
-				FileId = ident.FileId
+				FileId = request.FileId
 			}), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<FileEntry> MoveFileAsync(MoveFileRequest i)
+		public Task<FileEntry> MoveFileAsync(MoveFileRequest request)
 		{
-			i.Validate();
+			request.Validate();
 			return InvokeApiAsync<FileEntry>(GetApiUrl(SetterManager.StopVisitor(1348), new
 			{
-				FileId = i.FileId
-			}), HttpMethod.Put, okStatusCodes, i);
+				FileId = request.FileId
+			}), HttpMethod.Put, okStatusCodes, request);
 		}
 
-		public Task<StreamResponse> GetFileContentAsync(GetFileContentRequest config)
+		public Task<StreamResponse> GetFileContentAsync(GetFileContentRequest request)
 		{
-			GetFileContentRequest request = config;
 			request.Validate();
 			// A VersionId, when set, takes precedence over FileId so a specific version is
 			// fetched.
@@ -226,23 +225,22 @@ namespace Talnotix.Core.Client.States
 				{
 					// A To of -1 means open-ended: the range becomes "bytes=From-" and reads to
 					// the end. For example From 100, To -1 requests everything from byte 100 on.
-					r.Headers.Range = new RangeHeaderValue(request.ByteRange.From, (request.ByteRange.To != -1L) ? new long?(request.ByteRange.To) : ((long?)null));
+					r.Headers.Range = new RangeHeaderValue(request.ByteRange.From, request.ByteRange.To != -1L ? request.ByteRange.To : null);
 				}
 			});
 		}
 
-		public Task<LengthResponse> GetFileContentLengthAsync(GetFileContentLengthRequest key)
+		public Task<LengthResponse> GetFileContentLengthAsync(GetFileContentLengthRequest request)
 		{
-			key.Validate();
+			request.Validate();
 			return InvokeApiAsync<LengthResponse>(GetApiUrl(SetterManager.StopVisitor(1460), new
 			{
-				FileId = key.VersionId ?? key.FileId
+				FileId = request.VersionId ?? request.FileId
 			}), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<StreamResponse> GetFilePreviewAsync(GetFilePreviewRequest ident)
+		public Task<StreamResponse> GetFilePreviewAsync(GetFilePreviewRequest request)
 		{
-			GetFilePreviewRequest request = ident;
 			request.Validate();
 			return InvokeApiAsStreamAsync(GetApiUrl(SetterManager.StopVisitor(1540), new
 			{
@@ -258,38 +256,37 @@ namespace Talnotix.Core.Client.States
 			});
 		}
 
-		public Task<LengthResponse> GetFilePreviewLengthAsync(GetFilePreviewLengthRequest task)
+		public Task<LengthResponse> GetFilePreviewLengthAsync(GetFilePreviewLengthRequest request)
 		{
-			task.Validate();
+			request.Validate();
 			return InvokeApiAsync<LengthResponse>(GetApiUrl(SetterManager.StopVisitor(1606), new
 			{
-				FileId = task.VersionId ?? task.FileId
+				FileId = request.VersionId ?? request.FileId
 			}), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<StreamResponse> GetFileThumbnailAsync(GetFileThumbnailRequest instance)
+		public Task<StreamResponse> GetFileThumbnailAsync(GetFileThumbnailRequest request)
 		{
-			instance.Validate();
+			request.Validate();
 			return InvokeApiAsStreamAsync(GetApiUrl(SetterManager.StopVisitor(1686), new
 			{
-				FileId = (instance.VersionId ?? instance.FileId),
-				Page = instance.Page,
-				Size = instance.Size
+				FileId = (request.VersionId ?? request.FileId),
+				Page = request.Page,
+				Size = request.Size
 			}), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<StreamResponse> GetFileTextAsync(GetFileTextRequest i)
+		public Task<StreamResponse> GetFileTextAsync(GetFileTextRequest request)
 		{
-			i.Validate();
+			request.Validate();
 			return InvokeApiAsStreamAsync(GetApiUrl(SetterManager.StopVisitor(1804), new
 			{
-				FileId = i.VersionId ?? i.FileId
+				FileId = request.VersionId ?? request.FileId
 			}), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<FileEntry> UploadFileAsync(UploadFileRequest asset)
+		public Task<FileEntry> UploadFileAsync(UploadFileRequest request)
 		{
-			UploadFileRequest request = asset;
 			request.Validate();
 			// A null FileId uploads a new file under ParentId; otherwise a new version of FileId
 			// is uploaded against ParentVersionId.
@@ -308,26 +305,25 @@ namespace Talnotix.Core.Client.States
 			});
 		}
 
-		public Task<MultipartFileUploadSession> InitiateMultipartFileUploadAsync(InitiateMultipartFileUploadRequest reference)
+		public Task<MultipartFileUploadSession> InitiateMultipartFileUploadAsync(InitiateMultipartFileUploadRequest request)
 		{
-			reference.Validate();
+			request.Validate();
 			// As with single uploads, a null FileId starts a new file under ParentId, otherwise a
 			// new version of FileId.
-			string url = ((reference.FileId == null) ? GetApiUrl(SetterManager.StopVisitor(2028), new
+			string url = ((request.FileId == null) ? GetApiUrl(SetterManager.StopVisitor(2028), new
 			{
-				ParentId = reference.ParentId
+				ParentId = request.ParentId
 			}) : GetApiUrl(SetterManager.StopVisitor(2098), new
 			{
-				FileId = reference.FileId
+				FileId = request.FileId
 			}));
 			// Initiating a multipart session expects 200, not 201; only completing it yields
 			// Created.
-			return InvokeApiAsync<MultipartFileUploadSession>(url, HttpMethod.Post, okStatusCodes, reference);
+			return InvokeApiAsync<MultipartFileUploadSession>(url, HttpMethod.Post, okStatusCodes, request);
 		}
 
-		public Task<UploadFilePartResult> UploadFilePartAsync(UploadFilePartRequest task)
+		public Task<UploadFilePartResult> UploadFilePartAsync(UploadFilePartRequest request)
 		{
-			UploadFilePartRequest request = task;
 			request.Validate();
 			string url = GetApiUrl(SetterManager.StopVisitor(2164), new
 			{
@@ -347,18 +343,17 @@ namespace Talnotix.Core.Client.States
 			});
 		}
 
-		public Task<FileEntry> CompleteMultipartFileUploadAsync(CompleteMultipartFileUploadRequest task)
+		public Task<FileEntry> CompleteMultipartFileUploadAsync(CompleteMultipartFileUploadRequest request)
 		{
-			task.Validate();
+			request.Validate();
 			return InvokeApiAsync<FileEntry>(GetApiUrl(SetterManager.StopVisitor(2284), new
 			{
-				VersionId = task.VersionId
-			}), HttpMethod.Post, createdStatusCodes, task);
+				VersionId = request.VersionId
+			}), HttpMethod.Post, createdStatusCodes, request);
 		}
 
-		public Task<TwoStepFileUploadSession> InitiateTwoStepFileUploadAsync(InitiateTwoStepFileUploadRequest def)
+		public Task<TwoStepFileUploadSession> InitiateTwoStepFileUploadAsync(InitiateTwoStepFileUploadRequest request)
 		{
-			InitiateTwoStepFileUploadRequest request = def;
 			request.Validate();
 			string url = ((request.FileId == null) ? GetApiUrl(SetterManager.StopVisitor(2374), new
 			{
@@ -374,21 +369,21 @@ namespace Talnotix.Core.Client.States
 			});
 		}
 
-		public Task<FileEntry> CompleteTwoStepFileUploadAsync(CompleteTwoStepFileUploadRequest init)
+		public Task<FileEntry> CompleteTwoStepFileUploadAsync(CompleteTwoStepFileUploadRequest request)
 		{
-			init.Validate();
+			request.Validate();
 			return InvokeApiAsync<FileEntry>(GetApiUrl(SetterManager.StopVisitor(2570), new
 			{
-				VersionId = init.VersionId
-			}), HttpMethod.Post, createdStatusCodes, init);
+				VersionId = request.VersionId
+			}), HttpMethod.Post, createdStatusCodes, request);
 		}
 
-		public Task DeleteFileAsync(DeleteFileRequest res)
+		public Task DeleteFileAsync(DeleteFileRequest request)
 		{
-			res.Validate();
+			request.Validate();
 			return InvokeApiAsync(GetApiUrl(SetterManager.StopVisitor(1316), new
 			{
-				FileId = res.FileId
+				FileId = request.FileId
 			}), HttpMethod.Delete, okStatusCodes);
 		}
 
@@ -448,15 +443,14 @@ namespace Talnotix.Core.Client.States
 			}
 		}
 
-		public Task LogDebugMessageAsync(LogDebugMessageRequest first)
+		public Task LogDebugMessageAsync(LogDebugMessageRequest request)
 		{
-			first.Validate();
-			return InvokeApiAsync(GetApiUrl(SetterManager.StopVisitor(2946)), HttpMethod.Post, okStatusCodes, first);
+			request.Validate();
+			return InvokeApiAsync(GetApiUrl(SetterManager.StopVisitor(2946)), HttpMethod.Post, okStatusCodes, request);
 		}
 
-		public Task UploadDriveLogAsync(UploadDriveLogRequest ident)
+		public Task UploadDriveLogAsync(UploadDriveLogRequest request)
 		{
-			UploadDriveLogRequest request = ident;
 			request.Validate();
 			string url = GetApiUrl(SetterManager.StopVisitor(2966), new
 			{
@@ -484,12 +478,12 @@ namespace Talnotix.Core.Client.States
 			});
 		}
 
-		public Task<DriveUpdateInfo> GetLatestDriveReleaseAsync(GetLatestDriveReleaseRequest item)
+		public Task<DriveUpdateInfo> GetLatestDriveReleaseAsync(GetLatestDriveReleaseRequest request)
 		{
 			return InvokeApiAsync<DriveUpdateInfo>(GetApiUrl(SetterManager.StopVisitor(3016), new
 			{
-				Language = item.Language,
-				Platform = item.Platform
+				Language = request.Language,
+				Platform = request.Platform
 			}), HttpMethod.Get, okStatusCodes);
 		}
 
@@ -498,9 +492,8 @@ namespace Talnotix.Core.Client.States
 			return InvokeApiAsync<DriveConfiguration>(GetApiUrl(SetterManager.StopVisitor(3142)), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<StreamResponse> GetDriveSetupAsync(GetDriveSetupRequest value)
+		public Task<StreamResponse> GetDriveSetupAsync(GetDriveSetupRequest request)
 		{
-			GetDriveSetupRequest request = value;
 			request.Validate();
 			return InvokeApiAsStreamAsync(GetApiUrl(SetterManager.StopVisitor(3184), new
 			{
@@ -513,49 +506,48 @@ namespace Talnotix.Core.Client.States
 				{
 					// The same -1 open-ended rule as file content downloads applies to setup
 					// downloads.
-					r.Headers.Range = new RangeHeaderValue(request.ByteRange.From, (request.ByteRange.To != -1L) ? new long?(request.ByteRange.To) : ((long?)null));
+					r.Headers.Range = new RangeHeaderValue(request.ByteRange.From, request.ByteRange.To != -1L ? request.ByteRange.To : null);
 				}
 			});
 		}
 
-		public Task<SearchFilesResponse> SearchFilesAsync(SearchFilesRequest reference)
+		public Task<SearchFilesResponse> SearchFilesAsync(SearchFilesRequest request)
 		{
-			reference.Validate();
-			string text = GetApiUrl(SetterManager.StopVisitor(3318));
+			request.Validate();
+			string url = GetApiUrl(SetterManager.StopVisitor(3318));
 			// The keyword is always appended and URL encoded; each later filter is appended only
 			// when it differs from its zero default.
-			text = text + SetterManager.StopVisitor(3346) + WebUtility.UrlEncode(reference.Keyword);
-			if (reference.FolderScope != 0)
+			url = url + SetterManager.StopVisitor(3346) + WebUtility.UrlEncode(request.Keyword);
+			if (request.FolderScope != 0)
 			{
-				text = text + SetterManager.StopVisitor(3368) + reference.FolderScope.ToString().ToLowerInvariant();
+				url = url + SetterManager.StopVisitor(3368) + request.FolderScope.ToString().ToLowerInvariant();
 			}
-			if (reference.Scope != 0)
+			if (request.Scope != 0)
 			{
-				text = text + SetterManager.StopVisitor(3398) + reference.Scope.ToString().ToLowerInvariant();
+				url = url + SetterManager.StopVisitor(3398) + request.Scope.ToString().ToLowerInvariant();
 			}
-			if (reference.SortType != 0)
+			if (request.SortType != 0)
 			{
-				text = text + SetterManager.StopVisitor(3416) + reference.SortType.ToString().ToLowerInvariant();
+				url = url + SetterManager.StopVisitor(3416) + request.SortType.ToString().ToLowerInvariant();
 			}
-			if (reference.SortOrder != 0)
+			if (request.SortOrder != 0)
 			{
-				text = text + SetterManager.StopVisitor(3432) + reference.SortOrder.ToString().ToLowerInvariant();
+				url = url + SetterManager.StopVisitor(3432) + request.SortOrder.ToString().ToLowerInvariant();
 			}
 			// Skip and Take are nullable, so zero is still sent; only null omits them.
-			if (reference.Skip.HasValue)
+			if (request.Skip.HasValue)
 			{
-				text = text + SetterManager.StopVisitor(3458) + reference.Skip.Value;
+				url = url + SetterManager.StopVisitor(3458) + request.Skip.Value;
 			}
-			if (reference.Take.HasValue)
+			if (request.Take.HasValue)
 			{
-				text = text + SetterManager.StopVisitor(3474) + reference.Take.Value;
+				url = url + SetterManager.StopVisitor(3474) + request.Take.Value;
 			}
-			return InvokeApiAsync<SearchFilesResponse>(text, HttpMethod.Get, okStatusCodes);
+			return InvokeApiAsync<SearchFilesResponse>(url, HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<FileEditSession[]> SetFileEditSessionAsync(SetFileEditSessionRequest def)
+		public Task<FileEditSession[]> SetFileEditSessionAsync(SetFileEditSessionRequest request)
 		{
-			SetFileEditSessionRequest request = def;
 			request.Validate();
 			return InvokeApiAsync<FileEditSession[]>(GetApiUrl(SetterManager.StopVisitor(3490), new
 			{
@@ -567,9 +559,8 @@ namespace Talnotix.Core.Client.States
 			});
 		}
 
-		public Task SynchronizeAdStateAsync(SynchronizeAdStateRequest asset)
+		public Task SynchronizeAdStateAsync(SynchronizeAdStateRequest request)
 		{
-			SynchronizeAdStateRequest request = asset;
 			request.Validate();
 			string url = GetApiUrl(SetterManager.StopVisitor(3562), new
 			{
@@ -586,22 +577,22 @@ namespace Talnotix.Core.Client.States
 			});
 		}
 
-		public Task<WebUrlsInfo> GetWebUrlsAsync(GetWebUrlsRequest init)
+		public Task<WebUrlsInfo> GetWebUrlsAsync(GetWebUrlsRequest request)
 		{
 			return InvokeApiAsync<WebUrlsInfo>(GetApiUrl(SetterManager.StopVisitor(3618)), HttpMethod.Get, okStatusCodes);
 		}
 
-		public Task<ShareLinkUrlInfo> CreateShareLinkUrlAsync(CreateShareLinkUrlRequest v)
+		public Task<ShareLinkUrlInfo> CreateShareLinkUrlAsync(CreateShareLinkUrlRequest request)
 		{
-			v.Validate();
-			return InvokeApiAsync<ShareLinkUrlInfo>(GetApiUrl(SetterManager.StopVisitor(3638)), HttpMethod.Post, okStatusCodes, v);
+			request.Validate();
+			return InvokeApiAsync<ShareLinkUrlInfo>(GetApiUrl(SetterManager.StopVisitor(3638)), HttpMethod.Post, okStatusCodes, request);
 		}
 
-		public async Task<string> RPCAsync(string instance)
+		public async Task<string> RPCAsync(string body)
 		{
 			// The string argument is posted as the request body and the response is returned as
 			// raw UTF-8 text, without JSON parsing.
-			using (StreamResponse response = await InvokeApiAsStreamAsync(GetApiUrl(SetterManager.StopVisitor(3990)), HttpMethod.Post, okStatusCodes, instance).ConfigureAwait(continueOnCapturedContext: false))
+			using (StreamResponse response = await InvokeApiAsStreamAsync(GetApiUrl(SetterManager.StopVisitor(3990)), HttpMethod.Post, okStatusCodes, body).ConfigureAwait(continueOnCapturedContext: false))
 			{
 				return await response.Stream.ReadAsStringAsync(Encoding.UTF8).ConfigureAwait(continueOnCapturedContext: false);
 			}
@@ -610,22 +601,22 @@ namespace Talnotix.Core.Client.States
 		/// <summary>
 		/// These members return null or do nothing and make no request.
 		/// </summary>
-		public FolderEntry SetFolderAccess(string key, FolderAccess b)
+		public FolderEntry SetFolderAccess(string folderId, FolderAccess access)
 		{
 			return null;
 		}
 
-		public FolderEntry SetFolderAccessForNewFolders(string reference, FolderAccess caller)
+		public FolderEntry SetFolderAccessForNewFolders(string folderId, FolderAccess access)
 		{
 			return null;
 		}
 
-		public FolderEntry CreateFolderWithType(CreateFolderRequest item, FolderType vis)
+		public FolderEntry CreateFolderWithType(CreateFolderRequest request, FolderType type)
 		{
 			return null;
 		}
 
-		public BazaFileInfo GetBazaFileInfo(string init)
+		public BazaFileInfo GetBazaFileInfo(string fileId)
 		{
 			return null;
 		}
