@@ -57,8 +57,7 @@ namespace Talnotix.Drive.Common.Utilities
 				                                                 // other type reads as false.
 				                                                 if (value is int)
 				                                                 {
-						                                              var bValue = (int)value;
-						                                              return bValue != 0;
+						                                              return (int)value != 0;
 					                                              }
 				                                                 return false;
 			                                                 });
@@ -152,8 +151,7 @@ namespace Talnotix.Drive.Common.Utilities
 								// Keeps everything from the first brace, so "\??\Volume{guid}"
 								// yields "{guid}", the form used as the BitBucket per-volume
 								// subkey name.
-								var volumeId = globalVolumeKey.Substring(indexOfOpenBrace);
-								return volumeId;
+								return globalVolumeKey.Substring(indexOfOpenBrace);
 							}
 						}
 					}
