@@ -11,11 +11,11 @@ namespace ExitCodes
     /// </summary>
     internal class ExitCodeStore
     {
-        private readonly string ExitCodeFileName;
+        private readonly string exitCodeFilePath;
 
         public ExitCodeStore(string directory)
         {
-            ExitCodeFileName = System.IO.Path.Combine(directory, Configuration.ExitCodeFileName);
+            exitCodeFilePath = Path.Combine(directory, Configuration.ExitCodeFileName);
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace ExitCodes
         public void WriteExitCode(int exitCode)
         {
             // Makes up to six attempts one second apart, then the last exception propagates.
-            Retry(() => { System.IO.File.WriteAllText(ExitCodeFileName, exitCode.ToString()); }, TimeSpan.FromSeconds(1), 5);
+            Retry(() => { File.WriteAllText(exitCodeFilePath, exitCode.ToString()); }, TimeSpan.FromSeconds(1), 5);
         }
 
         /// <summary>
@@ -50,10 +50,10 @@ namespace ExitCodes
         {
             try
             {
-                string content = System.IO.File.ReadAllText(ExitCodeFileName);
+                string content = File.ReadAllText(exitCodeFilePath);
                 if (!string.IsNullOrWhiteSpace(content))
                 {
-                    return System.Convert.ToInt32(content.Trim());
+                    return Convert.ToInt32(content.Trim());
                 }
             }
             catch
@@ -63,7 +63,7 @@ namespace ExitCodes
             return null;
         }
 
-        private static void Retry(System.Action action, TimeSpan delay, int maxRetries)
+        private static void Retry(Action action, TimeSpan delay, int maxRetries)
         {
             int attempts = 0;
             while (true)
@@ -74,13 +74,13 @@ namespace ExitCodes
                     action();
                     break;
                 }
-                catch (System.Exception)
+                catch (Exception)
                 {
                     // attempts has already been incremented, so with maxRetries 5 the sixth
                     // failure rethrows; with 0 the first failure rethrows.
                     if (attempts <= maxRetries)
                     {
-                        System.Threading.Thread.Sleep(delay);
+                        Thread.Sleep(delay);
                     }
                     else
                     {

@@ -13,7 +13,7 @@ namespace Talnotix.Drive.Setup.Updater.UI
         /// handle is never closed, so the mutex lives until the process exits.
         /// </summary>
         [DllImport("kernel32.dll", EntryPoint = "CreateMutexA", CharSet = CharSet.Ansi, BestFitMapping = false, SetLastError = true)]
-        private static extern int CreateMutex(int p0, int p1, string p2);
+        private static extern int CreateMutex(int attributes, int initialOwner, string name);
 
         [DllImport("kernel32.dll", EntryPoint = "GetLastError")]
         private static extern int GetLastError();

@@ -21,41 +21,41 @@ namespace Talnotix.Drive.Setup.Updater.UI
     {
         private readonly Storyboard AnimationStoryboard;
 
-        private readonly ExitCodeStore MailManHelper;
+        private readonly ExitCodeStore exitCodeStore;
 
         private static Dispatcher uiDispatcher;
 
         public MainWindow()
         {
             InitializeComponent();
-            using (System.Diagnostics.Process currentProcess = System.Diagnostics.Process.GetCurrentProcess())
+            using (Process currentProcess = Process.GetCurrentProcess())
             {
                 // The exit code file is looked up next to this executable, not in the working
                 // directory.
-                MailManHelper = new ExitCodeStore(System.IO.Path.GetDirectoryName(currentProcess.MainModule.FileName));
+                exitCodeStore = new ExitCodeStore(Path.GetDirectoryName(currentProcess.MainModule.FileName));
             }
 
             // Kept so the background polling loop can marshal its results back onto the UI thread.
             uiDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
             AnimationStoryboard = Resources["Animation"] as Storyboard;
-            Icon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(Talnotix.Drive.Setup.Updater.UI.Properties.UpdaterResources.TalnotixIcon.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            Icon = Imaging.CreateBitmapSourceFromHIcon(UpdaterResources.TalnotixIcon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             titleLabel.Content = LocalizedStrings.UpdateInProgressTitle;
             messageLabel.Content = LocalizedStrings.UpdateInProgressMessage;
             restartNowButton.Content = LocalizedStrings.RestartNow;
             restartLaterButton.Content = LocalizedStrings.RestartLater;
             // Polls once per second with no time limit. The loop ends only after a readable code
             // is found, and each outcome is handled once.
-            System.Threading.Tasks.Task.Run(async () =>
+            Task.Run(async () =>
             {
                 while (true)
                 {
                     // ConfigureAwait(false) lets the loop continue on a pool thread, so all UI
                     // changes must go through uiDispatcher.
-                    await System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(1)).ConfigureAwait(false);
-                    int? exitCode = MailManHelper.ReadExitCode();
+                    await Task.Delay(TimeSpan.FromSeconds(1)).ConfigureAwait(false);
+                    int? exitCode = exitCodeStore.ReadExitCode();
                     if (exitCode.HasValue)
                     {
-                        if (MailManHelper.IsRestartCode(exitCode.Value))
+                        if (exitCodeStore.IsRestartCode(exitCode.Value))
                         {
                             uiDispatcher.Invoke(OnSuccess);
                         }
@@ -138,7 +138,7 @@ namespace Talnotix.Drive.Setup.Updater.UI
         {
             try
             {
-                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Configuration.FastStartupRegistryKey))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Configuration.FastStartupRegistryKey))
                 {
                     object enabled = key?.GetValue(Configuration.RegValHiberbootEnabled);
                     if (enabled != null)
@@ -168,7 +168,7 @@ namespace Talnotix.Drive.Setup.Updater.UI
         {
             // Launches the shutdown tool without a window and then closes at once. Any further
             // restart handling is up to that tool.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Configuration.Win32Tools.ShutdownExe, Configuration.Win32Tools.ShutdownRestartCommand)
+            Process.Start(new ProcessStartInfo(Configuration.Win32Tools.ShutdownExe, Configuration.Win32Tools.ShutdownRestartCommand)
             {
                 UseShellExecute = false,
                 CreateNoWindow = true
