@@ -1,11 +1,10 @@
 using System;
+using Talnotix.Tools.DataTransfer;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Talnotix.Tools.DataTransfer.Mocks;
 using Talnotix.Tools.DataTransfer.Model;
-using Talnotix.Tools.DataTransfer.Models;
 using Xunit;
 
 namespace Talnotix.Tests.DataTransfer
@@ -34,12 +33,12 @@ namespace Talnotix.Tests.DataTransfer
 
         private string Relative(string path) => Path.GetRelativePath(m_Root, path);
 
-        private ScanResult Scan(AlwaysValidFilter validator, string include = ".*", string exclude = "^$", bool useMarkers = false,
-            DateTime? newerThan = null, bool includeSubdirectories = true, AuthenticationBridge disk = null)
+        private ScanResult Scan(TalnotixValidator validator, string include = ".*", string exclude = "^$", bool useMarkers = false,
+            DateTime? newerThan = null, bool includeSubdirectories = true, DiskService disk = null)
         {
             var result = new ScanResult();
             var source = new SourceDirectoryInfo(m_Root) { BaseDirectoryPath = m_Root, IncludeSubdirectories = includeSubdirectories };
-            (disk ?? new AuthenticationBridge(null)).ScanDirectoriesAsync(new IDirectoryInfo[] { source }, include, exclude, (folder, files, folders) =>
+            (disk ?? new DiskService(null)).ScanDirectoriesAsync(new IDirectoryInfo[] { source }, include, exclude, (folder, files, folders) =>
             {
                 var folderProblem = validator.CheckIfFolderHasProblems(folder, files, folders);
                 if (folderProblem.HasValue)
@@ -61,7 +60,7 @@ namespace Talnotix.Tests.DataTransfer
             return result;
         }
 
-        private static AlwaysValidFilter Validator() => new AlwaysValidFilter("Dest", 10L * 1024 * 1024 * 1024);
+        private static TalnotixValidator Validator() => new TalnotixValidator("Dest", 10L * 1024 * 1024 * 1024);
 
         [Fact]
         public void ScanFindsFilesByPatternAndFollowsSubfolders()
@@ -75,7 +74,7 @@ namespace Talnotix.Tests.DataTransfer
             Assert.Equal(new[] { "a.txt", "sub/c.txt", "sub/deeper/d.TXT" }, Scan(Validator(), @"\.txt$", "^skip").Files);
             Assert.Equal(new[] { "a.txt", "b.doc", "skip.txt" }, Scan(Validator(), includeSubdirectories: false).Files);
             // A folder matching the configured exclusion is left out with all it holds.
-            Assert.Equal(new[] { "a.txt", "b.doc", "skip.txt" }, Scan(Validator(), disk: new AuthenticationBridge("/sub$")).Files);
+            Assert.Equal(new[] { "a.txt", "b.doc", "skip.txt" }, Scan(Validator(), disk: new DiskService("/sub$")).Files);
         }
 
         [Fact]
@@ -126,7 +125,7 @@ namespace Talnotix.Tests.DataTransfer
         [Fact]
         public void MigrationMarkersSkipUnchangedFiles()
         {
-            var disk = new AuthenticationBridge(null);
+            var disk = new DiskService(null);
             var same = Create("sub/same.txt", "same");
             var changed = Create("sub/changed.txt", "before");
             Create("sub/new.txt", "new");

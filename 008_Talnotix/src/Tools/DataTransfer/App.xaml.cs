@@ -1,7 +1,4 @@
-using Talnotix.Collections;
 using Talnotix.Tools.DataTransfer.Contracts;
-using Talnotix.Tools.DataTransfer.Maps;
-using Talnotix.Tools.DataTransfer.Mocks;
 using Talnotix.Tools.DataTransfer.Pools;
 using Talnotix.Common.Extensions;
 using Talnotix.Common.Log;
@@ -92,11 +89,11 @@ namespace Talnotix.Tools.DataTransfer
 
         public static void RegisterServices(Dispatcher uiDispatcher)
         {
-            Container.RegisterInstance<IDialogService>(new ValueVisitorMap(uiDispatcher));
+            Container.RegisterInstance<IDialogService>(new DialogService(uiDispatcher));
             Container.RegisterInstance<IProjectService>(new ProjectService());
             // 1024 * 1024 * 64 is 67,108,864 bytes.
-            Container.RegisterInstance<ITalnotixService>(new StubBridge(1024 * 1024 * 64));
-            Container.RegisterInstance<IDiskService>(new AuthenticationBridge(ConfigurationHelper.ReadString(DescriptorConfiguration.SelectConsumer(1252))));
+            Container.RegisterInstance<ITalnotixService>(new TalnotixService(1024 * 1024 * 64));
+            Container.RegisterInstance<IDiskService>(new DiskService(ConfigurationHelper.ReadString(DescriptorConfiguration.SelectConsumer(1252))));
             if (!_Verified)
             {
                 _Verified = true;

@@ -1,11 +1,10 @@
 using Talnotix.Common.ApiProfile.Model;
+using Talnotix.Drive.UI.Controls;
 using Talnotix.Common.Log;
 using Talnotix.Common.Utilities;
 using Talnotix.Common.Windows;
-using Talnotix.Tools.DataTransfer.Annotations;
 using Talnotix.Tools.DataTransfer.Contracts;
 using Talnotix.Tools.DataTransfer.Properties;
-using Talnotix.Tools.DataTransfer.Serialization;
 using Microsoft;
 using System;
 using System.Diagnostics;
@@ -27,7 +26,7 @@ namespace Talnotix.Tools.DataTransfer
         private static readonly ILog logger;
         private LoginCredentials ssoLoginCredentials;
         private readonly string ssoLoginUrl;
-        private readonly ItemAttributeSerializer ssoLogin;
+        private readonly SsoWebBrowser ssoLogin;
         private static FileVersionInfo versionInfo;
 
         /// <summary>
@@ -62,13 +61,13 @@ namespace Talnotix.Tools.DataTransfer
 
             // The message holder starts from its default value and is filled with the five
             // localized texts before it is handed to the serializer.
-            MockBridge messages = default(MockBridge);
+            WebBrowserMessages messages = default(WebBrowserMessages);
             messages.PushBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoCertificateError);
             messages.RemoveBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoConnectionFailed);
             messages.AssetBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoLoadingLabel);
             messages.PatchBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoLoginErrorFormatString);
             messages.LogoutBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoPageNotFound);
-            ssoLogin = new ItemAttributeSerializer(
+            ssoLogin = new SsoWebBrowser(
                 collection,
                 messages,
                 Talnotix.Tools.DataTransfer.Properties.LR.Login_SsoLoginFailed,
@@ -83,9 +82,9 @@ namespace Talnotix.Tools.DataTransfer
             // Both callbacks are registered in the constructor, before the Loaded event starts
             // navigation in OnWindowLoaded, so no result can arrive without a handler.
             ssoLogin.ViewSingleton(
-                new ItemAttributeSerializer.ComposerConsumer(OnLoginCompleted));
+                new SsoWebBrowser.ComposerConsumer(OnLoginCompleted));
             ssoLogin.LoginSingleton(
-                new ItemAttributeSerializer.TestsConsumer(OnLoginSucceeded));
+                new SsoWebBrowser.TestsConsumer(OnLoginSucceeded));
             Icon = Talnotix.Tools.DataTransfer.Properties.LR.TalnotixIcon.ToImageSource();
         }
 
@@ -157,9 +156,9 @@ namespace Talnotix.Tools.DataTransfer
         /// </summary>
         /// <param name="sender">The parameter is not used</param>
         /// <param name="result">The login result</param>
-        private void OnLoginCompleted(object sender, Talnotix.Tools.DataTransfer.Watchers.BaseBridge result)
+        private void OnLoginCompleted(object sender, WebBrowserFailedEventArgs result)
         {
-            if (result.PublishBridge() == Talnotix.Collections.ConnectionModes.Failed || result.PublishBridge() == Talnotix.Collections.ConnectionModes.Error)
+            if (result.PublishBridge() == ConnectionModes.Failed || result.PublishBridge() == ConnectionModes.Error)
             {
                 // A null text from the result falls back to the generic connection-failed message,
                 // so the dialog never shows an empty message.
@@ -180,7 +179,7 @@ namespace Talnotix.Tools.DataTransfer
         /// </summary>
         /// <param name="sender">The parameter is not used</param>
         /// <param name="result">The SSO login credentials</param>
-        private void OnLoginSucceeded(object sender, Talnotix.Filter.CallbackObjectFilter result)
+        private void OnLoginSucceeded(object sender, SsoLoginSucceededEventArgs result)
         {
             // Credentials are stored before DialogResult is set, so a caller that checks for a
             // true dialog result can rely on this property being filled.

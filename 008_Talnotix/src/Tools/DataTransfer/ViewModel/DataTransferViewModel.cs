@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Talnotix.Tools.DataTransfer.Contracts;
-using Talnotix.Tools.DataTransfer.Mocks;
 using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Properties;
 using Talnotix.Tools.DataTransfer.Utilities;
@@ -22,7 +21,6 @@ using Talnotix.Common.Windows.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Talnotix.Core.Contracts.Exceptions;
-using Talnotix.Tools.DataTransfer.Maps;
 using System.Windows.Controls;
 
 namespace Talnotix.Tools.DataTransfer.ViewModel
@@ -484,7 +482,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             });
         }
 
-        private Task<DataTransferItemViewModel> TransferFiles(DataTransferItemViewModel file, RulesDecorator transferrer, int maximumBandwidth, CancellationToken cancellationToken)
+        private Task<DataTransferItemViewModel> TransferFiles(DataTransferItemViewModel file, DataTransferItemUploader transferrer, int maximumBandwidth, CancellationToken cancellationToken)
         {
             return Task.Factory.StartNew(() =>
             {
@@ -523,7 +521,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         {
             LimitedTaskPool<DataTransferItemViewModel> taskPool;
             CancellationToken token;
-            RulesDecorator transferrer;
+            DataTransferItemUploader transferrer;
 
             try
             {
@@ -552,7 +550,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             _cancellationTokenSource = new CancellationTokenSource();
             token = _cancellationTokenSource.Token;
 
-            InfoVisitorMap mapper = new InfoVisitorMap(_diskService, _talnotixService, UseMigrationMetadataFiles);
+            FolderIdMap mapper = new FolderIdMap(_diskService, _talnotixService, UseMigrationMetadataFiles);
 
             // Elapsed time adds up across runs, including time restored by Deserialize, so the
             // stopwatch measures only this run.
@@ -568,7 +566,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             {
                 try
                 {
-                    using (transferrer = new RulesDecorator(_diskService, _talnotixService, destinationPath, mapper)
+                    using (transferrer = new DataTransferItemUploader(_diskService, _talnotixService, destinationPath, mapper)
                     {
                         OverwriteExistingFiles = OverwriteExistingFiles,
                         UseMigrationMetadataFiles = UseMigrationMetadataFiles

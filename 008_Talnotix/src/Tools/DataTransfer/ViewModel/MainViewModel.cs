@@ -13,7 +13,6 @@ using Talnotix.Core.Contracts.Model.Io;
 using Talnotix.Core.Contracts.Requests.Io;
 using Talnotix.Core.Contracts.Utilities;
 using Talnotix.Tools.DataTransfer.Contracts;
-using Talnotix.Tools.DataTransfer.Maps;
 using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Properties;
 
@@ -134,7 +133,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             {
                 try
                 {
-                    var dic = new InfoVisitorMap(_DiskService, _TalnotixService, false);
+                    var dic = new FolderIdMap(_DiskService, _TalnotixService, false);
                     var tempPath = Path.GetTempPath();
 
                     // The whole check, including the configuration step and the folder lookup,

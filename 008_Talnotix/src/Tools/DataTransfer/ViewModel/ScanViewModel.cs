@@ -3,8 +3,6 @@ using Talnotix.Common.Log;
 using Talnotix.Common.Utilities;
 using Talnotix.Core.Contracts.Exceptions;
 using Talnotix.Drive.UI.Contracts;
-using Talnotix.Tools.DataTransfer.Models;
-using Talnotix.Tools.DataTransfer.Annotations;
 using Talnotix.Tools.DataTransfer.Contracts;
 using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Properties;
@@ -30,7 +28,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         private readonly IDiskService mService;
         private readonly FastObservableCollection<DataTransferItemViewModel> outputFiles;
         private readonly int mSupportedFileCount;
-        private readonly AlwaysValidFilter mFellowManager;
+        private readonly TalnotixValidator mFellowManager;
 
         private bool _ScanWarningAlreadyShown = false;
         public bool ScanWarningAlreadyShown
@@ -67,7 +65,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             set
             {
                 _MaximumFileSize = value;
-                // Passed on to the AlwaysValidFilter, which serves as the validator for scans and
+                // Passed on to the TalnotixValidator, which serves as the validator for scans and
                 // restored problems.
                 mFellowManager.MaximumFileSize = value;
             }
@@ -269,7 +267,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         public ScanViewModel()
         {
-            mFellowManager = new AlwaysValidFilter();
+            mFellowManager = new TalnotixValidator();
             StartScanCommand = new RelayCommand(StartScan, CanStartScan);
             StopScanCommand = new RelayCommand(StopScan, CanStopScan);
             ResetIncludeFileMask = new RelayCommand(ResetIncludeFileMaskToDefault, CanResetIncludeFileMask);
@@ -470,10 +468,10 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             // and the previous results are kept.
             try
             {
-                includeFileMask = ValueBridge.StartDecorator(IncludeFileMask, "");
+                includeFileMask = PathExtensions.StartDecorator(IncludeFileMask, "");
                 // The ignore pattern is merged only into the exclude mask; the include mask gets
                 // an empty extra part.
-                excludeFileMask = ValueBridge.StartDecorator(ExcludeFileMask, IgnoreFileNamePattern);
+                excludeFileMask = PathExtensions.StartDecorator(ExcludeFileMask, IgnoreFileNamePattern);
             }
             catch (Exception ex)
             {

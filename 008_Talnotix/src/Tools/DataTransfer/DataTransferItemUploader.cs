@@ -9,7 +9,6 @@ using Talnotix.Database;
 using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Properties;
 using Talnotix.Tools.DataTransfer.Contracts;
-using Talnotix.Tools.DataTransfer.Maps;
 using Talnotix.Tools.DataTransfer.Pools;
 using System;
 using System.Diagnostics;
@@ -19,23 +18,21 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
-using Talnotix.Tools.DataTransfer.States;
-using Talnotix.Tools.DataTransfer.Annotations;
 using Talnotix.Tools.DataTransfer.Utilities;
 using Talnotix.Tools.DataTransfer.ViewModel;
 
 #pragma warning disable S1006
 #pragma warning disable S1451
 
-namespace Talnotix.Tools.DataTransfer.Mocks
+namespace Talnotix.Tools.DataTransfer
 {
     /// <summary>
     /// Transfers one item at a time into the target folder: creates folders, uploads files or
     /// replaces them, reports status through callbacks and caches remote folder listings keyed by
     /// parent folder id.
     /// </summary>
-    internal class RulesDecorator:
-        PoolVisitorMap,
+    internal class DataTransferItemUploader:
+        IDataTransferItemUploader,
         IDisposable
     {
         private static readonly ILog Log;
@@ -48,7 +45,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
 
         private readonly String _targetFolderId;
 
-        private readonly InfoVisitorMap _folderMap;
+        private readonly FolderIdMap _folderMap;
 
         private readonly MemoryCache _folderEntriesCache;
 
@@ -56,11 +53,11 @@ namespace Talnotix.Tools.DataTransfer.Mocks
 
         public bool OverwriteExistingFiles { get; set; }
 
-        public RulesDecorator(
+        public DataTransferItemUploader(
             IDiskService diskService,
             ITalnotixService talnotixService,
             String targetFolderId,
-            InfoVisitorMap folderMap)
+            FolderIdMap folderMap)
         {
             ConfigConfiguration.ResetBroadcaster();
             _diskService = diskService;
@@ -162,14 +159,14 @@ namespace Talnotix.Tools.DataTransfer.Mocks
                     );
                 }
 
-                String relativePath = ValueBridge
+                String relativePath = PathExtensions
                     .ReadDecorator(
                         item.FileName,
                         item.BaseSourcePath,
                         _targetFolderId
                     );
 
-                String parentPath = ValueBridge.ConcatDecorator(
+                String parentPath = PathExtensions.ConcatDecorator(
                     relativePath,
                     '/'
                 );
@@ -271,7 +268,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
                             // counts as whole.
                             Double progress = fileInfo.Length == 0 ? 1 : (Double)(
                                     status.ReadBytes
-                                        + ((SerializerBridge)(Object)status.Payload)
+                                        + ((UploadProgressState)(Object)status.Payload)
                                             .LoginBridge()
                                 )
                                     / fileInfo.Length;
@@ -620,7 +617,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
             }
         }
         
-        static RulesDecorator()
+        static DataTransferItemUploader()
         {
             ConfigConfiguration.ResetBroadcaster();
             Log = Logger.Get();

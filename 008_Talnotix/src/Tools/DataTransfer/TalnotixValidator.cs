@@ -1,17 +1,17 @@
 using System;
+using Talnotix.Tools.DataTransfer.Utilities;
 using System.Linq;
 using Talnotix.Common.Extensions;
 using Talnotix.Common.Log;
 using Talnotix.Core.Contracts.Utilities;
-using Talnotix.Tools.DataTransfer.Annotations;
 using Talnotix.Tools.DataTransfer.Contracts;
 using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Properties;
 
 
-namespace Talnotix.Tools.DataTransfer.Models
+namespace Talnotix.Tools.DataTransfer
 {
-    internal class AlwaysValidFilter : ITalnotixValidator
+    internal class TalnotixValidator : ITalnotixValidator
     {
         private static readonly ILog Logger = Talnotix.Common.Log.Logger.Get();
 
@@ -30,7 +30,7 @@ namespace Talnotix.Tools.DataTransfer.Models
         public string DestinationPath { get; set; }
 
 
-        public AlwaysValidFilter()
+        public TalnotixValidator()
         {
             MaximumFileSize = 10737418240; // 10 GiB
 
@@ -45,7 +45,7 @@ namespace Talnotix.Tools.DataTransfer.Models
         /// The default limits are set first and then maximumFileSize replaces the 10 GiB default. A
         /// caller who passes 0 flags every file that is not empty.
         /// </summary>
-        public AlwaysValidFilter(string destinationPath, long maximumFileSize)
+        public TalnotixValidator(string destinationPath, long maximumFileSize)
         {
             MaximumFileSize = 10737418240; // 10 GiB
 
@@ -80,7 +80,7 @@ namespace Talnotix.Tools.DataTransfer.Models
 
         public bool IsPathTooDeep(string fileOrFolderPath, string sourceDirPath)
         {
-            string relativePath = ValueBridge.ReadDecorator(fileOrFolderPath, sourceDirPath, DestinationPath);
+            string relativePath = PathExtensions.ReadDecorator(fileOrFolderPath, sourceDirPath, DestinationPath);
             // A null or empty relative path stops the scan with an exception instead of reporting
             // a problem.
             if (string.IsNullOrEmpty(relativePath))
@@ -98,7 +98,7 @@ namespace Talnotix.Tools.DataTransfer.Models
 
         public bool CalculateTreeDepth(IDirectoryInfo directory)
         {
-            string relativePath = ValueBridge.ReadDecorator(directory.FullName, directory.BaseDirectoryPath, DestinationPath);
+            string relativePath = PathExtensions.ReadDecorator(directory.FullName, directory.BaseDirectoryPath, DestinationPath);
             if (string.IsNullOrEmpty(relativePath))
             {
                 throw new InvalidOperationException(LR.ScanSourceProblemPathsNotRelativeMessage + directory.FullName + LR.PathsSeparator + directory.BaseDirectoryPath + LR.PathsSeparator + DestinationPath + LR.PathCannotBeEmpty);

@@ -2,9 +2,9 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Talnotix.Tools.DataTransfer.Maps
+namespace Talnotix.Tools.DataTransfer
 {
-    interface PoolVisitorMap : IDisposable
+    interface IDataTransferItemUploader : IDisposable
     {
         bool UseMigrationMetadataFiles { get; set; }
         bool OverwriteExistingFiles { get; set; }

@@ -1,4 +1,4 @@
-namespace Talnotix.Tools.DataTransfer.Annotations
+namespace Talnotix.Tools.DataTransfer.Utilities
 {
     using System;
     using System.Linq;
@@ -10,7 +10,7 @@ namespace Talnotix.Tools.DataTransfer.Annotations
     /// Path helpers that treat the separator read from configuration and the backslash as equal
     /// when searching, but convert between them in explicit directions.
     /// </summary>
-    static class ValueBridge
+    static class PathExtensions
     {
         private static readonly char _Separator = Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(2386)[0];
         private static readonly char[] m_SplitSeparators = new[] { _Separator };

@@ -1,6 +1,6 @@
-namespace Talnotix.Filter
+namespace Talnotix.Tools.DataTransfer
 {
-    interface MerchantBridge
+    interface IFolderIdMap
     {
         /// <summary>
         /// The token lets a caller abandon a long-running evaluation.

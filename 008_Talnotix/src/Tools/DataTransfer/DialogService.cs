@@ -8,12 +8,12 @@ using Talnotix.Tools.DataTransfer.Contracts;
 using Talnotix.Tools.DataTransfer.Properties;
 using Talnotix.Tools.DataTransfer.ViewModel;
 
-namespace Talnotix.Tools.DataTransfer.Maps
+namespace Talnotix.Tools.DataTransfer
 {
     /// <summary>
     /// Default implementation of the IDialogService interface.
     /// </summary>
-    internal class ValueVisitorMap : IDialogService
+    internal class DialogService : IDialogService
     {
         /// <summary>
         /// The UI thread dispatcher to enable dialogs to be launched.
@@ -28,7 +28,7 @@ namespace Talnotix.Tools.DataTransfer.Maps
         /// <summary>
         /// Constructor
         /// </summary>
-        public ValueVisitorMap(Dispatcher dispatcher)
+        public DialogService(Dispatcher dispatcher)
         {
             _dispatcher = dispatcher;
         }

@@ -1,9 +1,9 @@
-namespace Talnotix.Tools.DataTransfer.Annotations
+namespace Talnotix.Drive.UI.Controls
 {
 	///< summary>
 	/// Просто структура обучения.
 	///< /summary>
-	internal struct MockBridge
+	internal struct WebBrowserMessages
 	{
 		string m_EventBridge;
 		public string SearchBridge()

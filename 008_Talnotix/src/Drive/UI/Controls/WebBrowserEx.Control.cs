@@ -7,10 +7,10 @@ using System.Windows.Forms;
 using Talnotix.Drive.UI.Controls;
 using Talnotix.Tools.DataTransfer.Pools;
 
-namespace Talnotix.Tools.DataTransfer.Mocks
+namespace Talnotix.Drive.UI.Controls
 {
     [ExcludeFromCodeCoverage]
-    internal class ThreadAccountMock : WebBrowser
+    internal class WebBrowserEx : WebBrowser
     {
         #region Native Methods
 
@@ -93,7 +93,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
         /// Navigation starts in the constructor, so the proxy flag must be set before Navigate is
         /// called; otherwise the first request's QueryService would see a default value.
         /// </summary>
-        public ThreadAccountMock(bool requestProxyAuthentication)
+        public WebBrowserEx(bool requestProxyAuthentication)
         {
             Talnotix.Database.ConfigConfiguration.ResetBroadcaster();
             this.requestProxyAuthentication = requestProxyAuthentication;
@@ -162,7 +162,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
         private sealed class ProxyAuthenticationSite : WebBrowserSite, IAuthenticate, Talnotix.Drive.UI.Controls.IServiceProvider
         {
             private readonly Guid authenticateGuid;
-            public ProxyAuthenticationSite(ThreadAccountMock browser)
+            public ProxyAuthenticationSite(WebBrowserEx browser)
                 : base(browser)
             {
                 Talnotix.Database.ConfigConfiguration.ResetBroadcaster();
@@ -203,12 +203,12 @@ namespace Talnotix.Tools.DataTransfer.Mocks
                 }
             }
 
-            private readonly ThreadAccountMock host;
+            private readonly WebBrowserEx host;
         }
 
         private class NavigateErrorEventSink : StandardOleMarshalObject, DWebBrowserEvents2
         {
-            public NavigateErrorEventSink(ThreadAccountMock browser)
+            public NavigateErrorEventSink(WebBrowserEx browser)
             {
                 Talnotix.Database.ConfigConfiguration.ResetBroadcaster();
                 host = browser;
@@ -224,7 +224,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
                                                                             cancel));
             }
 
-            private readonly ThreadAccountMock host;
+            private readonly WebBrowserEx host;
         }
 
         public event WebBrowserNavigateErrorEventHandler NavigateError;

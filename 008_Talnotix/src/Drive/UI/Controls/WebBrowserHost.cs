@@ -2,27 +2,22 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Talnotix.Collections;
 using Talnotix.Common.Log;
-using Talnotix.Containers;
 using Talnotix.Database;
 using Talnotix.Drive.UI.Controls;
-using Talnotix.Tools.DataTransfer.Annotations;
-using Talnotix.Tools.DataTransfer.Mocks;
 using Talnotix.Tools.DataTransfer.Pools;
-using Talnotix.Tools.DataTransfer.Watchers;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using Label = System.Windows.Controls.Label;
 using Panel = System.Windows.Controls.Panel;
 using VerticalAlignment = System.Windows.VerticalAlignment;
 
 
-namespace Talnotix.Models {
+namespace Talnotix.Drive.UI.Controls {
 
 	/// <summary>
 	/// Просто стандартный класс обучения обертка для просмотра любой веб страницы по ее URI в WinForms контроле.
 	/// </summary>
-	internal class InstanceModel
+	internal class WebBrowserHost
     {
         private static readonly ILog ruleBridge;
 
@@ -30,7 +25,7 @@ namespace Talnotix.Models {
         /// <summary>
         /// Событие завершения загрузки.
         /// </summary>
-        public delegate void IssuerDecoratorModel(object sender, EventSingletonContainer e);
+        public delegate void IssuerDecoratorModel(object sender, WebBrowserLoadCompletedEventArgs e);
         /// <summary>
         /// Handlers for the load-completed event, raised only from IncludeBridge.
         /// </summary>
@@ -71,10 +66,10 @@ namespace Talnotix.Models {
 
 
         /// <summary>
-        /// Handlers for the load-failure event, raised only from PostBridge with a BaseBridge that
+        /// Handlers for the load-failure event, raised only from PostBridge with a WebBrowserFailedEventArgs that
         /// carries the connection mode.
         /// </summary>
-        public delegate void ReaderConsumer(object sender, BaseBridge e);
+        public delegate void ReaderConsumer(object sender, WebBrowserFailedEventArgs e);
         /// <summary>
         /// Событие отмены загрузки страницы.
         /// </summary>
@@ -134,23 +129,23 @@ namespace Talnotix.Models {
         /// Set by Dispose so that a second call does nothing.
         /// </summary>
         bool m_ProccesorBridge = false;
-        readonly MockBridge paramsBridge;
+        readonly WebBrowserMessages paramsBridge;
         readonly string m_DefinitionBridge;
         readonly bool m_InterpreterBridge;
         readonly System.Windows.Forms.Integration.WindowsFormsHost modelBridge;
-        readonly ThreadAccountMock _RegistryBridge;
+        readonly WebBrowserEx _RegistryBridge;
         readonly Label m_CandidateBridge;
         #endregion
 
         #region Constructor
 
         /// <summary>
-        /// Новый экземпляр <see cref="InstanceModel"/>
+        /// Новый экземпляр <see cref="WebBrowserHost"/>
         /// </summary>
         /// <param name="instance">Контэйнер дочерних форм.</param>
         /// <param name="scrollBarsEnabled">Включить скроллинг.</param>
         /// <param name="name">Имя для журнала.</param>
-        public InstanceModel(UIElementCollection instance, MockBridge attr, string rule, bool browserOption, bool scrollBarsEnabled, string name = "Embedded browser", bool allowScheme = false)
+        public WebBrowserHost(UIElementCollection instance, WebBrowserMessages attr, string rule, bool browserOption, bool scrollBarsEnabled, string name = "Embedded browser", bool allowScheme = false)
         {
             ConfigConfiguration.ResetBroadcaster();
             paramsBridge = attr;
@@ -176,7 +171,7 @@ namespace Talnotix.Models {
                 Visibility = Visibility.Hidden,
                 Background = SystemColors.WindowBrush
             };
-            _RegistryBridge = new ThreadAccountMock(browserOption)
+            _RegistryBridge = new WebBrowserEx(browserOption)
             {
                 ScrollBarsEnabled = scrollBarsEnabled,
                 Visible = true,
@@ -323,7 +318,7 @@ namespace Talnotix.Models {
                     modelBridge.Visibility = Visibility.Visible;
                     // Handler exceptions are caught and logged so they cannot escape the browser's
                     // completion callback.
-                    policyBridge?.Invoke(this, new EventSingletonContainer(_RegistryBridge.Document.Url, _RegistryBridge.Document, _RegistryBridge));
+                    policyBridge?.Invoke(this, new WebBrowserLoadCompletedEventArgs(_RegistryBridge.Document.Url, _RegistryBridge.Document, _RegistryBridge));
                 }
                 catch (Exception ex)
                 {
@@ -361,7 +356,7 @@ namespace Talnotix.Models {
                         blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15066);
                         // This case raises the Offline event and returns; the finally block still
                         // writes the log line, but no Error event follows.
-                        fieldBridge?.Invoke(this, new BaseBridge(ConnectionModes.Offline, paramsBridge.RegisterBridge()));
+                        fieldBridge?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Offline, paramsBridge.RegisterBridge()));
                         return;
                     case 0x800C0008:
                     case 0x800C000B:
@@ -377,7 +372,7 @@ namespace Talnotix.Models {
                     case 0x800C000E:
                         isError = false;
                         blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15180) + (pol.StatusCode == 401 ? DescriptorConfiguration.SelectConsumer(15202) : DescriptorConfiguration.SelectConsumer(15188)) + DescriptorConfiguration.SelectConsumer(15214);
-                        fieldBridge?.Invoke(this, new BaseBridge(ConnectionModes.Unauthorized, null));
+                        fieldBridge?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Unauthorized, null));
                         return;
                     case 404:
                     case 0x80070005:
@@ -408,7 +403,7 @@ namespace Talnotix.Models {
                     ruleBridge.Warn(blockBridge);
                 }
             }
-            fieldBridge?.Invoke(this, new BaseBridge(ConnectionModes.Error, data));
+            fieldBridge?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Error, data));
         }
         #endregion
 
@@ -445,7 +440,7 @@ namespace Talnotix.Models {
         /// Runs before the first instance, so the logger exists by the time any constructor or
         /// handler uses it.
         /// </summary>
-        static InstanceModel()
+        static WebBrowserHost()
         {
             ConfigConfiguration.ResetBroadcaster();
             ruleBridge = Logger.Get();

@@ -13,9 +13,9 @@ using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Pools;
 using Talnotix.Tools.DataTransfer.Properties;
 
-namespace Talnotix.Tools.DataTransfer.Mocks
+namespace Talnotix.Tools.DataTransfer
 {
-    internal class AuthenticationBridge : IDiskService
+    internal class DiskService : IDiskService
     {
         private static readonly ILog customerBridge = Logger.Get();
 
@@ -25,7 +25,7 @@ namespace Talnotix.Tools.DataTransfer.Mocks
         private static readonly IDirectoryInfo[] m_PublisherBridge = new IDirectoryInfo[0];
         
 
-        public AuthenticationBridge(string config)
+        public DiskService(string config)
         {
             if (!string.IsNullOrWhiteSpace(config))
             {

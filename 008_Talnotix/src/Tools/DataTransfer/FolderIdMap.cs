@@ -1,4 +1,4 @@
-namespace Talnotix.Tools.DataTransfer.Maps
+namespace Talnotix.Tools.DataTransfer
 {
     using Talnotix.Common.Extensions;
     using Talnotix.Common.Log;
@@ -6,10 +6,9 @@ namespace Talnotix.Tools.DataTransfer.Maps
     using Talnotix.Core.Contracts.Exceptions;
     using Talnotix.Core.Contracts.Model.Io;
     using Talnotix.Core.Contracts.Requests.Io;
-    using Talnotix.Filter;
-    using Talnotix.Tools.DataTransfer.Annotations;
     using Talnotix.Tools.DataTransfer.Contracts;
     using Talnotix.Tools.DataTransfer.Model;
+    using Talnotix.Tools.DataTransfer.Utilities;
     using Talnotix.Tools.DataTransfer.Pools;
     using System;
     using System.Collections.Concurrent;
@@ -17,7 +16,7 @@ namespace Talnotix.Tools.DataTransfer.Maps
     using System.Threading;
     using System.Threading.Tasks;
 
-    internal class InfoVisitorMap : MerchantBridge
+    internal class FolderIdMap : IFolderIdMap
     {
         private static readonly ILog _HelperDecorator;
 
@@ -28,7 +27,7 @@ namespace Talnotix.Tools.DataTransfer.Maps
         private readonly ConcurrentDictionary<string, Lazy<string>> systemDecorator;
         private readonly ThreadLocal<Exception> itemDecorator;
 
-        public InfoVisitorMap(IDiskService asset, ITalnotixService ord, bool doproc)
+        public FolderIdMap(IDiskService asset, ITalnotixService ord, bool doproc)
         {
             Database.ConfigConfiguration.ResetBroadcaster();
 
@@ -261,7 +260,7 @@ namespace Talnotix.Tools.DataTransfer.Maps
             return tokenizerDecorator[param];
         }
 
-        static InfoVisitorMap()
+        static FolderIdMap()
         {
             Database.ConfigConfiguration.ResetBroadcaster();
 

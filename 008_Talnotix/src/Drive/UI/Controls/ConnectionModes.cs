@@ -1,4 +1,4 @@
-namespace Talnotix.Collections
+namespace Talnotix.Drive.UI.Controls
 {
     /// <summary>
     /// How an embedded browser login ended when it did not succeed.

@@ -1,15 +1,15 @@
 using System;
 
-namespace Talnotix.Filter
+namespace Talnotix.Tools.DataTransfer
 {
     /// <summary>
     /// The result of a successful single sign-on: the login id and the keys of the new session.
     /// </summary>
-    internal class CallbackObjectFilter : EventArgs
+    internal class SsoLoginSucceededEventArgs : EventArgs
     {
         private readonly SessionCredentials m_Credentials;
 
-        public CallbackObjectFilter(string loginId, string accessKeyId, string secretAccessKey)
+        public SsoLoginSucceededEventArgs(string loginId, string accessKeyId, string secretAccessKey)
         {
             m_Credentials = new SessionCredentials(loginId, accessKeyId, secretAccessKey);
         }

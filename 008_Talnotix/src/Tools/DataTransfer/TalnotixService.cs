@@ -23,11 +23,10 @@ using Talnotix.Tools.DataTransfer;
 using Talnotix.Tools.DataTransfer.Contracts;
 using Talnotix.Tools.DataTransfer.Model;
 using Talnotix.Tools.DataTransfer.Pools;
-using Talnotix.Tools.DataTransfer.States;
 
-namespace Talnotix.Collections
+namespace Talnotix.Tools.DataTransfer
 {
-	internal class StubBridge : ITalnotixService
+	internal class TalnotixService : ITalnotixService
 	{
 		private static readonly ILog _log;
 		private ApiCredentials _credentials;
@@ -41,14 +40,14 @@ namespace Talnotix.Collections
 		private CancellationToken _coreCancellationToken;
 		private readonly object _syncRoot;
 
-		static StubBridge()
+		static TalnotixService()
 		{
 			ConfigConfiguration.ResetBroadcaster();
 			_log = Logger.Get();
 			_reloginInterval = TimeSpan.FromMinutes(1);
 		}
 
-		public StubBridge(int partSize)
+		public TalnotixService(int partSize)
 		{
 			ConfigConfiguration.ResetBroadcaster();
 			_reloginStopwatch = new Stopwatch();
@@ -316,7 +315,7 @@ namespace Talnotix.Collections
 						// monitoring streams.
 						memoryStream.Position = 0;
 						using (var throttledStream = new ThrottledStream(memoryStream, maximumBandwidthKbps, memoryStream.Length, true, true))
-						using (var monitoringStream = new MonitoringStream(throttledStream, monitoringFunc, new SerializerBridge(), true))
+						using (var monitoringStream = new MonitoringStream(throttledStream, monitoringFunc, new UploadProgressState(), true))
 						{
 							return await UploadSingleFileAsync(new UploadFileRequest
 							{
@@ -352,7 +351,7 @@ namespace Talnotix.Collections
 			}, cancellationToken).ConfigureAwait(false);
 			var partResults = new List<UploadFilePartResult>();
 			// A single monitoring state is shared by all parts of this file.
-			var monitoringState = new SerializerBridge();
+			var monitoringState = new UploadProgressState();
 			var num = 1;
 			using (var sourceStream = File.Open(fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{

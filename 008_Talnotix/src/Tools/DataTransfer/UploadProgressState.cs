@@ -1,10 +1,10 @@
-namespace Talnotix.Tools.DataTransfer.States
+namespace Talnotix.Tools.DataTransfer
 {
     /// <summary>
     /// The monitoring payload of an upload: the offset in the file of the part being sent, which the progress adds
     /// to the bytes read of the part.
     /// </summary>
-    public class SerializerBridge
+    public class UploadProgressState
     {
         private long m_Offset;
 

@@ -1,21 +1,20 @@
 using System;
 using System.Windows.Forms;
 using Talnotix.Database;
-using Talnotix.Tools.DataTransfer.Mocks;
 using HtmlDocument = System.Windows.Forms.HtmlDocument;
 
-namespace Talnotix.Containers
+namespace Talnotix.Drive.UI.Controls
 {
 	/// <summary>
 	/// Этот класс передаёт результат работы контрола.
 	/// </summary>
-	internal class EventSingletonContainer : EventArgs
+	internal class WebBrowserLoadCompletedEventArgs : EventArgs
 	{
 		/// <summary>
 		/// Arguments of the load-completed event: the document URL, the loaded document and the
 		/// browser that raised the event.
 		/// </summary>
-		public EventSingletonContainer(Uri res, HtmlDocument vis, ThreadAccountMock template)
+		public WebBrowserLoadCompletedEventArgs(Uri res, HtmlDocument vis, WebBrowserEx template)
 		{
 			ConfigConfiguration.ResetBroadcaster();
 			filterBridge = res;
@@ -32,8 +31,8 @@ namespace Talnotix.Containers
 		{
 			return _PrototypeBridge;
 		}
-		readonly ThreadAccountMock containerBridge;
-		public ThreadAccountMock AddBridge()
+		readonly WebBrowserEx containerBridge;
+		public WebBrowserEx AddBridge()
 		{
 			return containerBridge;
 		}

@@ -1,13 +1,8 @@
 using System.Windows.Controls;
+using Talnotix.Drive.UI.Controls;
 using System.Web;
-using Talnotix.Collections;
-using Talnotix.Containers;
-using Talnotix.Filter;
-using Talnotix.Models;
-using Talnotix.Tools.DataTransfer.Annotations;
-using Talnotix.Tools.DataTransfer.Watchers;
 
-namespace Talnotix.Tools.DataTransfer.Serialization
+namespace Talnotix.Tools.DataTransfer
 {
     /// <summary>
     /// The single sign-on controller over the embedded browser. The identity provider ends the login by sending the
@@ -15,11 +10,11 @@ namespace Talnotix.Tools.DataTransfer.Serialization
     /// or <c>error</c> (failure). Success raises the success handlers; a failure, and every navigation error the
     /// browser reports, raises the completion handlers.
     /// </summary>
-    internal class ItemAttributeSerializer : InstanceModel
+    internal class SsoWebBrowser : WebBrowserHost
     {
-        public delegate void ComposerConsumer(object sender, BaseBridge e);
+        public delegate void ComposerConsumer(object sender, WebBrowserFailedEventArgs e);
 
-        public delegate void TestsConsumer(object sender, CallbackObjectFilter e);
+        public delegate void TestsConsumer(object sender, SsoLoginSucceededEventArgs e);
 
         private readonly string m_LoginFailedMessage;
         private ComposerConsumer m_Completed;
@@ -27,7 +22,7 @@ namespace Talnotix.Tools.DataTransfer.Serialization
 
         /// <param name="forceWebBasedSso">Log in through the web page only. This tool has no local sign-on, so the
         /// login always goes through the page.</param>
-        public ItemAttributeSerializer(UIElementCollection host, MockBridge messages, string loginFailedMessage, string userAgent,
+        public SsoWebBrowser(UIElementCollection host, WebBrowserMessages messages, string loginFailedMessage, string userAgent,
             bool forceWebBasedSso, bool allowScheme)
             : base(host, messages, userAgent, true, true, "SSO login", allowScheme)
         {
@@ -52,16 +47,16 @@ namespace Talnotix.Tools.DataTransfer.Serialization
             m_Succeeded += handler;
         }
 
-        private void OnPageLoaded(object sender, EventSingletonContainer e)
+        private void OnPageLoaded(object sender, WebBrowserLoadCompletedEventArgs e)
         {
             var query = HttpUtility.ParseQueryString(e.DestroyBridge().Query);
             if (query["accessKeyId"] != null && query["secretAccessKey"] != null)
             {
-                m_Succeeded?.Invoke(this, new CallbackObjectFilter(query["loginId"], query["accessKeyId"], query["secretAccessKey"]));
+                m_Succeeded?.Invoke(this, new SsoLoginSucceededEventArgs(query["loginId"], query["accessKeyId"], query["secretAccessKey"]));
             }
             else if (query["error"] != null)
             {
-                m_Completed?.Invoke(this, new BaseBridge(ConnectionModes.Failed, m_LoginFailedMessage));
+                m_Completed?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Failed, m_LoginFailedMessage));
             }
         }
     }

@@ -4,7 +4,7 @@ namespace Talnotix.Shared
     using System.Windows.Forms;
     using MessageBox = System.Windows.MessageBox;
 
-    internal static class IssuerSingleton
+    internal static class MessageBoxHelper
     {
         public static MessageBoxResult ExcludeDecorator(string config, string counter, MessageBoxButton role, MessageBoxImage icon)
         {

@@ -1,14 +1,13 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Talnotix.Collections;
 
-namespace Talnotix.Tools.DataTransfer.Watchers
+namespace Talnotix.Drive.UI.Controls
 {
     /// <summary>
     /// Аргументы события ошибки загрузки страницы.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    internal class BaseBridge : EventArgs
+    internal class WebBrowserFailedEventArgs : EventArgs
     {
         #region Members
 
@@ -28,9 +27,9 @@ namespace Talnotix.Tools.DataTransfer.Watchers
 
         /// <summary>
         /// ivk defaults to null; the Unauthorized event always passes null, while Offline and Error
-        /// pass text from MockBridge that may itself be null.
+        /// pass text from WebBrowserMessages that may itself be null.
         /// </summary>
-        public BaseBridge(ConnectionModes setup, string ivk = null)
+        public WebBrowserFailedEventArgs(ConnectionModes setup, string ivk = null)
         {
             Talnotix.Database.ConfigConfiguration.ResetBroadcaster();
             configBridge = setup;
