@@ -6,7 +6,7 @@ namespace Talnotix.Shared
 
     internal static class MessageBoxHelper
     {
-        public static MessageBoxResult ExcludeDecorator(string config, string counter, MessageBoxButton role, MessageBoxImage icon)
+        public static MessageBoxResult Show(string text, string caption, MessageBoxButton buttons, MessageBoxImage icon)
         {
             // A 1×1 owner window that appears in the taskbar, so the message box has a visible,
             // activatable parent even when no other window of the app is in front.
@@ -15,7 +15,7 @@ namespace Talnotix.Shared
                 Width = 1,
                 Height = 1,
                 ShowInTaskbar = true,
-                Title = counter
+                Title = caption
             };
 
             try
@@ -33,7 +33,7 @@ namespace Talnotix.Shared
                 window.Topmost = true;
                 window.Activate();
 
-                return MessageBox.Show(window, config, counter, role, icon);
+                return MessageBox.Show(window, text, caption, buttons, icon);
             }
             finally
             {

@@ -269,7 +269,7 @@ namespace Talnotix.Tools.DataTransfer
                             Double progress = fileInfo.Length == 0 ? 1 : (Double)(
                                     status.ReadBytes
                                         + ((UploadProgressState)(Object)status.Payload)
-                                            .LoginBridge()
+                                            .GetOffset()
                                 )
                                     / fileInfo.Length;
 

@@ -17,7 +17,7 @@ namespace Talnotix.Tools.DataTransfer
         /// <summary>
         /// The credentials the identity provider handed back.
         /// </summary>
-        public SessionCredentials CreateSingleton()
+        public SessionCredentials GetCredentials()
         {
             return m_Credentials;
         }
@@ -39,7 +39,7 @@ namespace Talnotix.Tools.DataTransfer
             /// <summary>
             /// The access key id of the session.
             /// </summary>
-            public string CalculateSingleton()
+            public string GetAccessKeyId()
             {
                 return m_AccessKeyId;
             }
@@ -47,7 +47,7 @@ namespace Talnotix.Tools.DataTransfer
             /// <summary>
             /// The secret access key of the session.
             /// </summary>
-            public string SetSingleton()
+            public string GetSecretAccessKey()
             {
                 return m_SecretAccessKey;
             }

@@ -62,11 +62,11 @@ namespace Talnotix.Tools.DataTransfer
             // The message holder starts from its default value and is filled with the five
             // localized texts before it is handed to the serializer.
             WebBrowserMessages messages = default(WebBrowserMessages);
-            messages.PushBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoCertificateError);
-            messages.RemoveBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoConnectionFailed);
-            messages.AssetBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoLoadingLabel);
-            messages.PatchBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoLoginErrorFormatString);
-            messages.LogoutBridge(Talnotix.Tools.DataTransfer.Properties.LR.SsoPageNotFound);
+            messages.SetCertificateError(Talnotix.Tools.DataTransfer.Properties.LR.SsoCertificateError);
+            messages.SetConnectionFailed(Talnotix.Tools.DataTransfer.Properties.LR.SsoConnectionFailed);
+            messages.SetLoadingLabel(Talnotix.Tools.DataTransfer.Properties.LR.SsoLoadingLabel);
+            messages.SetLoginErrorFormat(Talnotix.Tools.DataTransfer.Properties.LR.SsoLoginErrorFormatString);
+            messages.SetPageNotFound(Talnotix.Tools.DataTransfer.Properties.LR.SsoPageNotFound);
             ssoLogin = new SsoWebBrowser(
                 collection,
                 messages,
@@ -81,10 +81,10 @@ namespace Talnotix.Tools.DataTransfer
 
             // Both callbacks are registered in the constructor, before the Loaded event starts
             // navigation in OnWindowLoaded, so no result can arrive without a handler.
-            ssoLogin.ViewSingleton(
-                new SsoWebBrowser.ComposerConsumer(OnLoginCompleted));
-            ssoLogin.LoginSingleton(
-                new SsoWebBrowser.TestsConsumer(OnLoginSucceeded));
+            ssoLogin.AddCompletedHandler(
+                new SsoWebBrowser.CompletedEventHandler(OnLoginCompleted));
+            ssoLogin.AddSucceededHandler(
+                new SsoWebBrowser.SucceededEventHandler(OnLoginSucceeded));
             Icon = Talnotix.Tools.DataTransfer.Properties.LR.TalnotixIcon.ToImageSource();
         }
 
@@ -115,7 +115,7 @@ namespace Talnotix.Tools.DataTransfer
         {
             // Navigation to the login URL waits for Loaded, so the browser host inside loginGrid
             // is already part of a visible window.
-            ssoLogin.UpdateBridge(ssoLoginUrl);
+            ssoLogin.Navigate(ssoLoginUrl);
             // Brings the login window to the front once loading starts.
             Activate();
         }
@@ -158,11 +158,11 @@ namespace Talnotix.Tools.DataTransfer
         /// <param name="result">The login result</param>
         private void OnLoginCompleted(object sender, WebBrowserFailedEventArgs result)
         {
-            if (result.PublishBridge() == ConnectionModes.Failed || result.PublishBridge() == ConnectionModes.Error)
+            if (result.GetMode() == ConnectionModes.Failed || result.GetMode() == ConnectionModes.Error)
             {
                 // A null text from the result falls back to the generic connection-failed message,
                 // so the dialog never shows an empty message.
-                var message = result.InterruptBridge() ?? Talnotix.Tools.DataTransfer.Properties.LR.SsoConnectionFailed;
+                var message = result.GetMessage() ?? Talnotix.Tools.DataTransfer.Properties.LR.SsoConnectionFailed;
                 // The error dialog is modal and owned by this window, so Close below waits until
                 // the user dismisses it.
                 App.Container.GetInstance<IDialogService>().ShowMessage(this, message, Talnotix.Tools.DataTransfer.Properties.LR.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
@@ -185,9 +185,9 @@ namespace Talnotix.Tools.DataTransfer
             // true dialog result can rely on this property being filled.
             SsoLoginCredentials = new LoginCredentials
             {
-                LoginId = result.CreateSingleton().LoginId,
-                LastSessionAccessKeyId = result.CreateSingleton().CalculateSingleton(),
-                LastSessionSecretAccessKey = result.CreateSingleton().SetSingleton(),
+                LoginId = result.GetCredentials().LoginId,
+                LastSessionAccessKeyId = result.GetCredentials().GetAccessKeyId(),
+                LastSessionSecretAccessKey = result.GetCredentials().GetSecretAccessKey(),
             };
 
             // Setting DialogResult on a window shown with ShowDialog closes it already, and the

@@ -12,13 +12,13 @@ namespace Talnotix.Tools.DataTransfer
     /// </summary>
     internal class SsoWebBrowser : WebBrowserHost
     {
-        public delegate void ComposerConsumer(object sender, WebBrowserFailedEventArgs e);
+        public delegate void CompletedEventHandler(object sender, WebBrowserFailedEventArgs e);
 
-        public delegate void TestsConsumer(object sender, SsoLoginSucceededEventArgs e);
+        public delegate void SucceededEventHandler(object sender, SsoLoginSucceededEventArgs e);
 
         private readonly string m_LoginFailedMessage;
-        private ComposerConsumer m_Completed;
-        private TestsConsumer m_Succeeded;
+        private CompletedEventHandler m_Completed;
+        private SucceededEventHandler m_Succeeded;
 
         /// <param name="forceWebBasedSso">Log in through the web page only. This tool has no local sign-on, so the
         /// login always goes through the page.</param>
@@ -27,14 +27,14 @@ namespace Talnotix.Tools.DataTransfer
             : base(host, messages, userAgent, true, true, "SSO login", allowScheme)
         {
             m_LoginFailedMessage = loginFailedMessage;
-            RunBridge(OnPageLoaded);
-            StartBridge((sender, e) => m_Completed?.Invoke(this, e));
+            AddLoadCompletedHandler(OnPageLoaded);
+            AddFailedHandler((sender, e) => m_Completed?.Invoke(this, e));
         }
 
         /// <summary>
         /// Adds a handler of the login's end without success.
         /// </summary>
-        public void ViewSingleton(ComposerConsumer handler)
+        public void AddCompletedHandler(CompletedEventHandler handler)
         {
             m_Completed += handler;
         }
@@ -42,14 +42,14 @@ namespace Talnotix.Tools.DataTransfer
         /// <summary>
         /// Adds a handler of the successful login.
         /// </summary>
-        public void LoginSingleton(TestsConsumer handler)
+        public void AddSucceededHandler(SucceededEventHandler handler)
         {
             m_Succeeded += handler;
         }
 
         private void OnPageLoaded(object sender, WebBrowserLoadCompletedEventArgs e)
         {
-            var query = HttpUtility.ParseQueryString(e.DestroyBridge().Query);
+            var query = HttpUtility.ParseQueryString(e.GetUrl().Query);
             if (query["accessKeyId"] != null && query["secretAccessKey"] != null)
             {
                 m_Succeeded?.Invoke(this, new SsoLoginSucceededEventArgs(query["loginId"], query["accessKeyId"], query["secretAccessKey"]));

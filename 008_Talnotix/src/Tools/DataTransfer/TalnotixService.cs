@@ -379,7 +379,7 @@ namespace Talnotix.Tools.DataTransfer
 								memoryStream2.Position = 0;
 								// The shared monitoring state is given the part's offset again on
 								// every attempt.
-								monitoringState.ForgotBridge(partOffset);
+								monitoringState.SetOffset(partOffset);
 								using (var throttledStream = new ThrottledStream(memoryStream2, maximumBandwidthKbps, memoryStream2.Length, true, true))
 								using (var monitoringStream = new MonitoringStream(throttledStream, monitoringFunc, monitoringState, true))
 								{

@@ -11,7 +11,7 @@ namespace Talnotix.Tools.DataTransfer
         /// <summary>
         /// Sets the offset of the part being sent.
         /// </summary>
-        public void ForgotBridge(long offset)
+        public void SetOffset(long offset)
         {
             m_Offset = offset;
         }
@@ -19,7 +19,7 @@ namespace Talnotix.Tools.DataTransfer
         /// <summary>
         /// The offset of the part being sent.
         /// </summary>
-        public long LoginBridge()
+        public long GetOffset()
         {
             return m_Offset;
         }

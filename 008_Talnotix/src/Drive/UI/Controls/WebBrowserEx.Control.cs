@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using Talnotix.Drive.UI.Controls;
 using Talnotix.Tools.DataTransfer.Pools;
 
 namespace Talnotix.Drive.UI.Controls

@@ -11,15 +11,15 @@ namespace Talnotix.Drive.UI.Controls
     {
         #region Members
 
-        private readonly ConnectionModes configBridge;
-        public ConnectionModes PublishBridge()
+        private readonly ConnectionModes m_Mode;
+        public ConnectionModes GetMode()
         {
-            return configBridge;
+            return m_Mode;
         }
-        private readonly string _CollectionBridge;
-        public string InterruptBridge()
+        private readonly string m_Message;
+        public string GetMessage()
         {
-            return _CollectionBridge;
+            return m_Message;
         }
         #endregion
 
@@ -29,11 +29,11 @@ namespace Talnotix.Drive.UI.Controls
         /// ivk defaults to null; the Unauthorized event always passes null, while Offline and Error
         /// pass text from WebBrowserMessages that may itself be null.
         /// </summary>
-        public WebBrowserFailedEventArgs(ConnectionModes setup, string ivk = null)
+        public WebBrowserFailedEventArgs(ConnectionModes mode, string message = null)
         {
             Talnotix.Database.ConfigConfiguration.ResetBroadcaster();
-            configBridge = setup;
-            _CollectionBridge = ivk;
+            m_Mode = mode;
+            m_Message = message;
         }
         #endregion
     }

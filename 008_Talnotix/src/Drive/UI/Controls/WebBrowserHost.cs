@@ -19,88 +19,88 @@ namespace Talnotix.Drive.UI.Controls {
 	/// </summary>
 	internal class WebBrowserHost
     {
-        private static readonly ILog ruleBridge;
+        private static readonly ILog s_Log;
 
         #region Events
         /// <summary>
         /// Событие завершения загрузки.
         /// </summary>
-        public delegate void IssuerDecoratorModel(object sender, WebBrowserLoadCompletedEventArgs e);
+        public delegate void LoadCompletedEventHandler(object sender, WebBrowserLoadCompletedEventArgs e);
         /// <summary>
-        /// Handlers for the load-completed event, raised only from IncludeBridge.
+        /// Handlers for the load-completed event, raised only from OnDocumentCompleted.
         /// </summary>
-        private IssuerDecoratorModel policyBridge;
+        private LoadCompletedEventHandler m_LoadCompleted;
         /// <summary>
         /// Adds a handler without a lock: Delegate.Combine builds a new list and CompareExchange
         /// publishes it only if no other thread changed the field since it was read; otherwise the
         /// loop retries with the fresh value.
         /// </summary>
-        public void RunBridge(IssuerDecoratorModel spec)
+        public void AddLoadCompletedHandler(LoadCompletedEventHandler handler)
         {
-            IssuerDecoratorModel issuerDecoratorModel = this.policyBridge;
-            IssuerDecoratorModel issuerDecoratorModel2;
+            LoadCompletedEventHandler handlers = this.m_LoadCompleted;
+            LoadCompletedEventHandler previousHandlers;
             do
             {
-                issuerDecoratorModel2 = issuerDecoratorModel;
-                IssuerDecoratorModel value = (IssuerDecoratorModel)Delegate.Combine(issuerDecoratorModel2, spec);
-                issuerDecoratorModel = Interlocked.CompareExchange<IssuerDecoratorModel>(ref this.policyBridge, value, issuerDecoratorModel2);
+                previousHandlers = handlers;
+                LoadCompletedEventHandler value = (LoadCompletedEventHandler)Delegate.Combine(previousHandlers, handler);
+                handlers = Interlocked.CompareExchange<LoadCompletedEventHandler>(ref this.m_LoadCompleted, value, previousHandlers);
             }
-            while (issuerDecoratorModel != issuerDecoratorModel2);
+            while (handlers != previousHandlers);
         }
         /// <summary>
         /// Removes a handler with the same compare-and-retry loop; removing a handler that was
         /// never added leaves the list unchanged.
         /// </summary>
-        public void WriteBridge(IssuerDecoratorModel handler)
+        public void RemoveLoadCompletedHandler(LoadCompletedEventHandler handler)
         {
-            IssuerDecoratorModel issuerDecoratorModel = this.policyBridge;
-            IssuerDecoratorModel issuerDecoratorModel2;
+            LoadCompletedEventHandler handlers = this.m_LoadCompleted;
+            LoadCompletedEventHandler previousHandlers;
             do
             {
-                issuerDecoratorModel2 = issuerDecoratorModel;
-                IssuerDecoratorModel value = (IssuerDecoratorModel)Delegate.Remove(issuerDecoratorModel2, handler);
-                issuerDecoratorModel = Interlocked.CompareExchange<IssuerDecoratorModel>(ref this.policyBridge, value, issuerDecoratorModel2);
+                previousHandlers = handlers;
+                LoadCompletedEventHandler value = (LoadCompletedEventHandler)Delegate.Remove(previousHandlers, handler);
+                handlers = Interlocked.CompareExchange<LoadCompletedEventHandler>(ref this.m_LoadCompleted, value, previousHandlers);
             }
-            while (issuerDecoratorModel != issuerDecoratorModel2);
+            while (handlers != previousHandlers);
         }
 
 
         /// <summary>
-        /// Handlers for the load-failure event, raised only from PostBridge with a WebBrowserFailedEventArgs that
+        /// Handlers for the load-failure event, raised only from OnNavigateError with a WebBrowserFailedEventArgs that
         /// carries the connection mode.
         /// </summary>
-        public delegate void ReaderConsumer(object sender, WebBrowserFailedEventArgs e);
+        public delegate void FailedEventHandler(object sender, WebBrowserFailedEventArgs e);
         /// <summary>
         /// Событие отмены загрузки страницы.
         /// </summary>
-        private ReaderConsumer fieldBridge;
+        private FailedEventHandler m_Failed;
         /// <summary>
         /// Adds a failure handler; the retry loop keeps concurrent adds and removes from losing
         /// each other's changes.
         /// </summary>
-        public void StartBridge(ReaderConsumer handler)
+        public void AddFailedHandler(FailedEventHandler handler)
         {
-            ReaderConsumer readerConsumer = this.fieldBridge;
-            ReaderConsumer readerConsumer2;
+            FailedEventHandler handlers = this.m_Failed;
+            FailedEventHandler previousHandlers;
             do
             {
-                readerConsumer2 = readerConsumer;
-                ReaderConsumer value = (ReaderConsumer)Delegate.Combine(readerConsumer2, handler);
-                readerConsumer = Interlocked.CompareExchange<ReaderConsumer>(ref this.fieldBridge, value, readerConsumer2);
+                previousHandlers = handlers;
+                FailedEventHandler value = (FailedEventHandler)Delegate.Combine(previousHandlers, handler);
+                handlers = Interlocked.CompareExchange<FailedEventHandler>(ref this.m_Failed, value, previousHandlers);
             }
-            while (readerConsumer != readerConsumer2);
+            while (handlers != previousHandlers);
         }
-        public void CreateBridge(ReaderConsumer handler)
+        public void RemoveFailedHandler(FailedEventHandler handler)
         {
-            ReaderConsumer readerConsumer = this.fieldBridge;
-            ReaderConsumer readerConsumer2;
+            FailedEventHandler handlers = this.m_Failed;
+            FailedEventHandler previousHandlers;
             do
             {
-                readerConsumer2 = readerConsumer;
-                ReaderConsumer value = (ReaderConsumer)Delegate.Remove(readerConsumer2, handler);
-                readerConsumer = Interlocked.CompareExchange<ReaderConsumer>(ref this.fieldBridge, value, readerConsumer2);
+                previousHandlers = handlers;
+                FailedEventHandler value = (FailedEventHandler)Delegate.Remove(previousHandlers, handler);
+                handlers = Interlocked.CompareExchange<FailedEventHandler>(ref this.m_Failed, value, previousHandlers);
             }
-            while (readerConsumer != readerConsumer2);
+            while (handlers != previousHandlers);
         }
         #endregion
 
@@ -108,19 +108,19 @@ namespace Talnotix.Drive.UI.Controls {
         /// <summary>
         /// Получить или установить js функции для работы со страницей.
         /// </summary>
-        private IEmbeddedWebBrowserJsHandler _MappingBridge;
-        public IEmbeddedWebBrowserJsHandler CalculateBridge()
+        private IEmbeddedWebBrowserJsHandler m_JsHandler;
+        public IEmbeddedWebBrowserJsHandler GetJsHandler()
 		{
-			return _MappingBridge;
+			return m_JsHandler;
         }
         /// <summary>
         /// Also hands the object to the browser as ObjectForScripting, so scripts in the page can
         /// call it; passing null detaches it.
         /// </summary>
-        public void ConnectBridge(IEmbeddedWebBrowserJsHandler instance)
+        public void SetJsHandler(IEmbeddedWebBrowserJsHandler handler)
         {
-            _MappingBridge = instance;
-            _RegistryBridge.ObjectForScripting = _MappingBridge;
+            m_JsHandler = handler;
+            m_Browser.ObjectForScripting = m_JsHandler;
         }
         #endregion
 
@@ -128,13 +128,13 @@ namespace Talnotix.Drive.UI.Controls {
         /// <summary>
         /// Set by Dispose so that a second call does nothing.
         /// </summary>
-        bool m_ProccesorBridge = false;
-        readonly WebBrowserMessages paramsBridge;
-        readonly string m_DefinitionBridge;
-        readonly bool m_InterpreterBridge;
-        readonly System.Windows.Forms.Integration.WindowsFormsHost modelBridge;
-        readonly WebBrowserEx _RegistryBridge;
-        readonly Label m_CandidateBridge;
+        bool m_Disposed = false;
+        readonly WebBrowserMessages m_Messages;
+        readonly string m_Name;
+        readonly bool m_AllowScheme;
+        readonly System.Windows.Forms.Integration.WindowsFormsHost m_FormsHost;
+        readonly WebBrowserEx m_Browser;
+        readonly Label m_LoadingLabel;
         #endregion
 
         #region Constructor
@@ -142,19 +142,19 @@ namespace Talnotix.Drive.UI.Controls {
         /// <summary>
         /// Новый экземпляр <see cref="WebBrowserHost"/>
         /// </summary>
-        /// <param name="instance">Контэйнер дочерних форм.</param>
+        /// <param name="host">Контэйнер дочерних форм.</param>
         /// <param name="scrollBarsEnabled">Включить скроллинг.</param>
         /// <param name="name">Имя для журнала.</param>
-        public WebBrowserHost(UIElementCollection instance, WebBrowserMessages attr, string rule, bool browserOption, bool scrollBarsEnabled, string name = "Embedded browser", bool allowScheme = false)
+        public WebBrowserHost(UIElementCollection host, WebBrowserMessages messages, string userAgent, bool browserOption, bool scrollBarsEnabled, string name = "Embedded browser", bool allowScheme = false)
         {
             ConfigConfiguration.ResetBroadcaster();
-            paramsBridge = attr;
-            m_DefinitionBridge = name;
-            m_InterpreterBridge = allowScheme;
+            m_Messages = messages;
+            m_Name = name;
+            m_AllowScheme = allowScheme;
             //Визарка обертка для контрола.
-            m_CandidateBridge = new Label
+            m_LoadingLabel = new Label
             {
-                Content = attr.SearchBridge(),
+                Content = messages.GetLoadingLabel(),
                 FontSize = 16d,
                 Foreground = SystemColors.MenuHighlightBrush,
                 Margin = new Thickness(0d, 0d, 0d, 16d),
@@ -164,14 +164,14 @@ namespace Talnotix.Drive.UI.Controls {
                 VerticalAlignment = System.Windows.VerticalAlignment.Stretch,
                 Visibility = Visibility.Visible,
             };
-            modelBridge = new System.Windows.Forms.Integration.WindowsFormsHost()
+            m_FormsHost = new System.Windows.Forms.Integration.WindowsFormsHost()
             {
                 HorizontalAlignment = HorizontalAlignment.Left,
                 VerticalAlignment = System.Windows.VerticalAlignment.Top,
                 Visibility = Visibility.Hidden,
                 Background = SystemColors.WindowBrush
             };
-            _RegistryBridge = new WebBrowserEx(browserOption)
+            m_Browser = new WebBrowserEx(browserOption)
             {
                 ScrollBarsEnabled = scrollBarsEnabled,
                 Visible = true,
@@ -183,50 +183,50 @@ namespace Talnotix.Drive.UI.Controls {
             };
             // Handlers are attached before the host gets its child and before anything can
             // navigate, so no event is missed.
-            _RegistryBridge.UserAgent = rule;
-            _RegistryBridge.DocumentCompleted += IncludeBridge;
-            _RegistryBridge.NavigateError += PostBridge;
-            _RegistryBridge.Navigating += ViewBridge;
-            modelBridge.Child = _RegistryBridge;
+            m_Browser.UserAgent = userAgent;
+            m_Browser.DocumentCompleted += OnDocumentCompleted;
+            m_Browser.NavigateError += OnNavigateError;
+            m_Browser.Navigating += OnNavigating;
+            m_FormsHost.Child = m_Browser;
 
-            Grid m_DicConsumer = new Grid() { Background = SystemColors.WindowBrush };
-			m_DicConsumer.Children.Add(m_CandidateBridge);
-			m_DicConsumer.Children.Add(modelBridge);
+            Grid grid = new Grid() { Background = SystemColors.WindowBrush };
+			grid.Children.Add(m_LoadingLabel);
+			grid.Children.Add(m_FormsHost);
 
 			// With a null collection the grid is never added, its Parent stays null and no resize
 			// handler is attached; sizing is then left to the caller.
-			if (instance != null)
+			if (host != null)
 			{
-				instance.Add(m_DicConsumer);
+				host.Add(grid);
 			}
 
-			DependencyObject parameterConsumer = m_DicConsumer.Parent;
+			DependencyObject parent = grid.Parent;
 			// Only a Panel parent is followed, since Panel exposes the Width and Height used by
-			// PatchConsumer.
-			if (parameterConsumer is Panel panelContainer)
+			// OnParentSizeChanged.
+			if (parent is Panel panelContainer)
 			{
-				panelContainer.SizeChanged += PatchConsumer;
+				panelContainer.SizeChanged += OnParentSizeChanged;
 			}
 
-			ruleBridge.Info(m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(14600));
+			s_Log.Info(m_Name + DescriptorConfiguration.SelectConsumer(14600));
 
 			// Sizes the grid to the panel and shrinks the browser host so the page's scroll bars
 			// and a caption height fit inside the panel. For example, a 800 by 600 panel with a 17
 			// pixel scroll bar and 23 pixel caption gives a host of 783 by 560.
-			void PatchConsumer(object sender, SizeChangedEventArgs args)
+			void OnParentSizeChanged(object sender, SizeChangedEventArgs args)
 			{
 				// The panel may have no explicit Width or Height (NaN), so errors are logged
 				// instead of escaping into the layout pass.
 				try
 				{
-					m_DicConsumer.Width = panelContainer.Width;
-					modelBridge.Width = m_DicConsumer.Width - SystemParameters.VerticalScrollBarWidth;
-					m_DicConsumer.Height = panelContainer.Height;
-					modelBridge.Height = m_DicConsumer.Height - SystemParameters.WindowCaptionHeight - SystemParameters.HorizontalScrollBarHeight;
+					grid.Width = panelContainer.Width;
+					m_FormsHost.Width = grid.Width - SystemParameters.VerticalScrollBarWidth;
+					grid.Height = panelContainer.Height;
+					m_FormsHost.Height = grid.Height - SystemParameters.WindowCaptionHeight - SystemParameters.HorizontalScrollBarHeight;
 				}
 				catch (Exception e)
 				{
-					ruleBridge.Error(m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(20972), e);
+					s_Log.Error(m_Name + DescriptorConfiguration.SelectConsumer(20972), e);
 				}
 			}
 		}
@@ -238,91 +238,91 @@ namespace Talnotix.Drive.UI.Controls {
         /// Cancels navigation to the one blocked scheme unless allowScheme was passed to the
         /// constructor; the scheme match ignores case and uses StartsWith.
         /// </summary>
-        void ViewBridge(object config, System.Windows.Forms.WebBrowserNavigatingEventArgs attr)
+        void OnNavigating(object sender, System.Windows.Forms.WebBrowserNavigatingEventArgs e)
         {
-            if (!m_InterpreterBridge && attr.Url != null && attr.Url.Scheme.StartsWith(DescriptorConfiguration.SelectConsumer(14664), StringComparison.OrdinalIgnoreCase))
+            if (!m_AllowScheme && e.Url != null && e.Url.Scheme.StartsWith(DescriptorConfiguration.SelectConsumer(14664), StringComparison.OrdinalIgnoreCase))
             {
-                attr.Cancel = true;
+                e.Cancel = true;
             }
         }
 
         /// <summary>
         /// Загрузить страницу.
         /// </summary>
-        /// <param name="ident"></param>
-        public void UpdateBridge(string ident)
+        /// <param name="url"></param>
+        public void Navigate(string url)
         {
             try
             {
-                ruleBridge.Info(m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(14676) + ident + DescriptorConfiguration.SelectConsumer(2444));
+                s_Log.Info(m_Name + DescriptorConfiguration.SelectConsumer(14676) + url + DescriptorConfiguration.SelectConsumer(2444));
 
-                m_CandidateBridge.Visibility = Visibility.Visible;
-                modelBridge.Visibility = Visibility.Hidden;
+                m_LoadingLabel.Visibility = Visibility.Visible;
+                m_FormsHost.Visibility = Visibility.Hidden;
                 // Stops any load still in progress so its completion cannot reveal the host before
                 // the new page arrives.
-                _RegistryBridge.Stop();
+                m_Browser.Stop();
                 // Proxy credentials are copied on every call, so changes to ProxyUserName and
                 // ProxyPassword take effect at the next load.
-                _RegistryBridge.ProxyUserName = ProxyUserName;
-                _RegistryBridge.ProxyPassword = ProxyPassword;
-                _RegistryBridge.Navigate(ident);
+                m_Browser.ProxyUserName = ProxyUserName;
+                m_Browser.ProxyPassword = ProxyPassword;
+                m_Browser.Navigate(url);
             }
-            catch (Exception replace)
+            catch (Exception ex)
             {
-                ruleBridge.Error(m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(14720), replace);
+                s_Log.Error(m_Name + DescriptorConfiguration.SelectConsumer(14720), ex);
             }
         }
         /// <summary>
         /// Пользователь прокси-сервера.
         /// </summary>
-        string threadBridge = null;
+        string m_ProxyUserName = null;
         public string ProxyUserName
         {
-            get => threadBridge;
-            set => threadBridge = value;
+            get => m_ProxyUserName;
+            set => m_ProxyUserName = value;
         }
 
         /// <summary>
         /// Пароль прокси-сервера.
         /// </summary>
-        string m_AnnotationBridge = null;
+        string m_ProxyPassword = null;
         public string ProxyPassword
         {
-            get => m_AnnotationBridge;
-            set => m_AnnotationBridge = value;
+            get => m_ProxyPassword;
+            set => m_ProxyPassword = value;
         }
 
         /// <summary>
         /// Событие прогресса загрузки страницы
         /// </summary>
-        /// <param name="ident">Отправитель.</param>
-        /// <param name="connection">События завершения загрузки страницы.</param>
-        private void IncludeBridge(object ident, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs connection)
+        /// <param name="sender">Отправитель.</param>
+        /// <param name="e">События завершения загрузки страницы.</param>
+        private void OnDocumentCompleted(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             // Completion can fire with no document or URL; this is logged and neither the page nor
             // the event is shown.
-            if (_RegistryBridge == null || _RegistryBridge.Document == null || _RegistryBridge.Document.Url == null)
+            if (m_Browser == null || m_Browser.Document == null || m_Browser.Document.Url == null)
             {
-                ruleBridge.Error(DescriptorConfiguration.SelectConsumer(14766));
+                s_Log.Error(DescriptorConfiguration.SelectConsumer(14766));
                 return;
             }
 
             // Only completions of the accepted scheme, or of the blocked scheme when it is
             // allowed, reveal the browser and raise the event; other completions, such as frames
             // or error text, leave the label visible.
-            if (_RegistryBridge.Document.Url.Scheme == DescriptorConfiguration.SelectConsumer(14886) || m_InterpreterBridge && _RegistryBridge.Document.Url.Scheme == DescriptorConfiguration.SelectConsumer(14664))
+            if (m_Browser.Document.Url.Scheme == DescriptorConfiguration.SelectConsumer(14886) || m_AllowScheme && m_Browser.Document.Url.Scheme == DescriptorConfiguration.SelectConsumer(14664))
             {
                 try
                 {
-                    m_CandidateBridge.Visibility = Visibility.Hidden;
-                    modelBridge.Visibility = Visibility.Visible;
+                    m_LoadingLabel.Visibility = Visibility.Hidden;
+                    m_FormsHost.Visibility = Visibility.Visible;
                     // Handler exceptions are caught and logged so they cannot escape the browser's
                     // completion callback.
-                    policyBridge?.Invoke(this, new WebBrowserLoadCompletedEventArgs(_RegistryBridge.Document.Url, _RegistryBridge.Document, _RegistryBridge));
+                    m_LoadCompleted?.Invoke(this, new WebBrowserLoadCompletedEventArgs(m_Browser.Document.Url, m_Browser.Document, m_Browser));
                 }
                 catch (Exception ex)
                 {
-                    ruleBridge.Error(m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(14900), ex);
+                    s_Log.Error(m_Name + DescriptorConfiguration.SelectConsumer(14900), ex);
                 }
             }
         }
@@ -331,38 +331,38 @@ namespace Talnotix.Drive.UI.Controls {
 		/// Событие ошибки навигации.
 		/// </summary>
 		/// <param name="sender">Отправитель.</param>
-		/// <param name="pol">Аргументы событияю.</param>
-		void PostBridge(object sender, WebBrowserNavigateErrorEventArgs pol)
+		/// <param name="e">Аргументы событияю.</param>
+		void OnNavigateError(object sender, WebBrowserNavigateErrorEventArgs e)
         {
             // The browser's own error page is cancelled and replaced with fixed text.
-            pol.Cancel = true;
-            _RegistryBridge.DocumentText = DescriptorConfiguration.SelectConsumer(14974);
+            e.Cancel = true;
+            m_Browser.DocumentText = DescriptorConfiguration.SelectConsumer(14974);
 
             // The status code text goes into both the message built from the
-            // paramsBridge.GetBridge() template and the log line.
-            string m_StructBridge = pol.StatusCode.ToString(DescriptorConfiguration.SelectConsumer(15000));
-            string data = string.Format(paramsBridge.GetBridge(), m_StructBridge);
-            string blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15008);
+            // m_Messages.GetLoginErrorFormat() template and the log line.
+            string statusCode = e.StatusCode.ToString(DescriptorConfiguration.SelectConsumer(15000));
+            string data = string.Format(m_Messages.GetLoginErrorFormat(), statusCode);
+            string logText = m_Name + DescriptorConfiguration.SelectConsumer(15008);
 
             // Codes the switch recognises are logged as warnings; any other code stays an error
             // and sends the generic template message.
             bool isError = true;
             try
             {
-                switch ((uint)pol.StatusCode)
+                switch ((uint)e.StatusCode)
                 {
                     case 0x800C0005:
                         isError = false;
-                        blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15066);
+                        logText = m_Name + DescriptorConfiguration.SelectConsumer(15066);
                         // This case raises the Offline event and returns; the finally block still
                         // writes the log line, but no Error event follows.
-                        fieldBridge?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Offline, paramsBridge.RegisterBridge()));
+                        m_Failed?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Offline, m_Messages.GetConnectionFailed()));
                         return;
                     case 0x800C0008:
                     case 0x800C000B:
                         isError = false;
-                        blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15118);
-                        data = paramsBridge.RegisterBridge();
+                        logText = m_Name + DescriptorConfiguration.SelectConsumer(15118);
+                        data = m_Messages.GetConnectionFailed();
                         break;
                     //Авторизация
                     case 401:
@@ -371,21 +371,21 @@ namespace Talnotix.Drive.UI.Controls {
                     // Error event.
                     case 0x800C000E:
                         isError = false;
-                        blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15180) + (pol.StatusCode == 401 ? DescriptorConfiguration.SelectConsumer(15202) : DescriptorConfiguration.SelectConsumer(15188)) + DescriptorConfiguration.SelectConsumer(15214);
-                        fieldBridge?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Unauthorized, null));
+                        logText = m_Name + DescriptorConfiguration.SelectConsumer(15180) + (e.StatusCode == 401 ? DescriptorConfiguration.SelectConsumer(15202) : DescriptorConfiguration.SelectConsumer(15188)) + DescriptorConfiguration.SelectConsumer(15214);
+                        m_Failed?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Unauthorized, null));
                         return;
                     case 404:
                     case 0x80070005:
                         isError = false;
-                        blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15300);
-                        data = paramsBridge.CallBridge();
+                        logText = m_Name + DescriptorConfiguration.SelectConsumer(15300);
+                        data = m_Messages.GetPageNotFound();
                         break;
                     // For the cases that end in break, data is replaced by a message from
-                    // paramsBridge, and the Error event after the finally block sends it.
+                    // m_Messages, and the Error event after the finally block sends it.
                     case 6:
                         isError = false;
-                        blockBridge = m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15336);
-                        data = paramsBridge.ReflectBridge();
+                        logText = m_Name + DescriptorConfiguration.SelectConsumer(15336);
+                        data = m_Messages.GetCertificateError();
                         break;
                 }
             }
@@ -393,17 +393,17 @@ namespace Talnotix.Drive.UI.Controls {
             {
                 // Runs on every path, including the early returns, so every navigation error is
                 // logged once with its code and URL.
-                blockBridge = blockBridge + DescriptorConfiguration.SelectConsumer(9898) + m_StructBridge + DescriptorConfiguration.SelectConsumer(15420) + pol.Url + DescriptorConfiguration.SelectConsumer(11096);
+                logText = logText + DescriptorConfiguration.SelectConsumer(9898) + statusCode + DescriptorConfiguration.SelectConsumer(15420) + e.Url + DescriptorConfiguration.SelectConsumer(11096);
                 if (isError)
                 {
-                    ruleBridge.Error(blockBridge);
+                    s_Log.Error(logText);
                 }
                 else
                 {
-                    ruleBridge.Warn(blockBridge);
+                    s_Log.Warn(logText);
                 }
             }
-            fieldBridge?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Error, data));
+            m_Failed?.Invoke(this, new WebBrowserFailedEventArgs(ConnectionModes.Error, data));
         }
         #endregion
 
@@ -414,25 +414,25 @@ namespace Talnotix.Drive.UI.Controls {
         /// </summary>
         public virtual void Dispose()
         {
-            if (m_ProccesorBridge)
+            if (m_Disposed)
             {
                 return;
             }
-            m_ProccesorBridge = true;
+            m_Disposed = true;
             try
             {
-                _RegistryBridge.DocumentCompleted -= IncludeBridge;
-                _RegistryBridge.NavigateError -= PostBridge;
-                _RegistryBridge.Navigating -= ViewBridge;
+                m_Browser.DocumentCompleted -= OnDocumentCompleted;
+                m_Browser.NavigateError -= OnNavigateError;
+                m_Browser.Navigating -= OnNavigating;
                 //Освобождаем управляемые ресурсы
-                _RegistryBridge.Dispose();
-                modelBridge.Dispose();
+                m_Browser.Dispose();
+                m_FormsHost.Dispose();
             }
-            catch (Exception _logout)
+            catch (Exception ex)
             {
-                ruleBridge.Error(DescriptorConfiguration.SelectConsumer(15448) + m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(1042), _logout);
+                s_Log.Error(DescriptorConfiguration.SelectConsumer(15448) + m_Name + DescriptorConfiguration.SelectConsumer(1042), ex);
             }
-            ruleBridge.Info(m_DefinitionBridge + DescriptorConfiguration.SelectConsumer(15488));
+            s_Log.Info(m_Name + DescriptorConfiguration.SelectConsumer(15488));
         }
         #endregion
 
@@ -443,7 +443,7 @@ namespace Talnotix.Drive.UI.Controls {
         static WebBrowserHost()
         {
             ConfigConfiguration.ResetBroadcaster();
-            ruleBridge = Logger.Get();
+            s_Log = Logger.Get();
         }
     }
 }

@@ -14,27 +14,27 @@ namespace Talnotix.Drive.UI.Controls
 		/// Arguments of the load-completed event: the document URL, the loaded document and the
 		/// browser that raised the event.
 		/// </summary>
-		public WebBrowserLoadCompletedEventArgs(Uri res, HtmlDocument vis, WebBrowserEx template)
+		public WebBrowserLoadCompletedEventArgs(Uri url, HtmlDocument document, WebBrowserEx browser)
 		{
 			ConfigConfiguration.ResetBroadcaster();
-			filterBridge = res;
-			_PrototypeBridge = vis;
-			containerBridge = template;
+			m_Url = url;
+			m_Document = document;
+			m_Browser = browser;
 		}
-		readonly Uri filterBridge;
-		public Uri DestroyBridge()
+		readonly Uri m_Url;
+		public Uri GetUrl()
 		{
-			return filterBridge;
+			return m_Url;
 		}
-		readonly HtmlDocument _PrototypeBridge;
-		public HtmlDocument DisableBridge()
+		readonly HtmlDocument m_Document;
+		public HtmlDocument GetDocument()
 		{
-			return _PrototypeBridge;
+			return m_Document;
 		}
-		readonly WebBrowserEx containerBridge;
-		public WebBrowserEx AddBridge()
+		readonly WebBrowserEx m_Browser;
+		public WebBrowserEx GetBrowser()
 		{
-			return containerBridge;
+			return m_Browser;
 		}
 	}
 }

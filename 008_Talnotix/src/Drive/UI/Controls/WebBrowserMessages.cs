@@ -5,54 +5,54 @@ namespace Talnotix.Drive.UI.Controls
 	///< /summary>
 	internal struct WebBrowserMessages
 	{
-		string m_EventBridge;
-		public string SearchBridge()
+		string m_LoadingLabel;
+		public string GetLoadingLabel()
 		{
-			return m_EventBridge;
+			return m_LoadingLabel;
 		}
-		public void AssetBridge(string value)
+		public void SetLoadingLabel(string value)
 		{
-			m_EventBridge = value;
+			m_LoadingLabel = value;
 		}
-		string identifierBridge;
+		string m_LoginErrorFormat;
 		/// <summary>
 		/// Used as a string.Format template with the status code as argument {0}; a null template
 		/// makes the format call throw.
 		/// </summary>
-		public string GetBridge()
+		public string GetLoginErrorFormat()
 		{
-			return identifierBridge;
+			return m_LoginErrorFormat;
 		}
-		public void PatchBridge(string config)
+		public void SetLoginErrorFormat(string value)
 		{
-			identifierBridge = config;
+			m_LoginErrorFormat = value;
 		}
-		string m_FacadeBridge;
-		public string RegisterBridge()
+		string m_ConnectionFailed;
+		public string GetConnectionFailed()
 		{
-			return m_FacadeBridge;
+			return m_ConnectionFailed;
 		}
-		public void RemoveBridge(string instance)
+		public void SetConnectionFailed(string value)
 		{
-			m_FacadeBridge = instance;
+			m_ConnectionFailed = value;
 		}
-		string classBridge;
-		public string CallBridge()
+		string m_PageNotFound;
+		public string GetPageNotFound()
 		{
-			return classBridge;
+			return m_PageNotFound;
 		}
-		public void LogoutBridge(string value)
+		public void SetPageNotFound(string value)
 		{
-			classBridge = value;
+			m_PageNotFound = value;
 		}
-		string m_ReaderBridge;
-		public string ReflectBridge()
+		string m_CertificateError;
+		public string GetCertificateError()
 		{
-			return m_ReaderBridge;
+			return m_CertificateError;
 		}
-		public void PushBridge(string first)
+		public void SetCertificateError(string value)
 		{
-			m_ReaderBridge = first;
+			m_CertificateError = value;
 		}
 	}
 }
