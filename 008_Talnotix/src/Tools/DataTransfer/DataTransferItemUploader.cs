@@ -130,7 +130,7 @@ namespace Talnotix.Tools.DataTransfer
         /// Always returns the same item. Most failures are reported through its status rather than
         /// thrown; a credential failure is rethrown.
         /// </summary>
-        public async Task<DataTransferItemViewModel> PushConfiguration(
+        public async Task<DataTransferItemViewModel> TransferAsync(
             DataTransferItemViewModel item,
             Action<DataTransferItemViewModel, DataTransferFileStatus, String> updateFileStatusAction,
             Action updateTimeStatusAction,
@@ -160,13 +160,13 @@ namespace Talnotix.Tools.DataTransfer
                 }
 
                 String relativePath = PathExtensions
-                    .ReadDecorator(
+                    .ToRemotePath(
                         item.FileName,
                         item.BaseSourcePath,
                         _targetFolderId
                     );
 
-                String parentPath = PathExtensions.ConcatDecorator(
+                String parentPath = PathExtensions.GetParentPath(
                     relativePath,
                     '/'
                 );
@@ -174,7 +174,7 @@ namespace Talnotix.Tools.DataTransfer
                 // The parent folder id is resolved before branching, so folders and files are both
                 // created under it.
                 String parentFolderId = _folderMap
-                    .CalcConfiguration(
+                    .GetFolderId(
                         parentPath,
                         item.BaseSourcePath,
                         _targetFolderId,

@@ -18,33 +18,33 @@ namespace Talnotix.Tools.DataTransfer
 
     internal class FolderIdMap : IFolderIdMap
     {
-        private static readonly ILog _HelperDecorator;
+        private static readonly ILog s_Log;
 
-        private readonly IDiskService stubDecorator;
-        private readonly ITalnotixService _DescriptorDecorator;
-        private readonly bool propertyDecorator;
-        private readonly ConcurrentDictionary<string, string> tokenizerDecorator;
-        private readonly ConcurrentDictionary<string, Lazy<string>> systemDecorator;
-        private readonly ThreadLocal<Exception> itemDecorator;
+        private readonly IDiskService m_DiskService;
+        private readonly ITalnotixService m_TalnotixService;
+        private readonly bool m_UseMigrationMetadataFiles;
+        private readonly ConcurrentDictionary<string, string> m_FolderIds;
+        private readonly ConcurrentDictionary<string, Lazy<string>> m_PendingFolderIds;
+        private readonly ThreadLocal<Exception> m_FactoryException;
 
-        public FolderIdMap(IDiskService asset, ITalnotixService ord, bool doproc)
+        public FolderIdMap(IDiskService diskService, ITalnotixService talnotixService, bool useMigrationMetadataFiles)
         {
             Database.ConfigConfiguration.ResetBroadcaster();
 
-            itemDecorator = new ThreadLocal<Exception>();
+            m_FactoryException = new ThreadLocal<Exception>();
 
-            stubDecorator = asset;
-            _DescriptorDecorator = ord;
-            propertyDecorator = doproc;
+            m_DiskService = diskService;
+            m_TalnotixService = talnotixService;
+            m_UseMigrationMetadataFiles = useMigrationMetadataFiles;
 
             // The root path is seeded with the root folder ID, so every walk up a path has a known
             // place to stop.
-            tokenizerDecorator =
+            m_FolderIds =
                 new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase)
                 {
                     [DescriptorConfiguration.SelectConsumer(2386)] = Core.Contracts.Constants.RootFolderId
                 };
-            systemDecorator =
+            m_PendingFolderIds =
                 new ConcurrentDictionary<string, Lazy<string>>(StringComparer.OrdinalIgnoreCase);
         }
 
@@ -52,34 +52,34 @@ namespace Talnotix.Tools.DataTransfer
         /// Returns the ID of the child folder whose name matches, ignoring case, or null if there
         /// is none.
         /// </summary>
-        internal async Task<string> DisableIssuer(string info, string cfg, CancellationToken state)
+        internal async Task<string> FindChildFolderIdAsync(string parentId, string name, CancellationToken cancellationToken)
         {
             var response =
-                await _DescriptorDecorator.EnumerateFileSystemEntriesAsync(
+                await m_TalnotixService.EnumerateFileSystemEntriesAsync(
                     new EnumerateFileSystemEntriesRequest
                     {
-                        FolderId = info,
+                        FolderId = parentId,
                         Type = FileSystemEnumerationType.FolderOnly
-                    }, state);
-            return response.Entries.FirstOrDefault(e => e.Name.Equals(cfg, StringComparison.OrdinalIgnoreCase))?.Id;
+                    }, cancellationToken);
+            return response.Entries.FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.Id;
         }
 
-        internal string QueryIssuer(string config, string visitor, string c, string result2, CancellationToken map3)
+        internal string GetOrCreateFolder(string remotePath, string parentId, string localRoot, string remoteRoot, CancellationToken cancellationToken)
         {
             string directoryId = null;
 
             try
             {
-                var folderName = config.DefineDecorator();
+                var folderName = remotePath.GetName();
 
-                directoryId = DisableIssuer(visitor, folderName, map3).Result;
+                directoryId = FindChildFolderIdAsync(parentId, folderName, cancellationToken).Result;
 
                 string localFolderPath = null;
                 // Local timestamps are copied only when the path lies under the local root;
                 // otherwise the folder gets the current UTC time.
-                if (config.StartsWith(result2, StringComparison.OrdinalIgnoreCase))
+                if (remotePath.StartsWith(remoteRoot, StringComparison.OrdinalIgnoreCase))
                 {
-                    localFolderPath = config.WriteDecorator(c, result2);
+                    localFolderPath = remotePath.ToLocalPath(localRoot, remoteRoot);
                 }
 
                 if (directoryId == null)
@@ -87,12 +87,12 @@ namespace Talnotix.Tools.DataTransfer
                     var request =
                         new CreateFolderRequest
                         {
-                            ParentId = visitor
+                            ParentId = parentId
                         };
 
                     if (localFolderPath != null)
                     {
-                        var localFolderInfo = stubDecorator.GetDirectoryInfo(localFolderPath);
+                        var localFolderInfo = m_DiskService.GetDirectoryInfo(localFolderPath);
 
                         request.Name = localFolderInfo.Name;
                         request.CreationTime = localFolderInfo.CreationTimeUtc;
@@ -108,36 +108,36 @@ namespace Talnotix.Tools.DataTransfer
                         request.LastAccessTime = current;
                     }
 
-                    _HelperDecorator.Info(DescriptorConfiguration.SelectConsumer(2392) + config + DescriptorConfiguration.SelectConsumer(2444));
+                    s_Log.Info(DescriptorConfiguration.SelectConsumer(2392) + remotePath + DescriptorConfiguration.SelectConsumer(2444));
 
                     try
                     {
                         // A name conflict means another writer created the same folder between the
                         // lookup and this call; that case is ignored and the ID is read again
                         // below.
-                        directoryId = _DescriptorDecorator.CreateFolderAsync(request, map3).GetAwaiter().GetResult().Id;
+                        directoryId = m_TalnotixService.CreateFolderAsync(request, cancellationToken).GetAwaiter().GetResult().Id;
                     }
                     catch (NameConflictCoreException) { /* No-op */ }
                 }
 
                 if (directoryId == null)
                 {
-                    directoryId = DisableIssuer(visitor, folderName, map3).Result;
+                    directoryId = FindChildFolderIdAsync(parentId, folderName, cancellationToken).Result;
                 }
 
                 if (directoryId == null)
                 {
-                    throw new InvalidOperationException(DescriptorConfiguration.SelectConsumer(2456) + config + DescriptorConfiguration.SelectConsumer(2512));
+                    throw new InvalidOperationException(DescriptorConfiguration.SelectConsumer(2456) + remotePath + DescriptorConfiguration.SelectConsumer(2512));
                 }
 
-                if (propertyDecorator && localFolderPath != null)
+                if (m_UseMigrationMetadataFiles && localFolderPath != null)
                 {
                     // Metadata is written only after the remote folder ID is confirmed, so a
                     // failed create leaves no local mark.
-                    stubDecorator.WriteFolderMigrationMetadata(localFolderPath);
+                    m_DiskService.WriteFolderMigrationMetadata(localFolderPath);
                 }
             }
-            catch (AggregateException lf) when (lf.IsOperationCancelledException())
+            catch (AggregateException ex) when (ex.IsOperationCancelledException())
             {
                 // No-op
             }
@@ -145,77 +145,77 @@ namespace Talnotix.Tools.DataTransfer
             return directoryId;
         }
 
-        public string CalcConfiguration(string param, string pred, string tag, CancellationToken instance2)
+        public string GetFolderId(string remotePath, string localRoot, string remoteRoot, CancellationToken cancellationToken)
         {
-            if (tokenizerDecorator.TryGetValue(param, out var ret2))
+            if (m_FolderIds.TryGetValue(remotePath, out var folderId))
             {
-                return ret2;
+                return folderId;
             }
 
             // Walk back from the deepest ancestor to the nearest one already cached, then create
             // only the missing levels from there down. Each level needs its parent's ID, so the
             // order is top-down.
-            var folders = param.RunDecorator();
-            var lastDepth2 = folders.Length - 1;
-            for (; lastDepth2 >= 0; lastDepth2--)
+            var folders = remotePath.GetAncestorPaths();
+            var lastDepth = folders.Length - 1;
+            for (; lastDepth >= 0; lastDepth--)
             {
-                string localPath = folders[lastDepth2];
+                string localPath = folders[lastDepth];
 
-                if (tokenizerDecorator.ContainsKey(localPath))
+                if (m_FolderIds.ContainsKey(localPath))
                 {
                     break;
                 }
             }
 
-            // If no ancestor is cached, lastDepth2 ends at -1 and idx - 1 reads folders[-1]; this
+            // If no ancestor is cached, lastDepth ends at -1 and idx - 1 reads folders[-1]; this
             // relies on the first entry of folders always matching the root key seeded in the
             // constructor.
-            for (int idx = lastDepth2 + 1; idx < folders.Length; idx++)
+            for (int idx = lastDepth + 1; idx < folders.Length; idx++)
             {
                 var localParentFolder = folders[idx - 1];
                 var localFolderPath = folders[idx];
-                var parentFolderId = tokenizerDecorator[localParentFolder];
+                var parentFolderId = m_FolderIds[localParentFolder];
 
                 // GetOrAdd can run this factory on several threads at once for the same path; the
                 // inner Lazy, not GetOrAdd, is what makes sure the remote folder is looked up or
                 // created once.
-                tokenizerDecorator.GetOrAdd(
+                m_FolderIds.GetOrAdd(
                     key         : localFolderPath,
                     valueFactory: k =>
                     {
                         // The loop retries after a failed attempt has been removed, so a later
                         // caller gets a fresh Lazy instead of a cached failure. It ends on
                         // cancellation or once another thread has stored the path.
-                        while (!instance2.IsCancellationRequested
-                               && !tokenizerDecorator.ContainsKey(localFolderPath))
+                        while (!cancellationToken.IsCancellationRequested
+                               && !m_FolderIds.ContainsKey(localFolderPath))
                         {
                             // Only the first TryAdd wins; every racing thread then reads that same
                             // Lazy below. ExecutionAndPublication runs the factory once and makes
                             // the others wait for its result.
-                            systemDecorator.TryAdd(
+                            m_PendingFolderIds.TryAdd(
                                 key         : localFolderPath,
                                 value       : new Lazy<string>(
                                     valueFactory: () =>
                                     {
                                         try
                                         {
-                                            return QueryIssuer(
+                                            return GetOrCreateFolder(
                                                        localFolderPath,
                                                        parentFolderId,
-                                                       pred,
-                                                       tag,
-                                                       instance2);
+                                                       localRoot,
+                                                       remoteRoot,
+                                                       cancellationToken);
                                         }
-                                        catch (Exception lf)
+                                        catch (Exception ex)
                                         {
-                                            _HelperDecorator.Error(
+                                            s_Log.Error(
                                                 DescriptorConfiguration.SelectConsumer(17706) + localFolderPath + DescriptorConfiguration.SelectConsumer(11096),
-                                                lf);
+                                                ex);
                                             // The exception is kept per thread, so only the thread
                                             // that ran the factory rethrows it; threads that only
                                             // waited see the marker value, drop the entry and try
                                             // again.
-                                            itemDecorator.Value = lf.UnwrapAggregatedException();
+                                            m_FactoryException.Value = ex.UnwrapAggregatedException();
                                             // A marker string stands for failure instead of
                                             // throwing, so Lazy does not cache an exception for
                                             // every later reader.
@@ -224,7 +224,7 @@ namespace Talnotix.Tools.DataTransfer
                                     },
                                     mode: LazyThreadSafetyMode.ExecutionAndPublication));
 
-                            if (systemDecorator.TryGetValue(localFolderPath, out var current))
+                            if (m_PendingFolderIds.TryGetValue(localFolderPath, out var current))
                             {
                                 if (current?.Value != null
                                     && !current.Value.Equals(DescriptorConfiguration.SelectConsumer(17676), StringComparison.Ordinal))
@@ -234,37 +234,37 @@ namespace Talnotix.Tools.DataTransfer
 
                                 // The failed or null entry is dropped so the next pass of the loop
                                 // builds a new Lazy.
-                                systemDecorator.TryRemove(localFolderPath, out _);
-                                var localException = itemDecorator.Value;
+                                m_PendingFolderIds.TryRemove(localFolderPath, out _);
+                                var localException = m_FactoryException.Value;
                                 if (localException != null)
                                 {
-                                    itemDecorator.Value = null;
+                                    m_FactoryException.Value = null;
                                     localException.Throw();
                                 }
                             }
                         }
 
-                        if (instance2.IsCancellationRequested)
+                        if (cancellationToken.IsCancellationRequested)
                         {
                             throw new OperationCanceledException();
                         }
 
-                        return tokenizerDecorator[localFolderPath];
+                        return m_FolderIds[localFolderPath];
                     });
 
                 // Once the ID sits in the main cache the Lazy is no longer needed; removing it
                 // keeps the second dictionary from growing with every folder.
-                systemDecorator.TryRemove(localFolderPath, out _);
+                m_PendingFolderIds.TryRemove(localFolderPath, out _);
             }
 
-            return tokenizerDecorator[param];
+            return m_FolderIds[remotePath];
         }
 
         static FolderIdMap()
         {
             Database.ConfigConfiguration.ResetBroadcaster();
 
-            _HelperDecorator = Logger.Get();
+            s_Log = Logger.Get();
         }
     }
 }

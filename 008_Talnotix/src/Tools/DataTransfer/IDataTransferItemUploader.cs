@@ -13,6 +13,6 @@ namespace Talnotix.Tools.DataTransfer
         /// statusChangedAction reports each status change with a message; callback runs when the
         /// item is done.
         /// </summary>
-        Task<ViewModel.DataTransferItemViewModel> PushConfiguration(ViewModel.DataTransferItemViewModel item, Action<ViewModel.DataTransferItemViewModel, Model.DataTransferFileStatus, string> statusChangedAction, Action callback, int maximumBandwidthKbps, CancellationToken cancellationToken);
+        Task<ViewModel.DataTransferItemViewModel> TransferAsync(ViewModel.DataTransferItemViewModel item, Action<ViewModel.DataTransferItemViewModel, Model.DataTransferFileStatus, string> statusChangedAction, Action callback, int maximumBandwidthKbps, CancellationToken cancellationToken);
     }
 }

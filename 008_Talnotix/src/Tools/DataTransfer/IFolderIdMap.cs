@@ -5,6 +5,6 @@ namespace Talnotix.Tools.DataTransfer
         /// <summary>
         /// The token lets a caller abandon a long-running evaluation.
         /// </summary>
-        string CalcConfiguration(string config, string value, string rule, System.Threading.CancellationToken cancellationToken);
+        string GetFolderId(string remotePath, string localRoot, string remoteRoot, System.Threading.CancellationToken cancellationToken);
     }
 }

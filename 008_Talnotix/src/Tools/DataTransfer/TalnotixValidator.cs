@@ -80,7 +80,7 @@ namespace Talnotix.Tools.DataTransfer
 
         public bool IsPathTooDeep(string fileOrFolderPath, string sourceDirPath)
         {
-            string relativePath = PathExtensions.ReadDecorator(fileOrFolderPath, sourceDirPath, DestinationPath);
+            string relativePath = PathExtensions.ToRemotePath(fileOrFolderPath, sourceDirPath, DestinationPath);
             // A null or empty relative path stops the scan with an exception instead of reporting
             // a problem.
             if (string.IsNullOrEmpty(relativePath))
@@ -98,7 +98,7 @@ namespace Talnotix.Tools.DataTransfer
 
         public bool CalculateTreeDepth(IDirectoryInfo directory)
         {
-            string relativePath = PathExtensions.ReadDecorator(directory.FullName, directory.BaseDirectoryPath, DestinationPath);
+            string relativePath = PathExtensions.ToRemotePath(directory.FullName, directory.BaseDirectoryPath, DestinationPath);
             if (string.IsNullOrEmpty(relativePath))
             {
                 throw new InvalidOperationException(LR.ScanSourceProblemPathsNotRelativeMessage + directory.FullName + LR.PathsSeparator + directory.BaseDirectoryPath + LR.PathsSeparator + DestinationPath + LR.PathCannotBeEmpty);

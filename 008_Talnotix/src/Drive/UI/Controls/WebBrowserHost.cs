@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Talnotix.Common.Log;
 using Talnotix.Database;
-using Talnotix.Drive.UI.Controls;
 using Talnotix.Tools.DataTransfer.Pools;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using Label = System.Windows.Controls.Label;

@@ -20,7 +20,7 @@ namespace Talnotix.Tools.DataTransfer.Utilities
         /// <summary>
         /// 返回路径的第一个节点。在和UI交互的时候，UI只需要显示盘符，不需要显示路径的其他部分。
         /// </summary>
-        public static string DeleteDecorator(string v)
+        public static string GetRoot(string v)
         {
             if (string.IsNullOrEmpty(v))
             {
@@ -73,32 +73,32 @@ namespace Talnotix.Tools.DataTransfer.Utilities
             throw new InvalidOperationException(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12632) + v + Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(11096));
         }
 
-        public static string ReadDecorator(string task, string ord, string dir)
+        public static string ToRemotePath(string path, string basePath, string destination)
         {
-            if (string.IsNullOrEmpty(dir))
+            if (string.IsNullOrEmpty(destination))
             {
                 throw new ArgumentException(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12696));
             }
 
-            // The prefix match ignores case, so ord may differ from task in case. Its length is
+            // The prefix match ignores case, so basePath may differ from path in case. Its length is
             // still what gets cut off.
-            if (!task.StartsWith(ord, StringComparison.OrdinalIgnoreCase))
+            if (!path.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
             {
                 throw new InvalidOperationException(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12766));
             }
 
-            string ns = task.Substring(ord.Length);
+            string ns = path.Substring(basePath.Length);
             if (!ns.StartsWith(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12616), StringComparison.Ordinal))
             {
                 ns = Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12616) + ns;
             }
 
-            // Backslashes in the relative part are changed to the configured separator. The dir
+            // Backslashes in the relative part are changed to the configured separator. The destination
             // part is left as it was given.
-            return dir + ns.Replace('\\', _Separator);
+            return destination + ns.Replace('\\', _Separator);
         }
 
-        public static string ConcatDecorator(string path, char selection)
+        public static string GetParentPath(string path, char selection)
         {
             if (string.IsNullOrEmpty(path))
             {
@@ -134,7 +134,7 @@ namespace Talnotix.Tools.DataTransfer.Utilities
             return path;
         }
 
-        public static string[] RunDecorator(this string path)
+        public static string[] GetAncestorPaths(this string path)
         {
             // Empty entries are dropped, so doubled or trailing separators add no extra levels.
             var arr = path.Split(m_SplitSeparators, StringSplitOptions.RemoveEmptyEntries);
@@ -150,22 +150,22 @@ namespace Talnotix.Tools.DataTransfer.Utilities
             })).ToArray();
         }
 
-        public static string WriteDecorator(this string asset, string map, string res)
+        public static string ToLocalPath(this string remotePath, string localRoot, string remoteRoot)
         {
-            if (string.IsNullOrEmpty(map))
+            if (string.IsNullOrEmpty(localRoot))
             {
                 throw new ArgumentException(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12820));
             }
 
-            if (!asset.StartsWith(res, StringComparison.OrdinalIgnoreCase))
+            if (!remotePath.StartsWith(remoteRoot, StringComparison.OrdinalIgnoreCase))
             {
                 throw new InvalidOperationException(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12880));
             }
 
-            // The remainder after res is turned into backslash form before it is joined onto map.
-            string ns = asset.Substring(res.Length).Replace(_Separator, '\\');
+            // The remainder after remoteRoot is turned into backslash form before it is joined onto localRoot.
+            string ns = remotePath.Substring(remoteRoot.Length).Replace(_Separator, '\\');
 
-            // An asset equal to res maps to null, not to map itself.
+            // An remotePath equal to remoteRoot maps to null, not to localRoot itself.
             if (string.IsNullOrEmpty(ns))
             {
                 return null;
@@ -176,34 +176,34 @@ namespace Talnotix.Tools.DataTransfer.Utilities
                 ns = Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12616) + ns;
             }
 
-            // This avoids a doubled separator when map already ends with one.
-            if (map.EndsWith(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12616), StringComparison.Ordinal))
+            // This avoids a doubled separator when localRoot already ends with one.
+            if (localRoot.EndsWith(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12616), StringComparison.Ordinal))
             {
-                return map.Substring(0, map.Length - 1) + ns;
+                return localRoot.Substring(0, localRoot.Length - 1) + ns;
             }
 
-            return map + ns;
+            return localRoot + ns;
         }
 
-        public static string DefineDecorator(this string res)
+        public static string GetName(this string path)
         {
-            return System.IO.Path.GetFileName(res);
+            return System.IO.Path.GetFileName(path);
         }
 
-        public static string StartDecorator(string first, string reg = "")
+        public static string MasksToRegex(string masks, string pattern = "")
         {
             string[] lowest = new string[] { Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12944) };
-            // Existing entries in reg are unwrapped from the outer delimiters and split so that
+            // Existing entries in pattern are unwrapped from the outer delimiters and split so that
             // new terms can be appended and the result rebuilt as a single pattern.
-            var list = new System.Collections.Generic.List<string>(reg
+            var list = new System.Collections.Generic.List<string>(pattern
                 .Replace(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12950), "")
                 .Replace(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(12958), "")
                 .Split(lowest, StringSplitOptions.RemoveEmptyEntries));
-            if (!string.IsNullOrWhiteSpace(first))
+            if (!string.IsNullOrWhiteSpace(masks))
             {
-                // Each term is regex-escaped first. The following replaces then turn the escaped
+                // Each term is regex-escaped masks. The following replaces then turn the escaped
                 // forms of selected characters back into pattern syntax.
-                list.AddRange(first.Split(lowest, StringSplitOptions.RemoveEmptyEntries).Select(w => Regex.Escape(w)
+                list.AddRange(masks.Split(lowest, StringSplitOptions.RemoveEmptyEntries).Select(w => Regex.Escape(w)
                         .Replace(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(19314), Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(19322))
                         .Replace(Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(19330), Talnotix.Tools.DataTransfer.Pools.DescriptorConfiguration.SelectConsumer(1042))));
             }

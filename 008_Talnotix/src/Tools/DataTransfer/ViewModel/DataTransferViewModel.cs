@@ -488,7 +488,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             {
                 try
                 {
-                    DataTransferItemViewModel result = transferrer.PushConfiguration(file, OnDataTransferFileUpdate, OnTotalProgressUpdate, maximumBandwidth, cancellationToken).Result;
+                    DataTransferItemViewModel result = transferrer.TransferAsync(file, OnDataTransferFileUpdate, OnTotalProgressUpdate, maximumBandwidth, cancellationToken).Result;
                     // Sizes below zero are not added to the total. A zero-byte file adds nothing.
                     if (result.Status == DataTransferFileStatus.Transferred && result.FileSize >= 0) // Empty files add no weight.
                     {

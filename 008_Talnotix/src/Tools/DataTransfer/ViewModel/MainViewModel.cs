@@ -140,7 +140,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                     // must finish within 59 seconds.
                     using (var cs = new CancellationTokenSource(TimeSpan.FromSeconds(59)))
                     {
-                        var newFolderId = dic.CalcConfiguration(destinationPath, tempPath, destinationPath, cs.Token);
+                        var newFolderId = dic.GetFolderId(destinationPath, tempPath, destinationPath, cs.Token);
                         var folderEntry = await _TalnotixService.GetFolderInfoAsync(new GetFolderInfoRequest
                         {
                             FolderId = newFolderId

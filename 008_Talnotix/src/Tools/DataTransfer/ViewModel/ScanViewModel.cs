@@ -468,10 +468,10 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             // and the previous results are kept.
             try
             {
-                includeFileMask = PathExtensions.StartDecorator(IncludeFileMask, "");
+                includeFileMask = PathExtensions.MasksToRegex(IncludeFileMask, "");
                 // The ignore pattern is merged only into the exclude mask; the include mask gets
                 // an empty extra part.
-                excludeFileMask = PathExtensions.StartDecorator(ExcludeFileMask, IgnoreFileNamePattern);
+                excludeFileMask = PathExtensions.MasksToRegex(ExcludeFileMask, IgnoreFileNamePattern);
             }
             catch (Exception ex)
             {
