@@ -17,19 +17,19 @@ namespace Talnotix.Tools.DataTransfer
 {
     internal class DiskService : IDiskService
     {
-        private static readonly ILog customerBridge = Logger.Get();
+        private static readonly ILog s_Log = Logger.Get();
 
 
-        private readonly Regex _RequestBridge;
+        private readonly Regex m_ExcludedFolderRegex;
 
-        private static readonly IDirectoryInfo[] m_PublisherBridge = new IDirectoryInfo[0];
+        private static readonly IDirectoryInfo[] s_NoDirectories = new IDirectoryInfo[0];
         
 
         public DiskService(string config)
         {
             if (!string.IsNullOrWhiteSpace(config))
             {
-                _RequestBridge = new Regex(config, RegexOptions.IgnoreCase);
+                m_ExcludedFolderRegex = new Regex(config, RegexOptions.IgnoreCase);
             }
         }
 
@@ -57,19 +57,19 @@ namespace Talnotix.Tools.DataTransfer
         /// Runs the delegate up to three times, waiting 500 ms after each of the first two
         /// IOExceptions and rethrowing the third. Other exception types are not retried.
         /// </summary>
-        private static T EnableDecorator<T>(Func<T> key)
+        private static T RetryOnIOException<T>(Func<T> key)
         {
-            var associationConsumer = 3;
+            var attemptsLeft = 3;
             while (true)
             {
                 try
                 {
-                    associationConsumer--;
+                    attemptsLeft--;
                     return key.Invoke();
                 }
                 catch (IOException)
                 {
-                    if (associationConsumer <= 0)
+                    if (attemptsLeft <= 0)
                         throw;
 
                     Thread.Sleep(TimeSpan.FromMilliseconds(500));
@@ -81,7 +81,7 @@ namespace Talnotix.Tools.DataTransfer
         /// Returns true for errors that should stop the scan. Missing paths, paths that are too
         /// long and denied access are reported but let scanning go on.
         /// </summary>
-        private static bool RestartDecorator(Exception res)
+        private static bool IsFatal(Exception res)
         {
             return !(res is PathTooLongException)
                    && !(res is DirectoryNotFoundException)
@@ -94,10 +94,10 @@ namespace Talnotix.Tools.DataTransfer
         /// wrapped exception reflects whether the folder itself is unreadable. The original error
         /// is kept as the inner exception.
         /// </summary>
-        private static Exception SetupDecorator(string config, Exception ivk)
+        private static Exception WrapAccessException(string config, Exception ivk)
         {
             Exception a;
-            if (ivk is UnauthorizedAccessException || ivk is IOException && RestartDecorator(ivk))
+            if (ivk is UnauthorizedAccessException || ivk is IOException && IsFatal(ivk))
             {
                 try
                 {
@@ -125,7 +125,7 @@ namespace Talnotix.Tools.DataTransfer
         /// marker still match after the same tree is mounted under another drive letter. Strings
         /// shorter than three characters are returned unchanged.
         /// </summary>
-        private static string VerifyDecorator(string asset)
+        private static string RemoveDriveLetter(string asset)
         {
             if (string.IsNullOrEmpty(asset) || asset.Length < 3)
                 return asset;
@@ -136,30 +136,30 @@ namespace Talnotix.Tools.DataTransfer
             return asset.Substring(2);
         }
 
-        private static string CustomizeDecorator(string param)
+        private static string GetFolderMetadataPath(string param)
         {
             return param + DescriptorConfiguration.SelectConsumer(13402);
         }
 
-        private static string ManageDecorator(string def)
+        private static string GetFileMetadataPath(string def)
         {
             return def + DescriptorConfiguration.SelectConsumer(13426);
         }
 
         public bool HasValidFolderMigrationMetadata(string info)
         {
-            var b = CustomizeDecorator(info);
-            var c = File.Exists(b) ? VerifyDecorator(File.ReadAllText(b, Encoding.UTF8)) : null;
+            var b = GetFolderMetadataPath(info);
+            var c = File.Exists(b) ? RemoveDriveLetter(File.ReadAllText(b, Encoding.UTF8)) : null;
 
             // The comparison ignores case, matching Windows path rules; a missing marker gives
             // false.
-            return c != null && c.Equals(VerifyDecorator(info), StringComparison.OrdinalIgnoreCase);
+            return c != null && c.Equals(RemoveDriveLetter(info), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
         /// Only PathTooLongException is caught; other write failures reach the caller.
         /// </summary>
-        private static void PrintDecorator(string v, Action attr)
+        private static void IgnorePathTooLong(string v, Action attr)
         {
             try
             {
@@ -167,24 +167,24 @@ namespace Talnotix.Tools.DataTransfer
             }
             catch (PathTooLongException ex)
             {
-                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(13446) + v + DescriptorConfiguration.SelectConsumer(11096), ex);
+                s_Log.Warn(DescriptorConfiguration.SelectConsumer(13446) + v + DescriptorConfiguration.SelectConsumer(11096), ex);
             }
         }
 
         public void WriteFolderMigrationMetadata(string def)
         {
-            var c = CustomizeDecorator(def);
+            var c = GetFolderMetadataPath(def);
 
-            PrintDecorator(c, InstantiateConsumer);
+            IgnorePathTooLong(c, WriteFolderMetadata);
             
-            void InstantiateConsumer()
+            void WriteFolderMetadata()
             {
                 using (var a = File.Open(c, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
                 {
                     // OpenOrCreate does not truncate, so the length is reset to keep a shorter new
                     // body from leaving old trailing bytes.
                     a.SetLength(0);
-                    var data = Encoding.UTF8.GetBytes(VerifyDecorator(def));
+                    var data = Encoding.UTF8.GetBytes(RemoveDriveLetter(def));
                     a.Write(data, 0, data.Length);
                 }
                 File.SetAttributes(c, FileAttributes.Hidden | FileAttributes.Archive);
@@ -207,11 +207,11 @@ namespace Talnotix.Tools.DataTransfer
 
         public void WriteFileMigrationMetadata(IFileInfo item)
         {
-            var c = ManageDecorator(item.FullName);
+            var c = GetFileMetadataPath(item.FullName);
 
-            PrintDecorator(c, DisableConsumer);
+            IgnorePathTooLong(c, WriteFileMetadata);
             
-            void DisableConsumer()
+            void WriteFileMetadata()
             {
                 using (var a = File.Open(c, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
                 {
@@ -229,9 +229,9 @@ namespace Talnotix.Tools.DataTransfer
 
         /// <summary>
         /// The handler is always called first; the error is rethrown afterwards only when
-        /// RestartDecorator treats it as fatal.
+        /// IsFatal treats it as fatal.
         /// </summary>
-        private static void ValidateDecorator(IDirectoryInfo param, Exception visitor, Action<IDirectoryInfo, Exception, string> util)
+        private static void HandleScanException(IDirectoryInfo param, Exception visitor, Action<IDirectoryInfo, Exception, string> util)
         {
             string text;
             if (visitor is UnauthorizedAccessException)
@@ -247,26 +247,26 @@ namespace Talnotix.Tools.DataTransfer
                 text = string.Format(LR.ScanIoExceptionMessageFormat, param.FullName);
             }
             util(param, visitor, text);
-            if (RestartDecorator(visitor))
+            if (IsFatal(visitor))
             {
                 visitor.Throw();
             }
         }
 
-        private async Task<IFileInfo[]> FlushDecorator(IDirectoryInfo instance, string ord, string res, bool wantpol2, bool isvisitor3, DateTime? connection4, CancellationToken selection5)
+        private async Task<IFileInfo[]> GetFilesAsync(IDirectoryInfo instance, string ord, string res, bool wantpol2, bool isvisitor3, DateTime? connection4, CancellationToken selection5)
         {
-            // FlushDecorator arguments map as: wantpol2 is the caller's skip-already-transferred
+            // GetFilesAsync arguments map as: wantpol2 is the caller's skip-already-transferred
             // flag, isvisitor3 is the folder's include flag. When skipping is off, or the whole
             // folder is to be included, every filtered file is returned without consulting
             // markers.
-            var fileInfos = await Task<IFileInfo[]>.Run(() => EnableDecorator(() => instance.EnumerateFiles("*")), selection5);
+            var fileInfos = await Task<IFileInfo[]>.Run(() => RetryOnIOException(() => instance.EnumerateFiles("*")), selection5);
 
             // Both patterns are rebuilt for every file and a null pattern throws here. The date
             // test keeps a file when either its creation or last-write time is strictly later than
             // the cutoff, so a file stamped exactly at the cutoff is dropped.
             fileInfos = fileInfos.Where(fileInfo => new Regex(ord, RegexOptions.IgnoreCase).IsMatch(fileInfo.Name) && !new Regex(res, RegexOptions.IgnoreCase).IsMatch(fileInfo.Name) && (!connection4.HasValue || fileInfo.CreationTimeUtc > connection4 || fileInfo.LastWriteTimeUtc > connection4)).ToArray();
 
-            var g = fileInfos.Where(RevertDecorator);
+            var g = fileInfos.Where(IsNotMetadata);
 
             if (!wantpol2 || isvisitor3)
             {
@@ -277,13 +277,13 @@ namespace Talnotix.Tools.DataTransfer
                 // Markers are looked up by name among the files of the same folder. ToDictionary
                 // throws on duplicate names, which would end the scan of this folder through the
                 // caller's catch.
-                var dict = fileInfos.Where(SelectDecorator).ToDictionary(fi => fi.Name);
+                var dict = fileInfos.Where(IsFileMetadata).ToDictionary(fi => fi.Name);
 
                 fileInfos = g.Where(fi =>
                     {
                         try
                         {
-                            var path = ManageDecorator(fi.Name);
+                            var path = GetFileMetadataPath(fi.Name);
                             if (dict.ContainsKey(path))
                             {
                                 var metaFile = dict[path];
@@ -298,7 +298,7 @@ namespace Talnotix.Tools.DataTransfer
                         }
                         catch (Exception ex)
                         {
-                            customerBridge.Warn(ex.ToStringWithoutStackTrace(DescriptorConfiguration.SelectConsumer(19946) + fi.FullName + DescriptorConfiguration.SelectConsumer(11096)));
+                            s_Log.Warn(ex.ToStringWithoutStackTrace(DescriptorConfiguration.SelectConsumer(19946) + fi.FullName + DescriptorConfiguration.SelectConsumer(11096)));
                         }
                         return true;
                     }).ToArray();
@@ -311,16 +311,16 @@ namespace Talnotix.Tools.DataTransfer
             var directories = task;
             foreach (var directory in directories)
             {
-                await CountDecorator(directory, map, util, def2, movevis3, ivk4, config5, token6);
+                await ScanDirectoryAsync(directory, map, util, def2, movevis3, ivk4, config5, token6);
             }
         }
 
-        internal static bool SelectDecorator(IFileInfo instance)
+        internal static bool IsFileMetadata(IFileInfo instance)
         {
             return instance.Name.EndsWith(DescriptorConfiguration.SelectConsumer(13426), StringComparison.OrdinalIgnoreCase);
         }
 
-        internal static bool RevertDecorator(IFileInfo last)
+        internal static bool IsNotMetadata(IFileInfo last)
         {
             return !last.Name.EndsWith(DescriptorConfiguration.SelectConsumer(13426), StringComparison.OrdinalIgnoreCase)
                    && !last.Name.EndsWith(DescriptorConfiguration.SelectConsumer(13402), StringComparison.OrdinalIgnoreCase);
@@ -328,7 +328,7 @@ namespace Talnotix.Tools.DataTransfer
 
 
 
-        private async Task CountDecorator(IDirectoryInfo item, string selection, string role, Func<IDirectoryInfo, IFileInfo[], IDirectoryInfo[], bool> var12, bool iscont3, DateTime? first4, Action<IDirectoryInfo, Exception, string> first5, CancellationToken cfg6)
+        private async Task ScanDirectoryAsync(IDirectoryInfo item, string selection, string role, Func<IDirectoryInfo, IFileInfo[], IDirectoryInfo[], bool> var12, bool iscont3, DateTime? first4, Action<IDirectoryInfo, Exception, string> first5, CancellationToken cfg6)
         {
             var currentDirectoryFullName = item.FullName;
 
@@ -338,9 +338,9 @@ namespace Talnotix.Tools.DataTransfer
 
             // An excluded folder is skipped along with its whole subtree, before cancellation is
             // checked.
-            if (_RequestBridge != null && _RequestBridge.IsMatch(currentDirectoryFullName))
+            if (m_ExcludedFolderRegex != null && m_ExcludedFolderRegex.IsMatch(currentDirectoryFullName))
             {
-                customerBridge.Info(DescriptorConfiguration.SelectConsumer(20056) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                s_Log.Info(DescriptorConfiguration.SelectConsumer(20056) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
                 return;
             }
 
@@ -348,27 +348,27 @@ namespace Talnotix.Tools.DataTransfer
 
             // Without subdirectory scanning, the shared empty array stands in and no folder-marker
             // check is made, so include stays at its initial value.
-            IDirectoryInfo[] directories = m_PublisherBridge;
+            IDirectoryInfo[] directories = s_NoDirectories;
             if (item.IncludeSubdirectories)
             {
                 try
                 {
-                    directories = await Task<IDirectoryInfo[]>.Run(() => EnableDecorator(() => item.EnumerateDirectories("*")), cfg6) ?? m_PublisherBridge;
+                    directories = await Task<IDirectoryInfo[]>.Run(() => RetryOnIOException(() => item.EnumerateDirectories("*")), cfg6) ?? s_NoDirectories;
                 }
                 catch (DirectoryNotFoundException)
                 {
-                    customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20198) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                    s_Log.Warn(DescriptorConfiguration.SelectConsumer(20198) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
                     return;
                 }
                 catch (OperationCanceledException)
                 {
-                    customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20296));
+                    s_Log.Warn(DescriptorConfiguration.SelectConsumer(20296));
                     return;
                 }
                 catch (Exception ex)
                 {
-                    ex = SetupDecorator(currentDirectoryFullName, ex);
-                    ValidateDecorator(item, ex, first5);
+                    ex = WrapAccessException(currentDirectoryFullName, ex);
+                    HandleScanException(item, ex, first5);
                     return;
                 }
 
@@ -387,34 +387,34 @@ namespace Talnotix.Tools.DataTransfer
                 }
                 catch
                 {
-                    customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20362) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                    s_Log.Warn(DescriptorConfiguration.SelectConsumer(20362) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
                 }
             }
 
             IFileInfo[] fi;
             try
             {
-                fi = await FlushDecorator(item, selection, role, iscont3, include, first4, cfg6);
+                fi = await GetFilesAsync(item, selection, role, iscont3, include, first4, cfg6);
             }
             catch (DirectoryNotFoundException)
             {
-                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20198) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                s_Log.Warn(DescriptorConfiguration.SelectConsumer(20198) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
                 return;
             }
             catch (FileNotFoundException)
             {
-                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20470) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
+                s_Log.Warn(DescriptorConfiguration.SelectConsumer(20470) + currentDirectoryFullName + DescriptorConfiguration.SelectConsumer(11096));
                 return;
             }
             catch (OperationCanceledException)
             {
-                customerBridge.Warn(DescriptorConfiguration.SelectConsumer(20572));
+                s_Log.Warn(DescriptorConfiguration.SelectConsumer(20572));
                 return;
             }
             catch (Exception ex)
             {
-                ex = SetupDecorator(currentDirectoryFullName, ex);
-                ValidateDecorator(item, ex, first5);
+                ex = WrapAccessException(currentDirectoryFullName, ex);
+                HandleScanException(item, ex, first5);
                 return;
             }
 
@@ -424,7 +424,7 @@ namespace Talnotix.Tools.DataTransfer
             {
                 foreach (var directory in directories)
                 {
-                    await CountDecorator(directory, selection, role, var12, iscont3, first4, first5, cfg6);
+                    await ScanDirectoryAsync(directory, selection, role, var12, iscont3, first4, first5, cfg6);
                 }
             }
         }

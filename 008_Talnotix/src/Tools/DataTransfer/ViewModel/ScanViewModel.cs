@@ -28,7 +28,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         private readonly IDiskService mService;
         private readonly FastObservableCollection<DataTransferItemViewModel> outputFiles;
         private readonly int mSupportedFileCount;
-        private readonly TalnotixValidator mFellowManager;
+        private readonly TalnotixValidator m_Validator;
 
         private bool _ScanWarningAlreadyShown = false;
         public bool ScanWarningAlreadyShown
@@ -67,7 +67,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 _MaximumFileSize = value;
                 // Passed on to the TalnotixValidator, which serves as the validator for scans and
                 // restored problems.
-                mFellowManager.MaximumFileSize = value;
+                m_Validator.MaximumFileSize = value;
             }
         }
 
@@ -180,7 +180,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             set
             {
                 Set(value, nameof(SelectedDestinationPath));
-                mFellowManager.DestinationPath = value;
+                m_Validator.DestinationPath = value;
             }
         }
 
@@ -267,7 +267,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         public ScanViewModel()
         {
-            mFellowManager = new TalnotixValidator();
+            m_Validator = new TalnotixValidator();
             StartScanCommand = new RelayCommand(StartScan, CanStartScan);
             StopScanCommand = new RelayCommand(StopScan, CanStopScan);
             ResetIncludeFileMask = new RelayCommand(ResetIncludeFileMaskToDefault, CanResetIncludeFileMask);
@@ -340,7 +340,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 {
                     foreach (var item in viewModel.Problems)
                     {
-                        Problems.Add(new ProblemItemViewModel(item, mFellowManager));
+                        Problems.Add(new ProblemItemViewModel(item, m_Validator));
                     }
                 }
             }
@@ -521,7 +521,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
                 await this.mService.ScanDirectoriesAsync(this.SelectedSourceDirectories, includeFileMask, excludeFileMask, (scannedDirectory, foundFiles, foundDirectories) =>
                 {
-                    return OnDirectoryScanned(scannedDirectory, foundFiles, foundDirectories, mFellowManager, watch);
+                    return OnDirectoryScanned(scannedDirectory, foundFiles, foundDirectories, m_Validator, watch);
                 }, this.UseMigrationMetadataFiles, fromDateTime, ShowSourceScanException, mTokenSource.Token);
                 this.StatusMessage = LR.ScanCompletedMessage;
                 this.ScanCompleted = true;
@@ -581,11 +581,11 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             // on; any other error is shown to the user as a warning message.
             if (exception is UnauthorizedAccessException)
             {
-                AddProblem(SourceProblemType.AccessDenied, mFellowManager, directory, null);
+                AddProblem(SourceProblemType.AccessDenied, m_Validator, directory, null);
             }
             else if (exception is PathTooLongException)
             {
-                AddProblem(SourceProblemType.LocalPathIsTooLong, mFellowManager, directory, null);
+                AddProblem(SourceProblemType.LocalPathIsTooLong, m_Validator, directory, null);
             }
             else
             {

@@ -28,46 +28,46 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 {
     public class SourceDestinationViewModel : Bindable
     {
-        private static readonly ILog adapterDecorator = Logger.Get();
+        private static readonly ILog s_Log = Logger.Get();
 
-        private readonly IDialogService m_ObserverDecorator;
+        private readonly IDialogService m_DialogService;
 
-        private readonly IDiskService writerDecorator;
+        private readonly IDiskService m_DiskService;
 
-        private readonly ITalnotixService m_FactoryDecorator;
+        private readonly ITalnotixService m_TalnotixService;
 
-        private bool m_BroadcasterDecorator;
+        private bool m_IsBubbling;
 
-        private Window m_TagDecorator;
+        private Window m_Owner;
 
-        private ICommand _IteratorDecorator;
+        private ICommand m_GoPreviousCommand;
 
-        private ICommand importerDecorator;
+        private ICommand m_GoNextCommand;
 
-        private ObservableCollection<ExtendedTreeViewItem<IDirectoryInfo>> m_ClientDecorator;
+        private ObservableCollection<ExtendedTreeViewItem<IDirectoryInfo>> m_SourceItems;
 
-        private ObservableCollection<ExtendedTreeViewItem<FolderEntry>> advisorDecorator;
+        private ObservableCollection<ExtendedTreeViewItem<FolderEntry>> m_DestinationItems;
 
-        private readonly ImageSource _WorkerDecorator;
+        private readonly ImageSource m_DiskIcon;
 
-        private readonly ImageSource instanceDecorator;
+        private readonly ImageSource m_FolderIcon;
 
-        private readonly ImageSource m_ProcDecorator;
+        private readonly ImageSource m_PersonalFolderIcon;
 
-        private readonly ImageSource _IssuerBridge;
+        private readonly ImageSource m_ProjectFolderIcon;
 
-        private readonly ImageSource _DecoratorBridge;
+        private readonly ImageSource m_SharedFolderIcon;
 
         public Window Owner
         {
             get
             {
-                return m_TagDecorator;
+                return m_Owner;
             }
 
             set
             {
-                m_TagDecorator = value;
+                m_Owner = value;
             }
         }
 
@@ -83,12 +83,12 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         {
             get
             {
-                return _IteratorDecorator;
+                return m_GoPreviousCommand;
             }
 
             set
             {
-                _IteratorDecorator = value;
+                m_GoPreviousCommand = value;
             }
         }
 
@@ -96,12 +96,12 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         {
             get
             {
-                return importerDecorator;
+                return m_GoNextCommand;
             }
 
             set
             {
-                importerDecorator = value;
+                m_GoNextCommand = value;
             }
         }
 
@@ -109,12 +109,12 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         {
             get
             {
-                return m_ClientDecorator;
+                return m_SourceItems;
             }
 
             set
             {
-                m_ClientDecorator = value;
+                m_SourceItems = value;
             }
         }
 
@@ -122,12 +122,12 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         {
             get
             {
-                return advisorDecorator;
+                return m_DestinationItems;
             }
 
             set
             {
-                advisorDecorator = value;
+                m_DestinationItems = value;
             }
         }
 
@@ -170,7 +170,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 // IncludeSubdirectories and BaseDirectoryPath onto the shared entity on every
                 // read. A checked folder that is collapsed takes its whole subtree. An expanded
                 // one leaves its children to be selected one by one.
-                return VerifyIssuer(SourceItems).Where(ci => ci.ShowCheckBox && ci.IsChecked).Select(ti =>
+                return GetAllTreeViewItems(SourceItems).Where(ci => ci.ShowCheckBox && ci.IsChecked).Select(ti =>
                 {
                     IDirectoryInfo a = ti.Entity;
                     a.IncludeSubdirectories = !ti.IsExpanded;
@@ -227,24 +227,24 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         public SourceDestinationViewModel()
         {
-            _WorkerDecorator = LR.DiskIcon.ToImageSource();
-            instanceDecorator = LR.CommonFolderIcon.ToImageSource();
-            m_ProcDecorator = LR.PersonalFolderIcon.ToImageSource();
-            _IssuerBridge = LR.ProjectFolderIcon.ToImageSource();
-            _DecoratorBridge = LR.SharedFolderIcon.ToImageSource();
+            m_DiskIcon = LR.DiskIcon.ToImageSource();
+            m_FolderIcon = LR.CommonFolderIcon.ToImageSource();
+            m_PersonalFolderIcon = LR.PersonalFolderIcon.ToImageSource();
+            m_ProjectFolderIcon = LR.ProjectFolderIcon.ToImageSource();
+            m_SharedFolderIcon = LR.SharedFolderIcon.ToImageSource();
             SourceItems = new ObservableCollection<ExtendedTreeViewItem<IDirectoryInfo>>();
             DestinationItems = new ObservableCollection<ExtendedTreeViewItem<FolderEntry>>();
             // Reset runs before the CollectionChanged handler is attached, so clearing here raises
             // no selection change.
             Reset();
-            SourceItems.CollectionChanged += CancelDecorator;
+            SourceItems.CollectionChanged += OnSourceItemsChanged;
         }
 
         public SourceDestinationViewModel(IStepController stepController, IDialogService dialogService, IDiskService diskService, ITalnotixService talnotixService) : this()
         {
-            m_ObserverDecorator = dialogService;
-            writerDecorator = diskService;
-            m_FactoryDecorator = talnotixService;
+            m_DialogService = dialogService;
+            m_DiskService = diskService;
+            m_TalnotixService = talnotixService;
             // Next is enabled only while both a source and a destination are chosen.
             GoNextCommand = new RelayCommand(c => stepController.GoNext(), p => IsReady);
             GoPreviousCommand = new RelayCommand(c => stepController.GoPrevious());
@@ -252,7 +252,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         public void CollapseAllDirectoryItems()
         {
-            foreach (ExtendedTreeViewItem<IDirectoryInfo> i in VerifyIssuer(SourceItems).Where(ti => ti.IsExpanded))
+            foreach (ExtendedTreeViewItem<IDirectoryInfo> i in GetAllTreeViewItems(SourceItems).Where(ti => ti.IsExpanded))
             {
                 i.IsExpanded = false;
             }
@@ -260,7 +260,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         public void ExpandAllDirectoryItems()
         {
-            foreach (ExtendedTreeViewItem<IDirectoryInfo> i in VerifyIssuer(SourceItems).Where(ti => !ti.IsExpanded && ti.IsLoaded))
+            foreach (ExtendedTreeViewItem<IDirectoryInfo> i in GetAllTreeViewItems(SourceItems).Where(ti => !ti.IsExpanded && ti.IsLoaded))
             {
                 i.IsExpanded = true;
             }
@@ -269,13 +269,13 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
         public void CompressTalnotixItems()
         {
             // Nothing is pruned when no destination item is selected.
-            ExtendedTreeViewItem<FolderEntry> a = VerifyIssuer(DestinationItems).FirstOrDefault(i => i.IsSelected);
+            ExtendedTreeViewItem<FolderEntry> a = GetAllTreeViewItems(DestinationItems).FirstOrDefault(i => i.IsSelected);
 
             if (a != null)
             {
                 ExtendedTreeViewItem<FolderEntry>[] b = a.GetParents().ToArray();
 
-                foreach (ExtendedTreeViewItem<FolderEntry> facade in VerifyIssuer(DestinationItems))
+                foreach (ExtendedTreeViewItem<FolderEntry> facade in GetAllTreeViewItems(DestinationItems))
                 {
                     if (facade.IsExpanded && b.All(i => i.Entity != facade.Entity))
                     {
@@ -285,23 +285,23 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             }
         }
 
-        internal static IEnumerable<ExtendedTreeViewItem<T>> SetupIssuer<T>(ItemCollection instance)
+        internal static IEnumerable<ExtendedTreeViewItem<T>> GetTreeViewItems<T>(ItemCollection items)
         {
             // Items may hold content that is not a tree item. This filter keeps only
             // ExtendedTreeViewItem<T> entries.
-            return instance.Cast<object>().Where(o => o is ExtendedTreeViewItem<T>).Cast<ExtendedTreeViewItem<T>>();
+            return items.Cast<object>().Where(o => o is ExtendedTreeViewItem<T>).Cast<ExtendedTreeViewItem<T>>();
         }
 
-        private static IEnumerable<ExtendedTreeViewItem<T>> VerifyIssuer<T>(IEnumerable<ExtendedTreeViewItem<T>> item)
+        private static IEnumerable<ExtendedTreeViewItem<T>> GetAllTreeViewItems<T>(IEnumerable<ExtendedTreeViewItem<T>> item)
         {
             // This walks the whole loaded tree breadth-first. Children that are not loaded are not
             // visited.
-            return item.FlattenBfs(i => SetupIssuer<T>(i.Items));
+            return item.FlattenBfs(i => GetTreeViewItems<T>(i.Items));
         }
 
-        private void CustomizeIssuer<T>(ExtendedTreeViewItem<T> i)
+        private void BubbleCheckState<T>(ExtendedTreeViewItem<T> i)
         {
-            if (!m_BroadcasterDecorator)
+            if (!m_IsBubbling)
             {
                 if (i != null)
                 {
@@ -310,13 +310,13 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                         // Bubbling sets the check boxes of parents and children. That raises
                         // Checked and Unchecked again, which call back into this method. The flag
                         // stops the recursion, and finally clears it even if bubbling throws.
-                        m_BroadcasterDecorator = true;
+                        m_IsBubbling = true;
                         i.BubbleTreeViewItemCheckBoxUp<T>();
                         i.BubbleTreeViewItemCheckBoxDown<T>();
                     }
                     finally
                     {
-                        m_BroadcasterDecorator = false;
+                        m_IsBubbling = false;
                     }
                 }
 
@@ -327,7 +327,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             }
         }
 
-        private static void ManageIssuer(ExtendedTreeViewItem<IDirectoryInfo> v)
+        private static void OnSourceItemCollapsed(ExtendedTreeViewItem<IDirectoryInfo> v)
         {
             if (!v.IsExpanded)
             {
@@ -367,16 +367,16 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 // restored items are added. Without it, parent and child states would overwrite
                 // the per-item states being restored. The property change is raised by hand at the
                 // end instead.
-                m_BroadcasterDecorator = true;
+                m_IsBubbling = true;
 
                 try
                 {
                     SourceItems.Clear();
-                    RevertIssuer(null, entity.SourceItems.Items);
+                    RestoreSourceItems(null, entity.SourceItems.Items);
                 }
                 finally
                 {
-                    m_BroadcasterDecorator = false;
+                    m_IsBubbling = false;
                 }
             }
 
@@ -385,7 +385,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             if (entity.DestinationItems?.Items != null && entity.DestinationItems.Items.Any())
             {
                 DestinationItems.Clear();
-                NewDecorator(null, entity.DestinationItems.Items);
+                RestoreDestinationItems(null, entity.DestinationItems.Items);
             }
 
             SelectedDestinationPath = entity.SelectedDestinationPath;
@@ -396,7 +396,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
         public string Serialize()
         {
-            // Collapsing first lets ManageIssuer prune subtrees with a uniform check state.
+            // Collapsing first lets OnSourceItemCollapsed prune subtrees with a uniform check state.
             // Re-expanding only the loaded items brings back the open branches. The snapshot
             // records IsLoaded as IsExpanded, so this order decides what is saved.
             CollapseAllDirectoryItems();
@@ -407,91 +407,91 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             return new ViewModelEntity(this).ToJson();
         }
 
-        private Task<IDirectoryInfo[]> PrintIssuer(ExtendedTreeViewItem<IDirectoryInfo> v)
+        private Task<IDirectoryInfo[]> GetSourceSubdirectories(ExtendedTreeViewItem<IDirectoryInfo> v)
         {
             try
             {
                 // The disk call is synchronous and is only wrapped in a completed task. Any
                 // failure is caught here, logged, and turned into a null result. Access denied is
                 // also shown to the user as a warning.
-                return Task.FromResult(writerDecorator.GetDirectories(v.Entity));
+                return Task.FromResult(m_DiskService.GetDirectories(v.Entity));
             }
             catch (Exception e)
             {
                 if (e is UnauthorizedAccessException)
                 {
                     string a = string.Format(LR.ScanAccessDeniedExceptionMessageFormat, v.Entity.FullName);
-                    m_ObserverDecorator.ShowMessage(v.GetParentControl<Window>(), a, LR.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    m_DialogService.ShowMessage(v.GetParentControl<Window>(), a, LR.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
 
-                adapterDecorator.Error("IDirectoryInfoSelector->ScanDirectories(" + v.Entity.FullName + ")", e);
+                s_Log.Error("IDirectoryInfoSelector->ScanDirectories(" + v.Entity.FullName + ")", e);
                 return Task.FromResult<IDirectoryInfo[]>(null);
             }
         }
 
-        private void ValidateIssuer(ExtendedTreeViewItem<IDirectoryInfo> config, ExtendedTreeViewItem<IDirectoryInfo> result)
+        private void SetUpSourceItem(ExtendedTreeViewItem<IDirectoryInfo> parent, ExtendedTreeViewItem<IDirectoryInfo> item)
         {
             // This is true only for a rooted path no longer than the volume separator string,
             // which is one character. For example, "\" gives true and "C:\" gives false.
-            if (!result.ShowCheckBox && !FlushIssuer(result.Entity.FullName))
+            if (!item.ShowCheckBox && !IsDriveRoot(item.Entity.FullName))
             {
-                result.ShowCheckBox = true;
+                item.ShowCheckBox = true;
             }
 
-            if (result.ShowCheckBox)
+            if (item.ShowCheckBox)
             {
-                result.CheckBox.Checked += ResetDecorator;
-                result.CheckBox.Unchecked += FindDecorator;
+                item.CheckBox.Checked += OnSourceItemChecked;
+                item.CheckBox.Unchecked += OnSourceItemUnchecked;
             }
 
-            result.Collapsed += (sender, args) => ManageIssuer(args.OriginalSource as ExtendedTreeViewItem<IDirectoryInfo>);
+            item.Collapsed += (sender, args) => OnSourceItemCollapsed(args.OriginalSource as ExtendedTreeViewItem<IDirectoryInfo>);
 
             // A newly loaded child takes its parent's check state, but only when the parent shows
             // a check box.
-            if (config != null && config.ShowCheckBox)
+            if (parent != null && parent.ShowCheckBox)
             {
-                result.IsChecked = config.IsChecked;
+                item.IsChecked = parent.IsChecked;
             }
         }
 
-        private static bool FlushIssuer(string first)
+        private static bool IsDriveRoot(string path)
         {
-            return Path.IsPathRooted(first) && !(first.Length > Path.VolumeSeparatorChar.ToString().Length);
+            return Path.IsPathRooted(path) && !(path.Length > Path.VolumeSeparatorChar.ToString().Length);
         }
 
-        private ImageSource CountIssuer(ExtendedTreeViewItem<IDirectoryInfo> reference)
+        private ImageSource GetSourceItemIcon(ExtendedTreeViewItem<IDirectoryInfo> item)
         {
-            // Entries that pass FlushIssuer get the disk icon, and all others get the folder icon.
-            if (!FlushIssuer(reference.Entity.FullName))
+            // Entries that pass IsDriveRoot get the disk icon, and all others get the folder icon.
+            if (!IsDriveRoot(item.Entity.FullName))
             {
-                return instanceDecorator;
+                return m_FolderIcon;
             }
 
-            return _WorkerDecorator;
+            return m_DiskIcon;
         }
 
-        private ExtendedTreeViewItem<IDirectoryInfo> SelectIssuer(IDirectoryInfo res, bool deletepred = true)
+        private ExtendedTreeViewItem<IDirectoryInfo> CreateSourceItem(IDirectoryInfo directory, bool expandable = true)
         {
-            return new ExtendedTreeViewItem<IDirectoryInfo>(res, PrintIssuer, ValidateIssuer, CountIssuer, CountIssuer, LR.Loading, deletepred);
+            return new ExtendedTreeViewItem<IDirectoryInfo>(directory, GetSourceSubdirectories, SetUpSourceItem, GetSourceItemIcon, GetSourceItemIcon, LR.Loading, expandable);
         }
 
-        private void RevertIssuer(ItemCollection spec, IEnumerable<TreeViewItemEntity<IDirectoryInfo, DirectoryInfoEntity>> ivk)
+        private void RestoreSourceItems(ItemCollection items, IEnumerable<TreeViewItemEntity<IDirectoryInfo, DirectoryInfoEntity>> savedItems)
         {
-            foreach (TreeViewItemEntity<IDirectoryInfo, DirectoryInfoEntity> treeViewItemEntity in ivk)
+            foreach (TreeViewItemEntity<IDirectoryInfo, DirectoryInfoEntity> treeViewItemEntity in savedItems)
             {
                 // The last argument is false for items saved as expanded, because their children
                 // are rebuilt from the saved state below.
-                ExtendedTreeViewItem<IDirectoryInfo> c = SelectIssuer(new SourceDirectoryInfo(treeViewItemEntity.Entity.Path), !treeViewItemEntity.IsExpanded);
-                c.ShowCheckBox = !FlushIssuer(treeViewItemEntity.Entity.Path);
+                ExtendedTreeViewItem<IDirectoryInfo> c = CreateSourceItem(new SourceDirectoryInfo(treeViewItemEntity.Entity.Path), !treeViewItemEntity.IsExpanded);
+                c.ShowCheckBox = !IsDriveRoot(treeViewItemEntity.Entity.Path);
                 c.IsChecked = treeViewItemEntity.IsChecked;
                 c.IsExpanded = treeViewItemEntity.IsExpanded;
-                // A null parent keeps the restored IsChecked, since ValidateIssuer copies state
+                // A null parent keeps the restored IsChecked, since SetUpSourceItem copies state
                 // only from a non-null parent. The check box handlers are still attached.
-                ValidateIssuer(null, c);
+                SetUpSourceItem(null, c);
 
-                if (spec != null)
+                if (items != null)
                 {
-                    spec.Add(c);
+                    items.Add(c);
                 }
                 else
                 {
@@ -500,7 +500,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
                 if (treeViewItemEntity.Items != null && treeViewItemEntity.Items.Any())
                 {
-                    RevertIssuer(c.Items, treeViewItemEntity.Items);
+                    RestoreSourceItems(c.Items, treeViewItemEntity.Items);
                 }
             }
         }
@@ -516,22 +516,22 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
             SourceItems.Clear();
 
-            foreach (IDirectoryInfo i in writerDecorator.GetDriveRootDirectories())
+            foreach (IDirectoryInfo i in m_DiskService.GetDriveRootDirectories())
             {
                 try
                 {
                     // A root that fails to build is logged and skipped, so the other drives still
                     // appear.
-                    SourceItems.Add(SelectIssuer(i));
+                    SourceItems.Add(CreateSourceItem(i));
                 }
                 catch (Exception e)
                 {
-                    adapterDecorator.Error("LoadDirectoryTreeView(bool reload)", e);
+                    s_Log.Error("LoadDirectoryTreeView(bool reload)", e);
                 }
             }
         }
 
-        private async Task<FolderEntry[]> FillDecorator(ExtendedTreeViewItem<FolderEntry> item)
+        private async Task<FolderEntry[]> GetDestinationSubfoldersAsync(ExtendedTreeViewItem<FolderEntry> item)
         {
             try
             {
@@ -539,7 +539,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 // failure, is logged and gives null.
                 using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(59)))
                 {
-                    EnumerationResponse a = await m_FactoryDecorator.EnumerateFileSystemEntriesAsync(new EnumerateFileSystemEntriesRequest() {FolderId = item.Entity.Id, Type = FileSystemEnumerationType.FolderOnly}, cts.Token);
+                    EnumerationResponse a = await m_TalnotixService.EnumerateFileSystemEntriesAsync(new EnumerateFileSystemEntriesRequest() {FolderId = item.Entity.Id, Type = FileSystemEnumerationType.FolderOnly}, cts.Token);
 
                     // Only folders are listed, so every entry is a FolderEntry. The ordinal sort
                     // keeps the order stable and independent of culture.
@@ -548,54 +548,54 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
             }
             catch (Exception e)
             {
-                adapterDecorator.Error("FillTalnotixTreeView(TreeViewItem i)->" + item.Entity.Id + ")", e);
+                s_Log.Error("FillTalnotixTreeView(TreeViewItem i)->" + item.Entity.Id + ")", e);
                 return null;
             }
         }
 
-        private ImageSource ChangeDecorator(ExtendedTreeViewItem<FolderEntry> spec)
+        private ImageSource GetDestinationItemIcon(ExtendedTreeViewItem<FolderEntry> item)
         {
             // Inbox and home folders use the personal icon, and public roots and rooms use the
             // project icon. Domain, collaboration and rooms roots use the shared icon. Any other
             // type uses the plain folder icon.
-            switch (spec.Entity.Type)
+            switch (item.Entity.Type)
             {
                 case FolderType.Inbox:
                 case FolderType.UserHomeDirectory:
-                    return m_ProcDecorator;
+                    return m_PersonalFolderIcon;
 
                 case FolderType.PublicDomainRoot:
                 case FolderType.Room:
-                    return _IssuerBridge;
+                    return m_ProjectFolderIcon;
 
                 case FolderType.DomainSysVol:
                 case FolderType.UserToUserCollaborationRoot:
                 case FolderType.PrivateDomainRoot:
                 case FolderType.RoomsRoot:
-                    return _DecoratorBridge;
+                    return m_SharedFolderIcon;
 
                 default:
-                    return instanceDecorator;
+                    return m_FolderIcon;
             }
         }
 
-        private ExtendedTreeViewItem<FolderEntry> AwakeDecorator(FolderEntry reference, bool connectionstop = true)
+        private ExtendedTreeViewItem<FolderEntry> CreateDestinationItem(FolderEntry folder, bool expandable = true)
         {
-            return new ExtendedTreeViewItem<FolderEntry>(reference, FillDecorator, (p, i) => { }, ChangeDecorator, ChangeDecorator, LR.Loading, connectionstop);
+            return new ExtendedTreeViewItem<FolderEntry>(folder, GetDestinationSubfoldersAsync, (p, i) => { }, GetDestinationItemIcon, GetDestinationItemIcon, LR.Loading, expandable);
         }
 
-        private void NewDecorator(ItemCollection init, IEnumerable<TreeViewItemEntity<FolderEntry, FolderEntry>> counter)
+        private void RestoreDestinationItems(ItemCollection items, IEnumerable<TreeViewItemEntity<FolderEntry, FolderEntry>> savedItems)
         {
-            foreach (TreeViewItemEntity<FolderEntry, FolderEntry> treeViewItemEntity in counter)
+            foreach (TreeViewItemEntity<FolderEntry, FolderEntry> treeViewItemEntity in savedItems)
             {
-                ExtendedTreeViewItem<FolderEntry> c = AwakeDecorator(treeViewItemEntity.Entity, !treeViewItemEntity.IsExpanded);
+                ExtendedTreeViewItem<FolderEntry> c = CreateDestinationItem(treeViewItemEntity.Entity, !treeViewItemEntity.IsExpanded);
 
                 c.IsExpanded = treeViewItemEntity.IsExpanded;
                 c.IsSelected = treeViewItemEntity.IsSelected;
 
-                if (init != null)
+                if (items != null)
                 {
-                    init.Add(c);
+                    items.Add(c);
                 }
                 else
                 {
@@ -604,7 +604,7 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
 
                 if (treeViewItemEntity.Items != null && treeViewItemEntity.Items.Any())
                 {
-                    NewDecorator(c.Items, treeViewItemEntity.Items);
+                    RestoreDestinationItems(c.Items, treeViewItemEntity.Items);
                 }
             }
         }
@@ -623,27 +623,27 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 // The root node is built locally with the fixed root id. Its children are fetched
                 // when it is expanded.
                 FolderEntry a = new FolderEntry() {Attributes = FileAttributes.Directory, Name = LR.Talnotix, Id = Constants.RootFolderId};
-                DestinationItems.Add(AwakeDecorator(a));
+                DestinationItems.Add(CreateDestinationItem(a));
             }
             catch (Exception e)
             {
-                adapterDecorator.Error("LoadTalnotixTreeView(bool reload)", e);
+                s_Log.Error("LoadTalnotixTreeView(bool reload)", e);
             }
         }
 
-        private void CancelDecorator(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnSourceItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            CustomizeIssuer<IDirectoryInfo>(null);
+            BubbleCheckState<IDirectoryInfo>(null);
         }
 
-        private void ResetDecorator(object sender, RoutedEventArgs e)
+        private void OnSourceItemChecked(object sender, RoutedEventArgs e)
         {
-            CustomizeIssuer(((DependencyObject)sender).GetParentControl<ExtendedTreeViewItem<IDirectoryInfo>>());
+            BubbleCheckState(((DependencyObject)sender).GetParentControl<ExtendedTreeViewItem<IDirectoryInfo>>());
         }
 
-        private void FindDecorator(object sender, RoutedEventArgs e)
+        private void OnSourceItemUnchecked(object sender, RoutedEventArgs e)
         {
-            CustomizeIssuer(((DependencyObject)sender).GetParentControl<ExtendedTreeViewItem<IDirectoryInfo>>());
+            BubbleCheckState(((DependencyObject)sender).GetParentControl<ExtendedTreeViewItem<IDirectoryInfo>>());
         }
 
         public class TreeViewItemEntity<TSource, TEntity>
@@ -685,8 +685,8 @@ namespace Talnotix.Tools.DataTransfer.ViewModel
                 if (treeViewItem.HasItems)
                 {
                     // Only children that are tree items are saved. Anything else in Items is
-                    // skipped by SetupIssuer.
-                    this.Items = SetupIssuer<TSource>(treeViewItem.Items).Select(i => new TreeViewItemEntity<TSource, TEntity>(i, converterFunc)).ToArray();
+                    // skipped by GetTreeViewItems.
+                    this.Items = GetTreeViewItems<TSource>(treeViewItem.Items).Select(i => new TreeViewItemEntity<TSource, TEntity>(i, converterFunc)).ToArray();
                 }
             }
         }
