@@ -83,11 +83,11 @@ namespace Talnotix.Tools.DataTransfer
         /// <summary>
         /// Show the processing dialog.
         /// </summary>
-        /// <param name="processorName">The processor's name.</param>
-        /// <param name="interruptAction">The action to invoke when interrupted.</param>
-        public bool? ShowProcessingDialog(string processorName, Action interruptAction)
+        /// <param name="message">The message shown while processing.</param>
+        /// <param name="processingAction">The action to run once the window is shown.</param>
+        public bool? ShowProcessingDialog(string message, Action processingAction)
         {
-            ProcessingWindow pw = new ProcessingWindow(processorName, interruptAction);
+            ProcessingWindow pw = new ProcessingWindow(message, processingAction);
 
             // Runs on the calling thread and blocks until the window closes; the result is
             // whatever DialogResult the window set.
@@ -97,13 +97,13 @@ namespace Talnotix.Tools.DataTransfer
         /// <summary>
         /// Show the SSO login dialog.
         /// </summary>
-        /// <param name="userName">The supplied username.</param>
-        /// <param name="title">The title of the window.</param>
-        /// <param name="loginButtonTitle">The title of the login button.</param>
-        /// <param name="skipSsoLogin">Whether to skip the SSO login.</param>
-        public LoginCredentials ShowSsoLoginDialog(string userName, string title, string loginButtonTitle, bool skipSsoLogin)
+        /// <param name="ssoLoginUrl">The address of the sign-in page.</param>
+        /// <param name="proxyUserName">The proxy user name.</param>
+        /// <param name="proxyPassword">The proxy password.</param>
+        /// <param name="forceWebBasedSso">Whether to log in through the web page only.</param>
+        public LoginCredentials ShowSsoLoginDialog(string ssoLoginUrl, string proxyUserName, string proxyPassword, bool forceWebBasedSso)
         {
-            SsoLoginWindow slw = new SsoLoginWindow(userName, title, loginButtonTitle, skipSsoLogin);
+            SsoLoginWindow slw = new SsoLoginWindow(ssoLoginUrl, proxyUserName, proxyPassword, forceWebBasedSso);
 
             // Credentials are read only when the dialog closes with true; cancel or close gives
             // null, so callers must handle a null result.
