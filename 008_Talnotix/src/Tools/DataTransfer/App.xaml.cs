@@ -51,11 +51,11 @@ namespace Talnotix.Tools.DataTransfer
         private ApplicationInstance _Instance;
         private static bool _Verified;
 
-        private void Initialize(String[] info)
+        private void Initialize(String[] args)
         {
             _Log.Info(new String('=', 48));
             // An empty argument array logs a different text instead of the joined list.
-            _Log.InfoFormat(DescriptorConfiguration.SelectConsumer(658), UserAgent, info.Any() ? DescriptorConfiguration.SelectConsumer(790) + string.Join(DescriptorConfiguration.SelectConsumer(830), info) + DescriptorConfiguration.SelectConsumer(836) : DescriptorConfiguration.SelectConsumer(750));
+            _Log.InfoFormat(DescriptorConfiguration.SelectConsumer(658), UserAgent, args.Any() ? DescriptorConfiguration.SelectConsumer(790) + string.Join(DescriptorConfiguration.SelectConsumer(830), args) + DescriptorConfiguration.SelectConsumer(836) : DescriptorConfiguration.SelectConsumer(750));
             _Log.Info(string.Format(DescriptorConfiguration.SelectConsumer(842), Environment.MachineName, _SessionId, Environment.UserName) + DescriptorConfiguration.SelectConsumer(936) + ProcessHelper.GetSidStringByProcessId(_ProcessId) + DescriptorConfiguration.SelectConsumer(836));
             _Log.Info(DescriptorConfiguration.SelectConsumer(950) + _InstanceKey + DescriptorConfiguration.SelectConsumer(1014));
             LogMemoryUsage();
